@@ -1,0 +1,10 @@
+namespace FacilityManager.Interfaces
+{
+	/// <summary>
+	/// Platform service that clears all cookies held by the app.
+	/// </summary>
+	public interface IClearCookies
+	{
+		void ClearAllCookies();
+	}
+}

@@ -1,0 +1,10 @@
+namespace FacilityManager.Interfaces
+{
+    /// <summary>
+    /// Platform service that compresses file bytes.
+    /// </summary>
+    public interface IFileCompression
+    {
+		byte[] CompressFile(byte[] file);
+    }
+}

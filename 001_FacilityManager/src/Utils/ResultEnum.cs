@@ -1,0 +1,11 @@
+namespace FacilityManager.Utils
+{
+	/// <summary>
+	/// Pass is 1 and Fail is 2.
+	/// </summary>
+	public enum ResultEnum
+	{
+		Pass = 1,
+		Fail
+	}
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using FacilityManager.Models;
+
+namespace FacilityManager.WebAPI
+{
+    public class AssignedTaskService : FMBaseWebApiService<AssignedTasks>
+    {
+        public AssignedTaskService(Dictionary<string, string> queryParameters = null)
+        {
+            // Sent as a non-GET request even though it fetches data. The query parameters are
+            // still appended to the URL.
+            DoGet = false;
+            Route = "connect/scheduler/work/assigned";
+            QueryParameters = queryParameters;
+            Url = new System.Uri(string.Format("{0}{1}{2}", BaseUrl, Route, GetQueryParameterString()));
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using FacilityManager.Models;
+using FacilityManager.Utilities;
+
+namespace FacilityManager.WebAPI
+{
+    /// <summary>
+    /// Sends a complete PM job, as a PostPMMobileModel, in a single request.
+    /// </summary>
+    public class UploadWholePMService : FMBaseWebApiService<PostPMMobileModel>
+    {
+        public UploadWholePMService(Dictionary<string, string> queryParameters = null) : base()
+        {
+            // DoGet is false because the whole job travels in the request.
+            DoGet = false;
+            Route = "connect/pms/postPM";
+            QueryParameters = queryParameters;
+            // Url is fixed at construction from BaseUrl, Route and the query string.
+            Url = new Uri(string.Format("{0}{1}{2}", BaseUrl, Route, GetQueryParameterString())
+            );
+        }
+    }
+}
