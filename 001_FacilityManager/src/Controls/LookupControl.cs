@@ -7,7 +7,7 @@ using FacilityManager.Utils;
 using FacilityManager.Views;
 using Xamarin.Forms;
 using TALRAREL.Mobile.Controls;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 
 namespace FacilityManager.Controls
 {

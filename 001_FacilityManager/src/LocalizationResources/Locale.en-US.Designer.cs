@@ -1427,6 +1427,12 @@ namespace FacilityManager.LocalizationResources {
             }
         }
         
+        internal static string helpScanner {
+            get {
+                return ResourceManager.GetString("helpScanner", resourceCulture);
+            }
+        }
+        
         internal static string hours {
             get {
                 return ResourceManager.GetString("hours", resourceCulture);
@@ -2870,6 +2876,12 @@ namespace FacilityManager.LocalizationResources {
         internal static string viewLabor {
             get {
                 return ResourceManager.GetString("viewLabor", resourceCulture);
+            }
+        }
+        
+        internal static string viewLink {
+            get {
+                return ResourceManager.GetString("viewLink", resourceCulture);
             }
         }
         

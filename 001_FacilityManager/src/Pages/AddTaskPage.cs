@@ -8,7 +8,7 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using Entry = Xamarin.Forms.Entry;
 using Picker = Xamarin.Forms.Picker;
@@ -61,7 +61,7 @@ namespace FacilityManager.Pages
             {
                 if (_talrarelStyle == null)
                 {
-                    _talrarelStyle = ThemeUtil.talrarelStyle;
+                    _talrarelStyle = Theme.talrarelStyle;
                 }
 
                 return _talrarelStyle;

@@ -13,7 +13,7 @@ using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;

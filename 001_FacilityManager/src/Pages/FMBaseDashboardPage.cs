@@ -14,7 +14,7 @@ using FacilityManager.Interfaces;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Views;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile;
 using Xamarin;
 

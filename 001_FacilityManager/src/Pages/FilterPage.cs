@@ -8,7 +8,7 @@ using FacilityManager.Models;
 using FacilityManager.Utils;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using Xamarin.Forms;
 using LayoutOptions = Xamarin.Forms.LayoutOptions;

@@ -16,7 +16,7 @@ using TALRAREL.Mobile.BaseData;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Interfaces;
 using TALRAREL.Mobile.Models;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 
 namespace FacilityManager.Pages

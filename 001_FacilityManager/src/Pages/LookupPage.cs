@@ -5,7 +5,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TALRAREL.Mobile.Controls;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using FacilityManager.LocalizationResources;
 using FacilityManager.Interfaces;
 using FacilityManager.Utils;

@@ -12,7 +12,7 @@ using FacilityManager.DAL;
 using TALRAREL.Mobile.Views;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using FacilityManager.WebAPI;
 
 

@@ -20,7 +20,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using iOSSpecific = Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using TALRAREL.Mobile.Controls;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Views;
 

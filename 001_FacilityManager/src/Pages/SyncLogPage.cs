@@ -7,7 +7,7 @@ using FacilityManager.Utils;
 using FacilityManager.Views;
 using FacilityManager.ViewModels;
 using Xamarin.Forms;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using static Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
 

@@ -6,7 +6,7 @@ using FacilityManager.Utils;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using static Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
 
@@ -24,7 +24,7 @@ namespace FacilityManager.Pages
             {
                 if (_talrarelStyle == null)
                 {
-                    _talrarelStyle = talrarelMobileStyleSheet.talrarelStyle;
+                    _talrarelStyle = TALRAREL.Mobile.Utils.Theme.talrarelStyle;
                 }
                 return _talrarelStyle;
             }

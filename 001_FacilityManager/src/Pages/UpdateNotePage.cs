@@ -3,7 +3,7 @@ using FacilityManager.Utils;
 using System;
 using Xamarin.Forms;
 using TALRAREL.Mobile.Controls;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using static Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
 

@@ -8,8 +8,7 @@ using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using TALRAREL.Mobile.Views;
 using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Controls;
-using FacilityManager.Utils.Theme;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using FacilityManager.Controls;
 
 namespace FacilityManager.Pages

@@ -13,7 +13,7 @@ using TALRAREL.Mobile.Motley;
 using TALRAREL.Mobile.Utils.Extensions.ExceptionHandling;
 using TALRAREL.Mobile.Utils.Extensions.ExceptionHandling.Contracts;
 using TALRAREL.Mobile.Utils.Logger;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.IdentityModel.Tokens.Jwt;
 using FacilityManager.DAL;
 using FacilityManager.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Controls;
 using Xamarin.Forms;
 using TALRAREL.Mobile.Utils;

@@ -13,7 +13,7 @@ namespace FacilityManager.Pages
     using Xamarin.Forms;
     using TALRAREL.Mobile.Controls;
     using TALRAREL.Mobile.Utils;
-    using TALRAREL.Mobile.Utils.Theme;
+    using static TALRAREL.Mobile.Utils.Theme;
     using TALRAREL.Mobile.Views;
 
     public partial class WOPage : talrarelBaseContentPage

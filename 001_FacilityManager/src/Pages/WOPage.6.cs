@@ -11,7 +11,7 @@ using FacilityManager.Utils;
 using FacilityManager.Views;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using ZXing.Net.Mobile.Forms;
 using Xamarin.Forms;

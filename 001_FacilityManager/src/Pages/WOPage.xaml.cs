@@ -10,7 +10,7 @@ using FacilityManager.Models;
 using FacilityManager.Utils;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -12,7 +12,7 @@ using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Utils.Extensions.ExceptionHandling;
 using TALRAREL.Mobile.Utils.Extensions.ExceptionHandling.Contracts;
 using TALRAREL.Mobile.Utils.Logger;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using FacilityManager.LocalizationResources;
 using Xamarin.Forms.PlatformConfiguration;
@@ -84,7 +84,7 @@ namespace FacilityManager.Pages
         {
             get
             {
-                return talrarelStyleProvider.talrarelStyle;
+                return Theme.talrarelStyle;
             }
         }
 

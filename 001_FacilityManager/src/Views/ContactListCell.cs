@@ -2,7 +2,7 @@ using System;
 using Xamarin.Forms;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using FacilityManager.Utils;
 using FacilityManager.Models;
 using PhoneNumbers;

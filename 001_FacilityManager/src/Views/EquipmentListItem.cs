@@ -4,7 +4,7 @@ using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
 using FacilityManager.Utils;
 using FacilityManager.Models;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using FacilityManager.LocalizationResources;
 
 namespace FacilityManager.Views

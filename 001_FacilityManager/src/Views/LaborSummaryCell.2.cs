@@ -5,7 +5,7 @@ using FacilityManager.Utils;
 using Xamarin.Forms;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 
 namespace FacilityManager.Views
 {

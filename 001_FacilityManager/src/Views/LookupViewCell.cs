@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 using TALRAREL.Mobile.Controls;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 
 namespace FacilityManager.Views
 {

@@ -6,7 +6,6 @@ using TALRAREL.Mobile.Views;
 using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Models;
 using TALRAREL.Mobile.BaseData;
-using TALRAREL.Mobile.BaseUI;
 
 namespace TALRAREL.Mobile.BaseApp
 {

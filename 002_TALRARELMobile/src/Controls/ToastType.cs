@@ -13,5 +13,6 @@ namespace TALRAREL.Mobile.Controls
         Success,
         Warning,
         Error,
+        Basic,
     }
 }

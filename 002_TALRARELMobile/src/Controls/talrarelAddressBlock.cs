@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using TALRAREL.Mobile.BaseApp;
-using TALRAREL.Mobile.BaseControls;
 using TALRAREL.Mobile.BaseData;
-using TALRAREL.Mobile.BaseRepository;
 using TALRAREL.Mobile.Models;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 
 namespace TALRAREL.Mobile.Controls

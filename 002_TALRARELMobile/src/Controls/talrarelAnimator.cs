@@ -52,6 +52,36 @@ namespace TALRAREL.Mobile.Controls
         #endregion
 
 
+        #region Constructors
+
+        /// <summary>Animator around the given icon, which is shown in the foreground grid.</summary>
+        public talrarelAnimator(talrarelIcon icon) : this()
+        {
+            Icon = icon;
+            colorOriginalBackground = icon.IconBackgroundColor;
+            colorOriginalIcon = icon.IconColor;
+            Icon.IconClicked += Icon_IconClicked;
+            gridForeground.Children.Add(Icon, 0, 1, 0, 1);
+        }
+
+        /// <summary>Animator for a fixed animation; its Icon is set before RunFixedAnimation.</summary>
+        public talrarelAnimator(FixedAnimations fixedAnimation) : this()
+        {
+            fixedAnimationSelector = fixedAnimation;
+        }
+
+        private talrarelAnimator()
+        {
+            animation = new talrarelAnimations();
+            listBackgroundIcon = new List<BackgroundIcon>();
+            gridBackground = new Grid();
+            gridForeground = new Grid();
+            RefreshGrid();
+        }
+
+        #endregion
+
+
         #region FIXED ANIMATIONS
 
         /// <summary>Animations that are identical and always run the same.

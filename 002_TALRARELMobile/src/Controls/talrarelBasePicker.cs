@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using StandardStyles = TALRAREL.Mobile.Utils.Theme.talrarelStyle.Input;
 using static TALRAREL.Mobile.Utils.Util;
 
 namespace TALRAREL.Mobile.Controls

@@ -214,7 +214,7 @@ namespace TALRAREL.Mobile.Controls
                 }
                 else    // Not a BorderLess
                 {
-                    if (BorderType == BorderTypes.None)  // Keep the picker's own border when no BorderType has been assigned
+                    if (BorderType == BorderTypes.Standard)  // Keep the picker's own border when no BorderType has been assigned
                     {
                         datePicker.IsBorderLess = false;
                         boxViewInputBorder.IsVisible = false;

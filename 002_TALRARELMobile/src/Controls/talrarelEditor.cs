@@ -310,7 +310,7 @@ namespace TALRAREL.Mobile.Controls
                 }
                 else
                 {
-                         if (BorderType == BorderTypes.Normal)
+                         if (BorderType == BorderTypes.Standard)
                          {
                                  //Set "IsBorderLess" on false if BorderType is Normal-Border
                                  editor.IsBorderLess = false;

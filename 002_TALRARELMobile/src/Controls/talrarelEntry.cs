@@ -330,7 +330,7 @@ namespace TALRAREL.Mobile.Controls
                 }
                 else
                 {
-                    if(BorderType == BorderTypes.Line)
+                    if(BorderType == BorderTypes.Standard)
                     {
                         entry.IsBorderLess = false;
                         boxViewInputBorder.IsVisible = false;

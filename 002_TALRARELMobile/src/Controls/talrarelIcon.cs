@@ -121,7 +121,7 @@ namespace TALRAREL.Mobile.Controls
                 IconClicked?.Invoke(this, ea);
             };
             //Animate Badge
-            talrarelAnimations.PopAnimation(badgeControl);
+            talrarelAnimations.PopAnimation(badgeControl, 0, 1, 250);
             #region theme
             // Theme values only apply when their string is not blank; sizes go through
             // double.Parse, so a theme value that is not a number throws from the constructor.

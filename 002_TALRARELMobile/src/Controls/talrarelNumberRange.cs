@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using TALRAREL.Mobile.Utils.Theme;
+using TALRAREL.Mobile.Utils;
+using static TALRAREL.Mobile.Utils.Theme;
 
 namespace TALRAREL.Mobile.Controls
 {

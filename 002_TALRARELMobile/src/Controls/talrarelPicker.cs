@@ -367,7 +367,7 @@ namespace TALRAREL.Mobile.Controls
                     this.picker.IsBorderLess = true;
                     this.boxViewInputBorder.IsVisible = false;
                 }
-                else if (this.BorderType == BorderTypes.None)
+                else if (this.BorderType == BorderTypes.Standard)
                 {
                     this.picker.IsBorderLess = false;
                     this.boxViewInputBorder.IsVisible = false;

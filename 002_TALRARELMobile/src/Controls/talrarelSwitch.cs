@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using TALRAREL.Mobile.DataManager;
 
 namespace TALRAREL.Mobile.Controls
 {

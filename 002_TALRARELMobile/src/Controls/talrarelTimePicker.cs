@@ -227,7 +227,7 @@ namespace TALRAREL.Mobile.Controls
                 }
                 else
                 {
-                    if (BorderType == BorderTypes.Borderless)
+                    if (BorderType == BorderTypes.Standard)
                     {
                         timepicker.IsBorderLess = false;
                         boxViewInputBorder.IsVisible = false;

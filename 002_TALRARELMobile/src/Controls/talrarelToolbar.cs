@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
+using TALRAREL.Mobile.BaseApp;
 using TALRAREL.Mobile.Interfaces;
 using TALRAREL.Mobile.Utils;
 using static TALRAREL.Mobile.Utils.Theme;

@@ -4,14 +4,14 @@ using System.Reflection;
 namespace TALRAREL.Mobile.Utils
 {
     /// <summary>
-    /// Text is one char, not a string.
+    /// Text holds one char or a string.
     /// </summary>
     public class DescriptionAttribute : Attribute
     {
         /// <summary>
         /// The description of the enum
         /// </summary>
-        public char Text { get; set; }
+        public object Text { get; set; }
     }
 
     public static class EnumsHelper
@@ -33,15 +33,15 @@ namespace TALRAREL.Mobile.Utils
         /// </summary>
         /// <param name="enumVal"></param>
         /// <returns></returns>
-        public static char GetDescription(this Enum enumVal)
+        public static string GetDescription(this Enum enumVal)
         {
             var attributeDescription = enumVal.GetAttributeOfType<DescriptionAttribute>();
             if (attributeDescription == null)
             {
                 // A value with no DescriptionAttribute gives the null character.
-                return '\0';
+                return "\0";
             }
-            return attributeDescription.Text;
+            return attributeDescription.Text.ToString();
         }
     }
 

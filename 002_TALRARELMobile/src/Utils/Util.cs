@@ -14,6 +14,7 @@ using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.BaseApp;
 using TALRAREL.Mobile.BaseData;
 using TALRAREL.Mobile.Models;
+using ConnectionProfile = TALRAREL.Mobile.Models.ConnectionProfile;
 
 namespace TALRAREL.Mobile.Utils
 {
@@ -125,6 +126,14 @@ namespace TALRAREL.Mobile.Utils
             }
             // Null or whitespace-only input becomes "". Any other input comes back trimmed.
             return value.Trim();
+        }
+
+        /// <summary>
+        /// Gets the framework message stored under the key in FXResources.
+        /// </summary>
+        public static string GetMessage(string key)
+        {
+            return Resources.FXResources.ResourceManager.GetString(key, Resources.FXResources.Culture);
         }
 
         /// <summary>
@@ -717,7 +726,7 @@ namespace TALRAREL.Mobile.Utils
                             }
                         }
                         //Pull in Authentication Type
-                        profile.AuthenticationMethod = profile.IsCaldanexOne ? AuthenticationMethods.Kiosk : AuthenticationMethods.Traffic;
+                        profile.AuthenticationMethod = profile.IsCaldanexOne ? AuthenticationMethods.CaldanexOne : AuthenticationMethods.Manual;
                         //LoginType injection
                         profile.LoginType = profile.IsCaldanexOne ? "YAUTH" : profile.IsAdvancedSecurity ? "SEVEN" : "SIX";
                         talrarelConnectionProfileDAL objConDAL = new talrarelConnectionProfileDAL();

@@ -57,7 +57,7 @@ namespace TALRAREL.Mobile.Utils
             DependencyService.Get<IDBLogging>().LogMessage(sMessage, sMessageType,sStackTrace,sException,sInnerException,sSessionID);
         }
 
-        public static void SaveLog(string sMessage, talrarelLogType sMessageType,
+        public static void SaveLog(string sMessage, talrarelLogType sMessageType = talrarelLogType.ERROR,
             long lMemoryUsage = 0, string sLocation = "", string sStackTrace = "", string sException = "" , string sInnerException = "", string sSessionID = "")
         {
             DatabaseLog log = new DatabaseLog();

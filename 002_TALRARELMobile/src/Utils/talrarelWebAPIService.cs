@@ -264,7 +264,7 @@ namespace TALRAREL.Mobile.Utils
             HttpContent content;
 
             // If the data type is form data.
-            if (dataType == ContentDataType.FormData)
+            if (dataType == ContentDataType.FormUrlEncoded)
             {
               // With no data the dictionary stays null and is passed to FormUrlEncodedContent as
               // is.
@@ -730,7 +730,7 @@ namespace TALRAREL.Mobile.Utils
             HttpContent content;
 
             // If the data type is form data.
-            if (dataType == ContentDataType.FormData)
+            if (dataType == ContentDataType.FormUrlEncoded)
             {
               Dictionary<string, string> dictionary = null;
 

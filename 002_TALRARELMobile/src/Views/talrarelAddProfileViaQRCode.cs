@@ -12,6 +12,7 @@ using ZXing;
 using ZXing.Mobile;
 using ZXing.Net.Mobile.Forms;
 using Color = Xamarin.Forms.Color;
+using ConnectionProfile = TALRAREL.Mobile.Models.ConnectionProfile;
 
 namespace TALRAREL.Mobile.Views
 {
@@ -358,11 +359,11 @@ namespace TALRAREL.Mobile.Views
                             connectionProfile = scannedProfiles.ConnectionProfiles[0];
                             connectionProfile.AuthenticationMethod = AuthenticationMethods.QRCode;
                             // Any WebShare value containing "plus" in any letter case maps to
-                            // Plus, and everything else maps to Lite. For example, "WebSharePLUS"
-                            // gives Plus and "Standard" gives Lite.
+                            // VoyagerPlus, and everything else maps to Voyager. For example,
+                            // "WebSharePLUS" gives VoyagerPlus and "Standard" gives Voyager.
                             connectionProfile.WebShareType = connectionProfile.WebShare.ToLower().Contains("plus")
-                                ? WebshareTypes.Plus
-                                : WebshareTypes.Lite;
+                                ? WebshareTypes.VoyagerPlus
+                                : WebshareTypes.Voyager;
                         }
                         // Scanning stops after the first code that contains the key, so later
                         // frames cannot replace the profile while its details are shown.

@@ -200,7 +200,7 @@ namespace TALRAREL.Mobile.Views
             // This replaces layoutContent as the scroll view's content, so only layoutAuthMode is
             // displayed.
             sv.Content = layoutAuthMode;
-            SetContent(sv, withAnimation: true);
+            SetContent(sv, hasScrollableView: true);
 
             talrarelFrame frameCaldanexOne = new talrarelFrame()
             {
@@ -771,7 +771,7 @@ namespace TALRAREL.Mobile.Views
                     }
                     break;
                 case AuthenticationMethods.Manual:
-                    await this.Navigation.PushAsync(new talrarelAddEditProfile(parentPage,themeFileName: sThemeFileName, variationThemeName: sVariationThemeName));
+                    await this.Navigation.PushAsync(new talrarelAddEditProfile(parentPage, null, themeFileName: sThemeFileName, variationThemeName: sVariationThemeName));
                     // enable the next icon tile again
                     iconTileNext.IsEnabled = true;
                     break;
@@ -824,7 +824,7 @@ namespace TALRAREL.Mobile.Views
                             }
                             // This replaces the whole navigation stack with the original parent
                             // page instance.
-                            Application.Current.MainPage = new talrarelNavigationPage(masterDetail: null, contentPage: this.parentPage, isNewBasePageRequired: false, isNewMasterPageRequired: false);
+                            Application.Current.MainPage = new talrarelNavigationPage(parent: null, page: this.parentPage, hasNavigationBar: false, showMenuIcon: false);
                         }
                         else
                         {
@@ -867,7 +867,7 @@ namespace TALRAREL.Mobile.Views
                                         // page, with the defaults already saved.
                                         var o = Activator.CreateInstance(Type.GetType(this.parentPage.GetType().AssemblyQualifiedName, true));
 
-                                        Application.Current.MainPage = new talrarelNavigationPage(masterDetail: null, contentPage: (talrarelBaseContentPage3)o, isNewBasePageRequired: false, isNewMasterPageRequired: false);
+                                        Application.Current.MainPage = new talrarelNavigationPage(parent: null, page: (talrarelBaseContentPage3)o, hasNavigationBar: false, showMenuIcon: false);
 
                                     }
                                     catch
@@ -958,7 +958,7 @@ namespace TALRAREL.Mobile.Views
                             }
                             selectedConnectionProfile.IsDefault = true;
                             dalConnectionProfile.Save(selectedConnectionProfile);
-                            Application.Current.MainPage = new talrarelNavigationPage(masterDetail: null, contentPage: this.parentPage, isNewBasePageRequired: false, isNewMasterPageRequired: false);
+                            Application.Current.MainPage = new talrarelNavigationPage(parent: null, page: this.parentPage, hasNavigationBar: false, showMenuIcon: false);
                         }
                     }
                 }

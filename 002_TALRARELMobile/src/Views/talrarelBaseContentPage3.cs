@@ -136,6 +136,8 @@ namespace TALRAREL.Mobile.Views
             };
 
             activePopups = new List<View>();
+            // Popups here are layers of pageContent, so HideMenu closes the most recent one.
+            HideMenuAction = () => { if (activePopups.Count > 0) ClosePopup(activePopups[activePopups.Count - 1]); };
             
             base.Padding = 0;
 
@@ -702,7 +704,7 @@ namespace TALRAREL.Mobile.Views
         /// Fire-and-forget. It returns to the caller at the first await, while the toast keeps
         /// running on its own.
         /// </summary>
-        public async void DisplayToast(string ToastMessage, ToastType type, string ToastHeading = "", bool waitAndShowOkButton = false)
+        public async void DisplayToast(string ToastMessage, ToastType type = ToastType.Information, string ToastHeading = "", bool waitAndShowOkButton = false)
         {
             //create toast UI
             talrarelStackLayout msgBox = new talrarelStackLayout()

@@ -700,7 +700,7 @@ namespace TALRAREL.Mobile.Views
                 dicParams.Add("APIToken", sAPIToken);
                 dicParams.Add("UserName", System.Net.WebUtility.UrlEncode(username));
                 dicParams.Add("Password", System.Net.WebUtility.UrlEncode(password));
-                if (RentCaféUserType != RentCaféUserTypes.SystemUser)
+                if (RentCaféUserType != RentCaféUserTypes.All)
                 {
                     dicParams.Add("UserType", ((int)RentCaféUserType).ToString());
                 }

@@ -4,7 +4,6 @@ using TALRAREL.Mobile.BaseApp;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Interfaces;
 using TALRAREL.Mobile.Utils;
-using egHelper = TALRAREL.Mobile.Utils.talrarelAppHelper;
 using Xamarin.Forms;
 using System.Linq;
 using System.Collections.ObjectModel;

@@ -29,7 +29,7 @@ namespace TALRAREL.Mobile.Views
             Initialize(null, page, hasNavigationBar);
         }
 
-        public talrarelNavigationPage(talrarelMasterDetail parent, talrarelBaseContentPage page, bool hasNavigationBar, bool showMenuIcon = false) : base(page)
+        public talrarelNavigationPage(talrarelMasterDetail parent, talrarelBaseContentPage page, bool hasNavigationBar = false, bool showMenuIcon = false) : base(page)
         {
             Initialize(parent, page, hasNavigationBar, showMenuIcon);
         }

@@ -10,6 +10,7 @@ using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Models;
 using TALRAREL.Mobile.Resources;
 using TALRAREL.Mobile.BaseData;
+using ConnectionProfile = TALRAREL.Mobile.Models.ConnectionProfile;
 
 namespace TALRAREL.Mobile.Views
 {    

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using TALRAREL.Mobile.BaseApp;
 using TALRAREL.Mobile.BaseData;
 using TALRAREL.Mobile.Controls;
-using TALRAREL.Mobile.Helpers;
 using TALRAREL.Mobile.Models;
 using TALRAREL.Mobile.Resources;
 using TALRAREL.Mobile.Utils;

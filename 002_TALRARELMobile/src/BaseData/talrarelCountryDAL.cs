@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+using TALRAREL.Mobile.Models;
+using TALRAREL.Mobile.Utils;
+
+namespace TALRAREL.Mobile.BaseData
+{
+    /// <summary>
+    /// Stores the countries offered by the address block. The list is downloaded from the mobile
+    /// service of the default profile.
+    /// </summary>
+    public class talrarelCountryDAL : talrarelSystemDAL
+    {
+        #region CreateTables
+        protected override void CreateTables()
+        {
+            CreateTable<Country>();
+        }
+        #endregion
+
+        #region Sync
+        /// <summary>
+        /// Replaces the stored countries with the server's list. A failed call keeps the stored
+        /// ones.
+        /// </summary>
+        public async Task SyncCountryAsnc()
+        {
+            talrarelWebResponse<List<Country>> webResponse = await new talrarelWebAPIService<List<Country>>("GetCountries").SendWebRequestAsync(new Dictionary<string, string>());
+            if (webResponse.IsSuccess && webResponse.Response != null)
+            {
+                DeleteAll<Country>();
+                InsertAll(webResponse.Response);
+            }
+        }
+        #endregion
+
+        #region Countries
+        /// <summary>
+        /// The country names, in alphabetical order.
+        /// </summary>
+        public List<string> GetCountries()
+        {
+            return Table<Country>().OrderBy(o => o.Description).ToList().Select(o => o.Description).ToList();
+        }
+
+        public Country GetCountry(long hMy)
+        {
+            return Table<Country>().Where(o => o.hMy == hMy).FirstOrDefault();
+        }
+
+        public Country GetCountry(string description)
+        {
+            return Table<Country>().Where(o => o.Description == description).FirstOrDefault();
+        }
+        #endregion
+    }
+}

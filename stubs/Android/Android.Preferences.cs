@@ -1,0 +1,8 @@
+// Stand-in for the Android host (Mono.Android), namespace Android.Preferences: imported by 003 but nothing of
+// it is used, so it holds only an empty preference manager.
+namespace Android.Preferences
+{
+    public class PreferenceManager : Java.Lang.Object
+    {
+    }
+}
