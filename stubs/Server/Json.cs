@@ -259,11 +259,12 @@ namespace Server.Stub
         {
             foreach (var p in source.Properties().ToList())
             {
-                if (skip.Contains(p.Name, StringComparer.OrdinalIgnoreCase) || DeviceOnly.Contains(p.Name, StringComparer.OrdinalIgnoreCase) || p.Value is JContainer)
+                var existing = Get(target, p.Name);
+                // A list or object the body leaves out (form fields give null) keeps what is held.
+                if (skip.Contains(p.Name, StringComparer.OrdinalIgnoreCase) || DeviceOnly.Contains(p.Name, StringComparer.OrdinalIgnoreCase) || p.Value is JContainer || existing is JContainer)
                 {
                     continue;
                 }
-                var existing = Get(target, p.Name);
                 JToken value = p.Value.DeepClone();
                 if (p.Value.Type == JTokenType.String && existing != null)
                 {

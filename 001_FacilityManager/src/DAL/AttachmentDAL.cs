@@ -11,6 +11,7 @@ using System.Collections.Generic;
 
 using SQLite;
 using TALRAREL.Mobile.Models;
+using Attachment = FacilityManager.Models.Attachment;
 
 namespace FacilityManager.DAL
 {

@@ -5,7 +5,6 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using TALRAREL.Mobile.Helpers;
 using FacilityManager.LocalizationResources;
 using FacilityManager.Models;
 using FacilityManager.Utils;

@@ -9,7 +9,7 @@ using SQLite;
 using TALRAREL.Mobile.BaseData;
 using TALRAREL.Mobile.Models;
 using Xamarin.Essentials;
-using TALRAREL.Mobile.Framework;
+using Locale = FacilityManager.LocalizationResources.Locale;
 
 namespace FacilityManager.DAL
 {

@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using TALRAREL.Mobile.BaseData;
 using TALRAREL.Mobile.Models;
 using TALRAREL.Mobile.Utils;
+using Attachment = FacilityManager.Models.Attachment;
 
 namespace FacilityManager.DAL
 {

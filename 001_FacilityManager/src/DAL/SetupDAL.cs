@@ -15,6 +15,8 @@ using Xamarin.Forms;
 using TALRAREL.Mobile.BaseData;
 using TALRAREL.Mobile.Models;
 using TALRAREL.Mobile.Utils;
+using Property = FacilityManager.Models.Property;
+using UserSettings = FacilityManager.Models.UserSettings;
 
 namespace FacilityManager.DAL
 {

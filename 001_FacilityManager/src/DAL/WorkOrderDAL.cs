@@ -14,6 +14,8 @@ using FacilityManager.Interfaces;
 using System.Reflection;
 using Xamarin.Essentials;
 using SQLite;
+using Attachment = FacilityManager.Models.Attachment;
+using Locale = FacilityManager.LocalizationResources.Locale;
 
 namespace FacilityManager.DAL
 {

@@ -2879,12 +2879,6 @@ namespace FacilityManager.LocalizationResources {
             }
         }
         
-        internal static string viewLink {
-            get {
-                return ResourceManager.GetString("viewLink", resourceCulture);
-            }
-        }
-        
         internal static string viewSyncLogs {
             get {
                 return ResourceManager.GetString("viewSyncLogs", resourceCulture);

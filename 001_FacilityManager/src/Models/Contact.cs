@@ -6,12 +6,8 @@ using FacilityManager.Utils;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using FacilityManager.Interfaces;
-using FacilityManager.Business;
 using System.Linq;
 using TALRAREL.Mobile.Utils;
-using FacilityManager.Services;
-using FacilityManager.Assets;
-using FacilityManager.Apis;
 
 namespace FacilityManager.Models
 {

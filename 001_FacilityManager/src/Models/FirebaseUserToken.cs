@@ -1,5 +1,4 @@
 using System.Security.Claims;
-using FacilityManager.Globals;
 
 namespace FacilityManager.Models
 {

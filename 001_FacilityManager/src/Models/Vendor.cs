@@ -6,7 +6,6 @@ using FacilityManager.Utils;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using FacilityManager.Interfaces;
-using FacilityManager.Apis;
 using SQLite;
 
 namespace FacilityManager.Models

@@ -11,6 +11,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using TALRAREL.Mobile.Views;
+using ListView = Xamarin.Forms.ListView;
 
 namespace FacilityManager.Pages
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FacilityManager.DAL;
-using FacilityManager.FacilityManagerAPI;
 using FacilityManager.LocalizationResources;
 using FacilityManager.Models;
 using FacilityManager.Utils;

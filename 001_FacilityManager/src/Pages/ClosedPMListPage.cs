@@ -19,6 +19,10 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using static FacilityManager.Utils.Common;
+using Entry = Xamarin.Forms.Entry;
+using ListView = Xamarin.Forms.ListView;
+using Picker = Xamarin.Forms.Picker;
+using Locale = FacilityManager.LocalizationResources.Locale;
 
 namespace FacilityManager.Pages
 {

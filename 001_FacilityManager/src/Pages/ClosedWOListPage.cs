@@ -18,6 +18,9 @@ using FacilityManager.ViewModels;
 using FacilityManager.Views;
 
 using LocRes = FacilityManager.LocalizationResources.Locale;
+using Entry = Xamarin.Forms.Entry;
+using ListView = Xamarin.Forms.ListView;
+using Picker = Xamarin.Forms.Picker;
 
 namespace FacilityManager.Pages
 {

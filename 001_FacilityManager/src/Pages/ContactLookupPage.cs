@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
 using System.Collections.ObjectModel;
-using static FacilityManager.DAL.BaseDAL;
 using FacilityManager.Utils;
 using FacilityManager.DAL;
 using static FacilityManager.Utils.Common;

@@ -12,6 +12,7 @@ using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Views;
 using static TALRAREL.Mobile.Utils.Theme;
+using ListView = Xamarin.Forms.ListView;
 
 namespace FacilityManager.Pages
 {

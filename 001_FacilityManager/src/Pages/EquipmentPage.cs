@@ -16,6 +16,7 @@ using FacilityManager.Interfaces;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using FacilityManager.Controls;
+using Locale = FacilityManager.LocalizationResources.Locale;
 
 namespace FacilityManager.Pages
 {

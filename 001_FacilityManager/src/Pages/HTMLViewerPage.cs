@@ -1,5 +1,5 @@
 using FacilityManager.Models;
-using Ganss.XSS;
+using Ganss.Xss;
 using Xamarin.Forms;
 using TALRAREL.Mobile.Views;
 

@@ -1,5 +1,4 @@
 using System;
-using FacilityManager.Configs;
 using FacilityManager.LocalizationResources;
 using FacilityManager.Models;
 using FacilityManager.Utils;

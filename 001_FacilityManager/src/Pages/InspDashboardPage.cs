@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FacilityManager.Configs;
 using FacilityManager.LocalizationResources;
 using FacilityManager.Models;
 using FacilityManager.Utils;

@@ -15,6 +15,8 @@ using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
 using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
+using DatePicker = Xamarin.Forms.DatePicker;
+using ListView = Xamarin.Forms.ListView;
 
 namespace FacilityManager.Pages
 {

@@ -21,6 +21,7 @@ using Newtonsoft.Json;
 using ZXing.Net.Mobile.Forms;
 using FacilityManager.Interfaces;
 using Timer = System.Timers.Timer;
+using Locale = FacilityManager.LocalizationResources.Locale;
 
 namespace FacilityManager.Pages
 {

@@ -16,6 +16,8 @@ using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Models;
 using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Views;
+using Application = Xamarin.Forms.Application;
+using Page = Xamarin.Forms.Page;
 
 namespace FacilityManager.Pages
 {

@@ -12,6 +12,8 @@ using FacilityManager.Utils;
 using FacilityManager.Views;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Entry = Xamarin.Forms.Entry;
+using ListView = Xamarin.Forms.ListView;
 
 namespace FacilityManager.Pages
 {

@@ -12,6 +12,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using TALRAREL.Mobile.Controls;
 using static TALRAREL.Mobile.Utils.Theme;
+using Locale = FacilityManager.LocalizationResources.Locale;
+using ScrollView = Xamarin.Forms.ScrollView;
 
 namespace FacilityManager.Pages
 {

@@ -23,6 +23,9 @@ using TALRAREL.Mobile.Controls;
 using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Views;
+using Attachment = FacilityManager.Models.Attachment;
+using Locale = FacilityManager.LocalizationResources.Locale;
+using PermissionStatus = Xamarin.Essentials.PermissionStatus;
 
 namespace FacilityManager.Pages
 {

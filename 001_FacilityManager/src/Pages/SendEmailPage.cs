@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using FacilityManager.LocalizationResources;
-using FacilityManager.Components;
 using FacilityManager.Controls;
 using FacilityManager.DAL;
 using FacilityManager.Interfaces;
 using FacilityManager.Models;
 using FacilityManager.Utils;
-using Ganss.XSS;
+using Ganss.Xss;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
@@ -16,6 +15,7 @@ using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Controls;
 using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
+using Locale = FacilityManager.LocalizationResources.Locale;
 
 namespace FacilityManager.Pages
 {

@@ -11,6 +11,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Views;
+using Locale = FacilityManager.LocalizationResources.Locale;
 
 namespace FacilityManager.Pages
 {

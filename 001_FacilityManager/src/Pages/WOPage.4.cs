@@ -1,6 +1,5 @@
 namespace FacilityManager.Pages
 {
-    using FacilityManager.Controllers;
     using FacilityManager.LocalizationResources;
     using FacilityManager.Models;
     using FacilityManager.Utils;

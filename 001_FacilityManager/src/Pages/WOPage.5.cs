@@ -6,8 +6,6 @@ using FacilityManager.DAL;
 using FacilityManager.Interfaces;
 using FacilityManager.LocalizationResources;
 using FacilityManager.Models;
-using FacilityManager.PrintTemplates;
-using FacilityManager.PrintTemplates.WorkOrders;
 using FacilityManager.Utils;
 using PhoneNumbers;
 using Xamarin.Forms;
@@ -15,6 +13,7 @@ using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
 using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
+using Locale = FacilityManager.LocalizationResources.Locale;
 
 namespace FacilityManager.Pages
 {

@@ -16,7 +16,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using TALRAREL.Mobile.Auth;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Views;

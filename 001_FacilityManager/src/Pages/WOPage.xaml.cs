@@ -14,8 +14,9 @@ using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using FacilityManager.Utils.Dialogs;
 using System.IO;
+using Locale = FacilityManager.LocalizationResources.Locale;
+using PermissionStatus = Xamarin.Essentials.PermissionStatus;
 
 namespace FacilityManager.Pages {
     public partial class WOPage : talrarelBaseContentPage {

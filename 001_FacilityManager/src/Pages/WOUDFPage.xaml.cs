@@ -4,19 +4,16 @@ using Xamarin.Forms;
 using FacilityManager.Controls;
 using FacilityManager.DAL;
 using FacilityManager.Models;
-using FacilityManager.Resources;
 using FacilityManager.Utils;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Models;
 using TALRAREL.Mobile.Utils;
-using TALRAREL.Mobile.Utils.Extensions.ExceptionHandling;
-using TALRAREL.Mobile.Utils.Extensions.ExceptionHandling.Contracts;
-using TALRAREL.Mobile.Utils.Logger;
 using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using FacilityManager.LocalizationResources;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using ScrollView = Xamarin.Forms.ScrollView;
 
 namespace FacilityManager.Pages
 {

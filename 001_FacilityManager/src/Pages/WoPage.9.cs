@@ -14,6 +14,7 @@ using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
 using TALRAREL.Mobile.Views;
 using ZXing.Net.Mobile.Forms;
+using Locale = FacilityManager.LocalizationResources.Locale;
 
 namespace FacilityManager.Pages
 {

@@ -13,6 +13,7 @@ using FacilityManager.WebAPI;
 using PhoneNumbers;
 using TALRAREL.Mobile;
 using System.Globalization;
+using Locale = FacilityManager.LocalizationResources.Locale;
 
 namespace FacilityManager.Utils
 {

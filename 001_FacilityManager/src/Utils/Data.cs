@@ -2,13 +2,6 @@ using System.Collections.Generic;
 
 namespace FacilityManager.Utils
 {
-    public enum AttachmentTypeEnum
-    {
-        Unknown,
-        Image,
-        File
-    }
-
     /// <summary>
     /// File-extension lists and MIME lookup for attachments; extensions include the leading dot.
     /// </summary>

@@ -14,7 +14,6 @@ using FacilityManager.Utils;
 using LabelTypes = TALRAREL.Mobile.Utils.LabelTypes;
 using Command = Xamarin.Forms.Command;
 using FacilityManager.Controls;
-using Picker = FacilityManager.Controls.Picker;
 
 namespace FacilityManager.Views {
   /// <summary>

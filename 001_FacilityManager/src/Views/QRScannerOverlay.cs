@@ -1,5 +1,4 @@
 using FacilityManager.Utils;
-using FacilityManager.Utils.CustomControlers;
 using Xamarin.Forms;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;

@@ -7,6 +7,7 @@ using Xamarin.Forms;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
 using Theme = TALRAREL.Mobile.Utils.Theme;
+using Locale = FacilityManager.LocalizationResources.Locale;
 
 namespace FacilityManager.Views
 {

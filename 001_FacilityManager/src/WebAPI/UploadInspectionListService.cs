@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using FacilityManager.Models;
-using FacilityManager.Utilities;
 
 namespace FacilityManager.WebAPI
 {

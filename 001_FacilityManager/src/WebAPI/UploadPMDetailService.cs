@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FacilityManager.Models;
-using FacilityManager.Utilities;
 
 namespace FacilityManager.WebAPI
 {

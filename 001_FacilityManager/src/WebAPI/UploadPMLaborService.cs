@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using FacilityManager.Models;
-using FacilityManager.Utilities;
 
 namespace FacilityManager.WebAPI
 {

@@ -1,0 +1,8 @@
+using TALRAREL.Mobile.Models;
+
+namespace FacilityManager.Models
+{
+    public class TaskFilter : talrarelBaseModel
+    {
+    }
+}
