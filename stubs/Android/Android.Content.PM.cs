@@ -75,12 +75,12 @@ namespace Android.Content.PM
         }
 
         /// <summary>
-        /// The main/launcher intent for this app's launcher activity; null for other packages or
-        /// before the host has named the launcher.
+        /// The main/launcher intent for this app's launcher activity (AndroidHost.LauncherActivity);
+        /// null for other packages.
         /// </summary>
         public Intent GetLaunchIntentForPackage(string packageName)
         {
-            if (packageName != AndroidHost.PackageName || AndroidHost.LauncherActivity == null)
+            if (packageName != AndroidHost.PackageName)
                 return null;
             var intent = new Intent(Intent.ActionMain);
             intent.AddCategory(Intent.CategoryLauncher);

@@ -46,7 +46,12 @@ namespace Android.Host
                     dir = Path.Combine(Path.GetTempPath(), "fm-app");
                 return Path.GetFullPath(dir);
             }
-            set { appDirectory = value; }
+            set
+            {
+                appDirectory = value;
+                if (application != null)
+                    SetHome();
+            }
         }
 
         public static string PackageName { get; set; }
@@ -221,8 +226,8 @@ namespace Android.Host
         #endregion
 
         /// <summary>
-        /// Back to a fresh device: default settings, no permissions, no records, a new application
-        /// object. The app folder setting is kept.
+        /// Back to a fresh device: default settings, no permissions, no records. The app folder
+        /// setting and the application object (one per process) are kept.
         /// </summary>
         public static void Reset()
         {
@@ -235,7 +240,6 @@ namespace Android.Host
                 notifications.Clear();
                 toasts.Clear();
                 dialogs.Clear();
-                application = null;
             }
             SetDefaults();
             CurrentActivity = null;
@@ -277,13 +281,30 @@ namespace Android.Host
 
         #region Used by the stand-in
 
+        /// <summary>
+        /// Made when the app first needs it, i.e. when its process starts. As the Android runtime
+        /// does, the process's HOME (Environment.SpecialFolder.Personal) becomes the app's files
+        /// folder.
+        /// </summary>
         internal static Application Application
         {
             get
             {
                 lock (locker)
-                    return application ??= new Application();
+                {
+                    if (application == null)
+                    {
+                        application = new Application();
+                        SetHome();
+                    }
+                    return application;
+                }
             }
+        }
+
+        private static void SetHome()
+        {
+            System.Environment.SetEnvironmentVariable("HOME", FilesDirectory);
         }
 
         internal static string FilesDirectory => EnsureDirectory(Path.Combine(AppDirectory, "files"));

@@ -18,6 +18,8 @@ namespace Android.Views
 
     public class View : Java.Lang.Object
     {
+        private LayerType layerType;
+
         public View(Context context)
         {
             Context = context;
@@ -60,8 +62,6 @@ namespace Android.Views
         public int MinimumHeight { get; private set; }
 
         public GravityFlags ForegroundGravity { get; private set; }
-
-        public LayerType LayerType { get; private set; }
 
         public bool IsFocused { get; private set; }
 
@@ -125,7 +125,7 @@ namespace Android.Views
 
         public void SetLayerType(LayerType layerType, Paint paint)
         {
-            LayerType = layerType;
+            this.layerType = layerType;
         }
 
         public void ScrollBy(int x, int y)

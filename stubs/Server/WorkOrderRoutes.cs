@@ -228,7 +228,7 @@ namespace Server.Stub
                     return Json.Error(404, $"Work order {id} was not found.");
                 }
                 var saved = new List<JObject>();
-                store.Upsert(Json.Arr(wo, list), body is JArray ? body : new JArray(body), list == "Memos" ? "ObjectRef" : "WorkOrderId", id, saved);
+                store.Upsert(Json.Arr(wo, list), body is JArray ? body : new JArray(body), "WorkOrderId", id, saved);
                 foreach (var m in saved.Where(m => list == "Materials" && (Json.Date(m, "CreatedDateUTC") ?? DateTime.MinValue).Year < 2))
                 {
                     Json.Set(m, "CreatedDateUTC", Json.DateText(DateTime.UtcNow));

@@ -44,7 +44,7 @@ namespace FacilityManager.DAL
                 parameters.Add("IsRecTemplate", false.ToString());
 
                 AutocompleteDataTypeService service = new AutocompleteDataTypeService(AutocompleteDAL.COMM_INSPECTION_TEMPLATE, parameters);
-                talrarelWebResponse<List<ScriptedReportAutoCompleteResult>> webResponse = await service.SendWebRequestAsync(null);
+                talrarelWebResponse<List<ScriptedReportAutoCompleteResult>> webResponse = await service.SendWebRequestAsync();
                 if (webResponse.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     response.AuthenticationRequired = true;
@@ -85,7 +85,7 @@ namespace FacilityManager.DAL
 				parameters.Add("maxrow", "0");
 
 				AutocompleteDataTypeService service = new AutocompleteDataTypeService(AutocompleteDAL.EQUIPMENT_OR_COMPONENT, parameters);
-				talrarelWebResponse<List<ScriptedReportAutoCompleteResult>> webResponse = await service.SendWebRequestAsync(null);
+				talrarelWebResponse<List<ScriptedReportAutoCompleteResult>> webResponse = await service.SendWebRequestAsync();
 				if (webResponse.StatusCode == HttpStatusCode.Unauthorized)
 				{
 					response.AuthenticationRequired = true;
@@ -129,8 +129,8 @@ namespace FacilityManager.DAL
                 AutocompleteDataTypeService templateService = new AutocompleteDataTypeService(AutocompleteDAL.COMM_INSPECTION_TEMPLATE, parameters);
 
                 
-                var propTask = propertyService.SendWebRequestAsync(null);
-                var templateTask = templateService.SendWebRequestAsync(null);
+                var propTask = propertyService.SendWebRequestAsync();
+                var templateTask = templateService.SendWebRequestAsync();
                 // Both requests are awaited, so reading Result below does not block; if either
                 // request throws, the catch handles it.
                 await Task.WhenAll(new Task<talrarelWebResponse<List<ScriptedReportAutoCompleteResult>>>[] { propTask, templateTask });
@@ -179,7 +179,7 @@ namespace FacilityManager.DAL
                 parameters.Add("maxrow", "0");
 
                 AutocompleteDataTypeService service = new AutocompleteDataTypeService(AutocompleteDAL.VENDOR, parameters);
-                talrarelWebResponse<List<ScriptedReportAutoCompleteResult>> webResponse = await service.SendWebRequestAsync(null);
+                talrarelWebResponse<List<ScriptedReportAutoCompleteResult>> webResponse = await service.SendWebRequestAsync();
                 if (webResponse.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     response.AuthenticationRequired = true;
@@ -217,7 +217,7 @@ namespace FacilityManager.DAL
                 parameters.Add("maxrow", "0");
 
                 AutocompleteDataTypeService service = new AutocompleteDataTypeService(AutocompleteDAL.TENANT, parameters);
-                talrarelWebResponse<List<ScriptedReportAutoCompleteResult>> webResponse = await service.SendWebRequestAsync(null);
+                talrarelWebResponse<List<ScriptedReportAutoCompleteResult>> webResponse = await service.SendWebRequestAsync();
                 if (webResponse.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     response.AuthenticationRequired = true;

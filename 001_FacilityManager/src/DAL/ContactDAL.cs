@@ -46,7 +46,7 @@ namespace FacilityManager.DAL
                     parameters.Add("objectid", tenantVendorId.ToString());
                     parameters.Add("type", type.ToString());
                     GetContactsService webService = new GetContactsService(parameters);
-                    talrarelWebResponse<List<Contact>> webResponse = await webService.SendWebRequestAsync(null);
+                    talrarelWebResponse<List<Contact>> webResponse = await webService.SendWebRequestAsync();
                     // After a server failure Success stays false even when cached contacts are
                     // returned, so the caller sees both the error and the fallback list.
                     response.Success = webResponse.IsSuccess;

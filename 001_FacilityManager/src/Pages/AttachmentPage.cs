@@ -5,6 +5,7 @@ using FacilityManager.Models;
 using SkiaSharp.Views.Forms;
 using System;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 using TALRAREL.Mobile.Views;

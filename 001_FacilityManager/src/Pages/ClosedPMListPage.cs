@@ -17,6 +17,7 @@ using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using static FacilityManager.Utils.Common;
 using Entry = Xamarin.Forms.Entry;

@@ -713,7 +713,7 @@ namespace FacilityManager.Pages {
             // The sort key is the picker's SelectedIndex cast to SortByEnum, so the choices added
             // by SetSortChoices must be in the same order as SortByEnum. An index of -1 (nothing
             // selected) is cast as well.
-            VMs.Sort(new WorkloadItemVMComparer(sortBy: (SortByEnum)SortByPicker.SelectedIndex, asc: SortAsc));
+            VMs.Sort(new WorkloadItemVMComparer(sortBy: (SortByEnum)SortByPicker.SelectedIndex, ascending: SortAsc));
             //if RE-sorting is needed, can't just use '.Sort()' here, we need to set the ListView to null then back again, 
             // otherwise the Presented list doesn't resort
             if (_listView != null) { 

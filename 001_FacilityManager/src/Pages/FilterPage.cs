@@ -51,7 +51,7 @@ namespace FacilityManager.Pages
                 prop.IsSelected = MyFilter.PropIds.Contains(prop.ID);
             }
 
-            PropertyLookup = new LookupControl(Mode: true, HorizontalScroll: true)
+            PropertyLookup = new LookupControl(multiSelect: true, showClearButton: true)
             {
                 Items = properties,
             };

@@ -155,7 +155,7 @@ namespace FacilityManager.Pages {
       SortByPicker.ItemsSource = SortByChoices;
       // The stored index must stay within the seven choices listed above, so reordering them
       // changes which sort a saved setting selects.
-      SortByPicker.SelectedIndex = UserSettings.CISortBy;
+      SortByPicker.SelectedIndex = (int)UserSettings.CISortBy;
       SortAsc = UserSettings.CISortAsc;
     }
     #endregion

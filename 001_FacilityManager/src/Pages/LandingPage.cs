@@ -901,7 +901,7 @@ namespace FacilityManager.Pages
                 // This runs even after an error or an early return, so the new-log badge always
                 // resets and the counts always reflect the local state.
                 SyncLogDAL logDAL = new SyncLogDAL();
-                logDAL.MarkLogsSeen(logDAL.GetLogs(LogTypeEnum.All));
+                logDAL.MarkLogsSeen(logDAL.GetLogs(LogTypeEnum.All, true));
                 UpdateUIText();
             }
         }
@@ -1157,7 +1157,7 @@ namespace FacilityManager.Pages
 
         private async void ViewLogs()
         {
-            await Navigation.PushAsync(new SyncLogPage(LogTypeEnum.All));
+            await Navigation.PushAsync(new SyncLogPage(LogTypeEnum.All, false));
         }
         private async void ReviewLabors()
         {

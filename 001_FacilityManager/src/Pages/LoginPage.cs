@@ -86,7 +86,7 @@ namespace FacilityManager.Pages
             Padding = 20;
 
             //Sets up the page to not hide content under the navigationbar upon swiping back between ios pages
-            Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
 
             // iOS chooses its image in OnSizeAllocated by orientation and idiom.
             if(Device.RuntimePlatform != Device.iOS) BackgroundImageSource = "BackgroundImage.png";

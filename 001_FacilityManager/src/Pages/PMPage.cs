@@ -459,13 +459,13 @@ namespace FacilityManager.Pages
                     {
                         DtStart = new CalDateTime(startDate),
                         RecurrenceRules = new List<RecurrencePattern>() { rp },
-                        ExceptionDates = new List<PeriodList>() { new PeriodList() { new Period(new CalDateTime(startDate)) } }
                     };
+                    e.ExceptionDates.Add(new CalDateTime(startDate));
                     // The search window runs from the due date to ten years past today. A rule
                     // whose second occurrence lands beyond that yields nothing, and its
                     // NextOccurrence stays null.
-                    var occurrences = e.GetOccurrences(startDate, startOfBaseDate.AddYears(10));
-                    if (occurrences.Count > 0)
+                    var occurrences = e.GetOccurrences(new CalDateTime(startDate)).TakeWhile(o => o.Period.StartTime.Value <= startOfBaseDate.AddYears(10));
+                    if (occurrences.Any())
                     {
                         var nextOccurrence = occurrences.First().Period.StartTime.Date;
                         r.NextOccurrence = nextOccurrence.ToString(@"MMMM dd, yyyy");
@@ -631,7 +631,7 @@ namespace FacilityManager.Pages
                 ActivityIndicator.ShowActivityIndicatorDialog(Locale.load_save);
                 // The PM is saved with the new assignee before the local clock is marked closed.
                 // If the save fails the method returns early and the clock stays open locally.
-                var resp = await DAL.SavePM(PM, delete: true, newSync: true);
+                var resp = await DAL.SavePM(PM, isModified: true, trySync: true);
                 ActivityIndicator.HideActivityIndicatorDialog();
 
                 if (resp.AuthenticationRequired)
@@ -1191,7 +1191,7 @@ namespace FacilityManager.Pages
 
         async void ViewLaborClicked(object sender, EventArgs e)
         {
-            var page = new LaborsPage(PointerTypeEnum.PM, PMId, isReadOnly: ReadOnly);
+            var page = new LaborsPage(PointerTypeEnum.PM, PMId, readOnly: ReadOnly);
             page.PMLaborsUpdated += HandleBatchLaborsUpdated;
             await Navigation.PushAsync(page);
         }
@@ -1627,7 +1627,7 @@ namespace FacilityManager.Pages
                 {
                     return;
                 }
-                var resp = await DAL.SavePM(PM, delete: true, newSync: false);
+                var resp = await DAL.SavePM(PM, isModified: true, trySync: false);
 
                 if (resp == null)
                 {
@@ -1696,7 +1696,7 @@ namespace FacilityManager.Pages
                         // Picking up also sets the scheduled date to the moment of pickup.
                         pm.ScheduledDate = DateTime.Now;
                     }
-                    resp = await DAL.SavePM(pm, delete: true, newSync: false);
+                    resp = await DAL.SavePM(pm, isModified: true, trySync: false);
                 }
                 if (resp == null)
                 {

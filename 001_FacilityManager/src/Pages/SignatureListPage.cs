@@ -36,7 +36,7 @@ namespace FacilityManager.Pages
         {
             // Any type other than CommInspection and WorkOrder is titled as a PM.
             Title = $"{Locale.signaturesFor} {(type == PointerTypeEnum.CommInspection ? Locale.insp : (type == PointerTypeEnum.WorkOrder ? Locale.wo : Locale.pm))}# {recordId}";
-            SetUseSafeArea(On<iOS>(), true);
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
             ObjectType = type;
             RecordId = recordId;
 

@@ -67,7 +67,7 @@ namespace FacilityManager.Pages
                 Title = $"#{recordId.ToString()} {Locale.signature}";
             else
                 Title = $"{Locale.signatureFor} {label}";
-            SetUseSafeArea(On<iOS>(), true);
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
             var layoutGrid = new AbsoluteLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,

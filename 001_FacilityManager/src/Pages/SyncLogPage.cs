@@ -42,7 +42,7 @@ namespace FacilityManager.Pages
             Title = Locale.syncLogs;
             OnlyNewLogs = onlyNew;
 
-            SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
+            SetUseSafeArea(this, true);
             LogType = logType;
 
             this.mListView = new ListView() { IsPullToRefreshEnabled = false };

@@ -38,7 +38,7 @@ namespace FacilityManager.Pages
             // Together with OnBackButtonPressed this page can only be left by choosing a team or
             // by a login redirect.
             NavigationPage.SetHasBackButton(this, false);
-            SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
+            SetUseSafeArea(this, true);
 
             this.mListView = new ListView() { IsPullToRefreshEnabled = false };
             this.mListView.ItemsSource = teams;

@@ -27,7 +27,7 @@ namespace FacilityManager.Pages
             Title = string.IsNullOrWhiteSpace(title) ? Locale.notes : title;
             this.Padding = 0;
 
-            SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
+            SetUseSafeArea(this, true);
             mId = id;
             this.NoteEditor = new Editor()
             {

@@ -114,7 +114,7 @@ namespace FacilityManager.Pages
 
 						// The order page opens only when the save returns an item; on failure the
 						// user stays on the dashboard with the error message.
-						var response = await this.WODAL.SaveWorkOrder(wo, autoSync: true);
+						var response = await this.WODAL.SaveWorkOrder(wo, trySync: true);
 						if (response.AuthenticationRequired)
 						{
 							await DisplayAlert(Locale.tokenExpired, Locale.loginRedirect, Locale.ok); //make sure user is logged in
@@ -138,7 +138,7 @@ namespace FacilityManager.Pages
 					WorkOrder wo = this.WODAL.GetWorkOrder(vm.Id);
 					wo.Status = STATUS_IN_PROGRESS;
 					wo.Reason = "";
-					var response = await this.WODAL.SaveWorkOrder(wo, autoSync: true);
+					var response = await this.WODAL.SaveWorkOrder(wo, trySync: true);
 					if (response.AuthenticationRequired)
 					{
 						await DisplayAlert(Locale.tokenExpired, Locale.loginRedirect, Locale.ok); //make sure user is logged in
@@ -223,8 +223,8 @@ namespace FacilityManager.Pages
                 Locale.priority
             };
             SortByPicker.ItemsSource = SortByChoices;
-            SortByPicker.SelectedIndex = (int)FacilityManager.UserSettings.WOSortBy;
-            SortAsc = FacilityManager.UserSettings.WOSortAsc;
+            SortByPicker.SelectedIndex = (int)UserSettings.WOSortBy;
+            SortAsc = UserSettings.WOSortAsc;
         }
 
 

@@ -23,7 +23,7 @@ namespace FacilityManager.Pages
         /// saves the order. Any exception is shown as an alert instead of escaping the async void
         /// handler.
         /// </summary>
-        private async void Reassign(object sender, EventArgs e)
+        private async void Reassign()
         {
             try
             {
@@ -150,7 +150,7 @@ namespace FacilityManager.Pages
         /// Stops the running punch clock: records the finish time and hours on the labor, saves it
         /// and switches the button back to Start.
         /// </summary>
-        private async void AddLabor(object sender)
+        private async void AddLabor(object sender, EventArgs e)
         {
             // Less than a minute would round to zero hours, so the stop is refused and the clock
             // keeps running.
@@ -230,7 +230,7 @@ namespace FacilityManager.Pages
                 PunchClockButton.IsEnabled = true;
                 PunchClockButton.Text = LocalizationResources.Locale.start;
                 PunchClockButton.BackgroundColor = Color.FromHex(talrarelStyle.Variables.Colors.Success);
-                PunchClockButton.Clicked -= StopBtnClicked;
+                PunchClockButton.Clicked -= AddLabor;
                 PunchClockButton.Clicked += StartBtnClicked;
 
                 // The local labor is swapped for the saved copy returned by the server.

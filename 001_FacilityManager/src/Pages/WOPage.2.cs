@@ -104,7 +104,7 @@ namespace FacilityManager.Pages
                         ToolbarItems.Add(new ToolbarItem
                         {
                             Text = LocalizationResources.Locale.assignTo,
-                            Command = new Command(AssignToTeamMember),
+                            Command = new Command(Reassign),
                             Order = ToolbarItemOrder.Secondary
                         });
                     }
@@ -438,7 +438,7 @@ namespace FacilityManager.Pages
                     IsEnabled = !IsOnHold
                 };
 
-                btnComplete.Clicked += CompleteBtnClicked;
+                btnComplete.Clicked += LogCompletionHoursBtnClicked;
                 pickupFrame.Content = btnComplete;
             }
             else //it's either unassigned or assigned to a coworker

@@ -243,7 +243,7 @@ namespace FacilityManager.Pages
                     PunchClockButton.BackgroundColor = Color.FromHex(talrarelStyle.Variables.Colors.Danger);
                     // Each call builds a new button, so exactly one of the stop or start handlers
                     // is ever attached to it.
-                    PunchClockButton.Clicked += StopBtnClicked;
+                    PunchClockButton.Clicked += AddLabor;
 
                     // Only the short date follows the UI culture. The time is always shown on a
                     // 12-hour clock with an AM/PM designator, for example "3/4/2024 02:05 PM".

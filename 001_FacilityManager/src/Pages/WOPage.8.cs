@@ -164,7 +164,7 @@ namespace FacilityManager.Pages
                     {
                         WorkOrder updateWO = DAL.GetWorkOrder(WOId);
                         updateWO.Status = STATUS_IN_PROGRESS;
-                        DALResponse<WorkOrder> woResponse = await DAL.SaveWorkOrder(updateWO, refreshLists: true, allowComplete: true);
+                        DALResponse<WorkOrder> woResponse = await DAL.SaveWorkOrder(updateWO, isModified: true, trySync: true);
 
                         if (woResponse.AuthenticationRequired)
                         {
@@ -291,7 +291,7 @@ namespace FacilityManager.Pages
                     {
                         WorkOrder updateWO = DAL.GetWorkOrder(WOId);
                         updateWO.Status = STATUS_IN_PROGRESS;
-                        DALResponse<WorkOrder> woResponse = await DAL.SaveWorkOrder(updateWO, refreshLists: true, allowComplete: true);
+                        DALResponse<WorkOrder> woResponse = await DAL.SaveWorkOrder(updateWO, isModified: true, trySync: true);
 
                         if (woResponse.Item != null)
                         {
@@ -330,9 +330,9 @@ namespace FacilityManager.Pages
                 PunchClockButton.Text = Locale.stop;
                 PunchClockButton.BackgroundColor = Color.FromHex(talrarelStyle.Variables.Colors.Danger);
                 // The handler is swapped, not only the text, so the same button now stops the
-                // clock. StopBtnClicked has to swap it back.
+                // clock. AddLabor has to swap it back.
                 PunchClockButton.Clicked -= StartBtnClicked;
-                PunchClockButton.Clicked += StopBtnClicked;
+                PunchClockButton.Clicked += AddLabor;
             }
             catch (Exception ex)
             {
@@ -389,7 +389,7 @@ namespace FacilityManager.Pages
                         {
                             WorkOrder updateWO = DAL.GetWorkOrder(WOId);
                             updateWO.Status = STATUS_SCHEDULED;
-                            DALResponse<WorkOrder> woResponse = await DAL.SaveWorkOrder(updateWO, refreshLists: true, allowComplete: true);
+                            DALResponse<WorkOrder> woResponse = await DAL.SaveWorkOrder(updateWO, isModified: true, trySync: true);
 
                             if (woResponse.AuthenticationRequired)
                             {
@@ -476,7 +476,7 @@ namespace FacilityManager.Pages
                 };
                 WO.Labors.Add(l);
 
-                DALResponse<Models.WorkOrder> response = await DAL.SaveWorkOrder(WO, refreshLists: true, allowComplete: true);
+                DALResponse<Models.WorkOrder> response = await DAL.SaveWorkOrder(WO, isModified: true, trySync: true);
                 if (response.AuthenticationRequired)
                 {
                      activityIndicator.HideActivityIndicatorDialog();
@@ -647,7 +647,7 @@ namespace FacilityManager.Pages
             else if (Locale.setHold.Equals(action))
                 PutOnHold();
             else if (Locale.assignTo.Equals(action))
-                AssignToTeamMember();
+                Reassign();
             else if (Locale.signature.Equals(action))
                 SignatureBtnClicked();
             else if (Locale.memos.Equals(action))

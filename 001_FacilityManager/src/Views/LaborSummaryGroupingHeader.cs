@@ -10,6 +10,7 @@ using System.Linq;
 using FacilityManager.Utils;
 using FacilityManager.LocalizationResources;
 using System.Globalization;
+using static Xamarin.Forms.VisualElement;
 
 
 namespace FacilityManager.Views
