@@ -5,7 +5,7 @@ using TALRAREL.Mobile.Utils;
 namespace FacilityManager.Controls
 {
     /// <summary>
-    /// Entry that rejects edits longer than MaxLength and, for NUMERIC or DECIMAL input, text that
+    /// Entry that rejects edits longer than MaxLength and, for Number input, text that
     /// does not parse as a decimal.
     /// </summary>
     public class FMEntry : talrarelEntry
@@ -30,7 +30,7 @@ namespace FacilityManager.Controls
                    if(this.Text.Length > 1)
 					{
 						//decimal type check
-						if(this.InputType == talrarelInputType.NUMERIC || this.InputType == talrarelInputType.DECIMAL)
+						if(this.InputType == talrarelInputType.Number)
                         {
 							// "-." is let through as a partial number that decimal.TryParse would
 							// reject.

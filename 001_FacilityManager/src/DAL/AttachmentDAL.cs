@@ -472,7 +472,7 @@ namespace FacilityManager.DAL
         }
         public void UpdateAttachmentInspectionDetailReference(long oldId, long newId)
         {
-            Execute("UPDATE Attachment SET ObjectId = " + newId + " WHERE ObjectId = " + oldId + " AND ObjectType = " + (int)PointerTypeEnum.Inspection);
+            Execute("UPDATE Attachment SET ObjectId = " + newId + " WHERE ObjectId = " + oldId + " AND ObjectType = " + (int)PointerTypeEnum.CommInspectionDetail);
         }
         public void UpdateAttachmentWorkOrderReference(long oldId, long newId)
         {

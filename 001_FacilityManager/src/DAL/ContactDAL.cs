@@ -33,9 +33,9 @@ namespace FacilityManager.DAL
         public async Task<DALResponse<List<Contact>>> GetContacts(ContactTypeEnum type, long propId, long tenantVendorId)
         {
             DALResponse<List<Contact>> response = new DALResponse<List<Contact>>();
-            // Tenant contacts are cached under the property id and vendor contacts under the
-            // vendor id, so lookups must use the same key as storing.
-            long relevantId = type == ContactTypeEnum.Tenant ? propId : tenantVendorId;
+            // Property contacts are cached under the property id and lease or vendor contacts under
+            // the lease or vendor id, so lookups must use the same key as storing.
+            long relevantId = type == ContactTypeEnum.Property ? propId : tenantVendorId;
             try
             {
                 // first get web, then store

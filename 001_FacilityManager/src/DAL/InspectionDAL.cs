@@ -920,7 +920,7 @@ namespace FacilityManager.DAL
                         ciErrors.Add(Locale.err_rsn_cantPassIfWOCreated);
                     }
 
-                    if (options.cantSetResultIfDetailUnresolved && insp.Result != ResultEnum.Unknown && det.Result == DetailResultEnum.Unknown && !ciErrors.Contains(Locale.err_rsn_cantSetResultIfDetailUnset))
+                    if (options.cantSetResultIfDetailUnresolved && insp.Result != ResultEnum.Unset && det.Result == DetailResultEnum.Unset && !ciErrors.Contains(Locale.err_rsn_cantSetResultIfDetailUnset))
                     {
                         ciErrors.Add(Locale.err_rsn_cantSetResultIfDetailUnset);
                     }
@@ -930,7 +930,7 @@ namespace FacilityManager.DAL
                     // field adds its own message.
                     if (det.OTMData != null && det.Result != DetailResultEnum.NA)
                     {
-                        if (det.Result != DetailResultEnum.Unknown || insp.Result != ResultEnum.Unknown)
+                        if (det.Result != DetailResultEnum.Unset || insp.Result != ResultEnum.Unset)
                         {
                             foreach (OneToManyData otm in det.OTMData)
                             {
@@ -1002,14 +1002,14 @@ namespace FacilityManager.DAL
                         ciErrors.Add(Locale.err_rsn_cantPassIfWOCreated);
                     }
 
-                    if (options.cantSetResultIfDetailUnresolved && insp.Result != ResultEnum.Unknown && det.Result == DetailResultEnum.Unknown && !ciErrors.Contains(Locale.err_rsn_cantSetResultIfDetailUnset))
+                    if (options.cantSetResultIfDetailUnresolved && insp.Result != ResultEnum.Unset && det.Result == DetailResultEnum.Unset && !ciErrors.Contains(Locale.err_rsn_cantSetResultIfDetailUnset))
                     {
                         ciErrors.Add(Locale.err_rsn_cantSetResultIfDetailUnset);
                     }
 
                     if (det.OTMData != null && det.Result != DetailResultEnum.NA)
                     {
-                        if (det.Result != DetailResultEnum.Unknown || insp.Result != ResultEnum.Unknown)
+                        if (det.Result != DetailResultEnum.Unset || insp.Result != ResultEnum.Unset)
                         {
                             foreach (OneToManyData otm in det.OTMData)
                             {

@@ -147,7 +147,7 @@ namespace FacilityManager.DAL
         {
             // Only maintenance detail rows are re-pointed; inspection rows sharing the old id stay
             // unchanged.
-            Execute($"UPDATE OneToManyData SET DetailId = {newDetailId} WHERE DetailId = {oldDetailId} AND TableType={(int)PointerTypeEnum.PMDetailType}");
+            Execute($"UPDATE OneToManyData SET DetailId = {newDetailId} WHERE DetailId = {oldDetailId} AND TableType={(int)PointerTypeEnum.PMDetail}");
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace FacilityManager.DAL
         {
             // Only inspection detail rows are re-pointed, so maintenance rows with the same old id
             // are left alone.
-            Execute($"UPDATE OneToManyData SET DetailId = {newDetailId} WHERE DetailId = {oldDetailId} AND TableType={(int)PointerTypeEnum.InspectionDetailMethod}");
+            Execute($"UPDATE OneToManyData SET DetailId = {newDetailId} WHERE DetailId = {oldDetailId} AND TableType={(int)PointerTypeEnum.CommInspectionDetail}");
         }
 
  

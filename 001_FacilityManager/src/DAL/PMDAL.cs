@@ -899,7 +899,7 @@ namespace FacilityManager.DAL
                     {
                         resultErrors.Add(Locale.err_rsn_cantPassIfWOCreated);
                     }
-                    if (defaults.cantSetResultIfDetailUnresolved && pm.Result != ResultEnum.Blank && detail.Result == DetailResultEnum.Blank && !resultErrors.Contains(Locale.err_rsn_cantSetResultIfDetailUnset))
+                    if (defaults.cantSetResultIfDetailUnresolved && pm.Result != ResultEnum.Unset && detail.Result == DetailResultEnum.Unset && !resultErrors.Contains(Locale.err_rsn_cantSetResultIfDetailUnset))
                     {
                         resultErrors.Add(Locale.err_rsn_cantSetResultIfDetailUnset);
                     }
@@ -908,7 +908,7 @@ namespace FacilityManager.DAL
                     // result. A blank checklist can be saved without them.
                     if (detail.OTMData != null)
                     {
-                        if (detail.Result != DetailResultEnum.Blank || pm.Result != ResultEnum.Blank)
+                        if (detail.Result != DetailResultEnum.Unset || pm.Result != ResultEnum.Unset)
                         {
                             foreach (var otmData in detail.OTMData)
                             {
@@ -970,14 +970,14 @@ namespace FacilityManager.DAL
                     {
                         resultErrors.Add(Locale.err_rsn_cantPassIfWOCreated);
                     }
-                    if (defaults.cantSetResultIfDetailUnresolved && pm.Result != ResultEnum.Blank && detail.Result == DetailResultEnum.Blank && !resultErrors.Contains(Locale.err_rsn_cantSetResultIfDetailUnset))
+                    if (defaults.cantSetResultIfDetailUnresolved && pm.Result != ResultEnum.Unset && detail.Result == DetailResultEnum.Unset && !resultErrors.Contains(Locale.err_rsn_cantSetResultIfDetailUnset))
                     {
                         resultErrors.Add(Locale.err_rsn_cantSetResultIfDetailUnset);
                     }
 
                     if (detail.OTMData != null)
                     {
-                        if (detail.Result != DetailResultEnum.Blank || pm.Result != ResultEnum.Blank)
+                        if (detail.Result != DetailResultEnum.Unset || pm.Result != ResultEnum.Unset)
                         {
                             foreach (var otmData in detail.OTMData)
                             {

@@ -125,7 +125,7 @@ namespace FacilityManager.Pages
                 BorderColor = Color.FromHex(talrarelStyle.Variables.Colors.Divider),
                 Content = new talrarelLabel()
                 {
-                    LabelType = LabelTypes.SectionCaption,
+                    LabelType = LabelTypes.SectionTitle,
                     Text = LocalizationResources.Locale.createAdHocTask
                 }
             };

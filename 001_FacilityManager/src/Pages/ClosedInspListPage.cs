@@ -135,7 +135,7 @@ namespace FacilityManager.Pages
                 IsPrimary = true,
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
-                Text = EnumsHelper.GetDescription(IconSet.upArrow).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.md_Arrow_Upward).ToString(),
                 FontFamily = FacilityManager.Utils.MaterialIconsUtil.GetMIPlatformFontFamily(),
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                 FontSize = 16,
@@ -148,7 +148,7 @@ namespace FacilityManager.Pages
                 IsPrimary = true,
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
-                Text = EnumsHelper.GetDescription(IconSet.downArrow).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.md_Arrow_Downward).ToString(),
                 FontFamily = FacilityManager.Utils.MaterialIconsUtil.GetMIPlatformFontFamily(),
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                 FontSize = 16,
@@ -158,7 +158,7 @@ namespace FacilityManager.Pages
 
             var createdByLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.Label,
+                LabelType = LabelTypes.Caption,
                 Text = Locale.created_Uppercase,
                 HorizontalOptions = LayoutOptions.StartAndExpand
             };
@@ -175,7 +175,7 @@ namespace FacilityManager.Pages
 
             var propertiesLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.Label,
+                LabelType = LabelTypes.Caption,
                 Text = Locale.prop,
                 HorizontalOptions = LayoutOptions.StartAndExpand
             };
@@ -189,7 +189,7 @@ namespace FacilityManager.Pages
 
             var unitsLabel = new talrarelLabel()
             {
-                LabelType = LabelTypes.Label,
+                LabelType = LabelTypes.Caption,
                 Text = Locale.unit,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
             };
@@ -203,7 +203,7 @@ namespace FacilityManager.Pages
 
             var tenantsLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.Label,
+                LabelType = LabelTypes.Caption,
                 Text = Locale.tenant,
                 HorizontalOptions = LayoutOptions.StartAndExpand
             };
@@ -217,7 +217,7 @@ namespace FacilityManager.Pages
 
             var numLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.Label,
+                LabelType = LabelTypes.Caption,
                 Text = Locale.inspFullNum,
                 HorizontalOptions = LayoutOptions.StartAndExpand
             };
@@ -234,7 +234,7 @@ namespace FacilityManager.Pages
 
             var inclCompletedLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.Label,
+                LabelType = LabelTypes.Caption,
                 Text = Locale.includeCompleted,
                 HorizontalOptions = LayoutOptions.StartAndExpand
             };
@@ -253,7 +253,7 @@ namespace FacilityManager.Pages
 
             var inclCanceledLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.Label,
+                LabelType = LabelTypes.Caption,
                 Text = Locale.includeCanceled,
                 HorizontalOptions = LayoutOptions.StartAndExpand
             };
@@ -346,7 +346,7 @@ namespace FacilityManager.Pages
 
             FiltersText = new talrarelLabel
             {
-                LabelType = LabelTypes.Label
+                LabelType = LabelTypes.Caption
             };
 
             // The summary row starts hidden. The full filter grid shows first, until a search
@@ -400,7 +400,7 @@ namespace FacilityManager.Pages
 
             SearchCount = new talrarelLabel
             {
-                LabelType = LabelTypes.Label,
+                LabelType = LabelTypes.Caption,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 Margin = 10
             };

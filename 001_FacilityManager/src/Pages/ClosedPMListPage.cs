@@ -147,7 +147,7 @@ namespace FacilityManager.Pages
                 IsPrimary = true,
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
-                Text = EnumsHelper.GetDescription(IconSet.CHEVRON_UP).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.md_Keyboard_Arrow_Up).ToString(),
                 FontFamily = MaterialIconsUtil.GetMIPlatformFontFamily(),
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                 FontSize = 16,
@@ -160,7 +160,7 @@ namespace FacilityManager.Pages
                 IsPrimary = true,
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
-                Text = EnumsHelper.GetDescription(IconSet.CHEVRON_DOWN).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.md_Keyboard_Arrow_Down).ToString(),
                 FontFamily = MaterialIconsUtil.GetMIPlatformFontFamily(),
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                 FontSize = 16,
@@ -170,7 +170,7 @@ namespace FacilityManager.Pages
 
             var timeLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.FormLabel,
+                LabelType = LabelTypes.Caption,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 Text = Locale.created_Uppercase
             };
@@ -186,7 +186,7 @@ namespace FacilityManager.Pages
 
             var propName = new talrarelLabel
             {
-                LabelType = LabelTypes.FormLabel,
+                LabelType = LabelTypes.Caption,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 Text = Locale.prop
             };
@@ -198,7 +198,7 @@ namespace FacilityManager.Pages
 
             var numLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.FormLabel,
+                LabelType = LabelTypes.Caption,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 Text = Locale.pmNum
             };
@@ -214,7 +214,7 @@ namespace FacilityManager.Pages
 
             var completedLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.FormLabel,
+                LabelType = LabelTypes.Caption,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 Text = Locale.includeCompleted
             };
@@ -235,7 +235,7 @@ namespace FacilityManager.Pages
             };
             var canceledLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.FormLabel,
+                LabelType = LabelTypes.Caption,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 Text = Locale.includeCanceled
             };
@@ -320,7 +320,7 @@ namespace FacilityManager.Pages
 
             FiltersText = new talrarelLabel
             {
-                LabelType = LabelTypes.FormLabel
+                LabelType = LabelTypes.Caption
             };
             ReadOnlyFilters = new Grid
             {
@@ -374,7 +374,7 @@ namespace FacilityManager.Pages
 
             SearchCount = new talrarelLabel
             {
-                LabelType = LabelTypes.FormLabel,
+                LabelType = LabelTypes.Caption,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 Margin = 10
             };

@@ -105,7 +105,7 @@ namespace FacilityManager.Pages
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
 
-                Text = TALRAREL.Mobile.Utils.EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.Arrow_Expand).ToString(),
+                Text = TALRAREL.Mobile.Utils.EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.md_Keyboard_Arrow_Up).ToString(),
                 FontFamily = MaterialIconsUtil.GetMIPlatformFontFamily(),
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                 FontSize = 16,
@@ -117,7 +117,7 @@ namespace FacilityManager.Pages
             var createdLabel = new talrarelLabel
             {
                 HorizontalOptions = LayoutOptions.StartAndExpand,
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.FormLabel,
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption,
                 Text = LocRes.created_Uppercase
             };
             CreatedPicker = new Picker
@@ -134,7 +134,7 @@ namespace FacilityManager.Pages
             var tenantLabel = new talrarelLabel
             {
                 HorizontalOptions = LayoutOptions.StartAndExpand,
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.FormLabel,
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption,
                 Text = LocRes.tenant
             };
             TenantLookup = new LookupControl(false, true)
@@ -146,7 +146,7 @@ namespace FacilityManager.Pages
             var propLabel = new talrarelLabel
             {
                 HorizontalOptions = LayoutOptions.StartAndExpand,
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.FormLabel,
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption,
                 Text = LocRes.prop
             };
             PropertyLookup = new LookupControl(false, true)
@@ -162,7 +162,7 @@ namespace FacilityManager.Pages
             var woNumLabel = new talrarelLabel
             {
                 HorizontalOptions = LayoutOptions.StartAndExpand,
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.FormLabel,
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption,
                 Text = LocRes.woFullNum
             };
             WoNumFilter = new Entry
@@ -178,7 +178,7 @@ namespace FacilityManager.Pages
             var completedLbl = new talrarelLabel
             {
                 HorizontalOptions = LayoutOptions.StartAndExpand,
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.FormLabel,
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption,
                 Text = LocRes.includeCompleted
             };
             IncludeCompleted = new Switch()
@@ -199,7 +199,7 @@ namespace FacilityManager.Pages
             var cancelLbl = new talrarelLabel
             {
                 HorizontalOptions = LayoutOptions.StartAndExpand,
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.FormLabel,
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption,
                 Text = LocRes.includeCanceled
             };
             IncludeCancelled = new Switch()
@@ -289,7 +289,7 @@ namespace FacilityManager.Pages
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
 
-                Text = TALRAREL.Mobile.Utils.EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.Arrow_Collapse).ToString(),
+                Text = TALRAREL.Mobile.Utils.EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.md_Keyboard_Arrow_Down).ToString(),
                 FontFamily = MaterialIconsUtil.GetMIPlatformFontFamily(),
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                 FontSize = 16,
@@ -299,7 +299,7 @@ namespace FacilityManager.Pages
 
             FiltersText = new talrarelLabel
             {
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.FormLabel
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption
             };
             ReadOnlyFilters = new Grid
             {
@@ -356,7 +356,7 @@ namespace FacilityManager.Pages
 
             SearchCount = new talrarelLabel
             {
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.FormLabel,
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 Margin = 10
             };

@@ -128,7 +128,7 @@ namespace FacilityManager.Pages
             // reads it to preselect and lock the lease lookup.
             ForceTenantId = tenantId;
             SelectedProp = (Property)PropertyLookup.GetSelectedItems().First();
-            // With All as the initial type and a property already set, this matches the enable
+            // With Property as the initial type and a property already set, this matches the enable
             // rule used in MainSelectionChanged.
             SearchButton.IsEnabled = true;
         }
@@ -241,7 +241,7 @@ namespace FacilityManager.Pages
             talrarelLabel filterText = new talrarelLabel
             {
                 Padding = new Thickness(0, 5, 5, 5),
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.SubHeader
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.SectionSubTitle
             };
 
             CollapseFilterArrow = new talrarelLabel
@@ -249,7 +249,7 @@ namespace FacilityManager.Pages
                 Padding = 5,
                 Margin = 0,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = TALRAREL.Mobile.Utils.EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.uparrow).ToString(),
+                Text = TALRAREL.Mobile.Utils.EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.fa_ArrowUp).ToString(),
                 HorizontalTextAlignment = TextAlignment.Center,
                 TextColor = Color.Black,
                 FontSize = 18
@@ -275,7 +275,7 @@ namespace FacilityManager.Pages
                 Padding = 5,
                 Margin = 0,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = TALRAREL.Mobile.Utils.EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.downarrow).ToString(),
+                Text = TALRAREL.Mobile.Utils.EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.fa_ArrowDown).ToString(),
                 HorizontalTextAlignment = TextAlignment.Center,
                 TextColor = Color.Black,
                 FontSize = 18
@@ -490,7 +490,7 @@ namespace FacilityManager.Pages
             SelectedTenantVendorId = 0;
 
 
-            if (SelectedType.Value != ContactTypeEnum.All)
+            if (SelectedType.Value != ContactTypeEnum.Property)
             { 
                 if (SelectedProp != null)
                 {
@@ -533,7 +533,7 @@ namespace FacilityManager.Pages
                                 TenantVendorLookup.Items = tenantVendorResponse.Item;
 
                                 // The lease/vendor row is added only once, on the first switch
-                                // away from All. Four star rows hold type, property, lease/vendor
+                                // away from Property. Four star rows hold type, property, lease/vendor
                                 // and the search button.
                                 if (!TenantVendorVisible)
                                 {
@@ -627,7 +627,7 @@ namespace FacilityManager.Pages
             }
             else
             {
-                // Switching back to All removes the lease/vendor row. The grid returns to three
+                // Switching back to Property removes the lease/vendor row. The grid returns to three
                 // rows, with the search button on the third.
                 if (TenantVendorVisible) {
                     ExpandedFilterGrid.RowDefinitions = new RowDefinitionCollection
@@ -647,10 +647,10 @@ namespace FacilityManager.Pages
             PrevSelectedType = SelectedType;
             PrevSelectedProp = SelectedProp;
 
-            // Search needs a property, plus a lease or vendor unless the type is All. Because the
-            // id was reset above, a non-All type always starts disabled, except when a forced
+            // Search needs a property, plus a lease or vendor unless the type is Property. Because the
+            // id was reset above, a non-Property type always starts disabled, except when a forced
             // tenant was applied.
-            SearchButton.IsEnabled = (SelectedProp != null) && (SelectedType.Value == ContactTypeEnum.All || SelectedTenantVendorId != 0);
+            SearchButton.IsEnabled = (SelectedProp != null) && (SelectedType.Value == ContactTypeEnum.Property || SelectedTenantVendorId != 0);
 
             ContactList.ItemsSource = null;
         }
@@ -658,7 +658,7 @@ namespace FacilityManager.Pages
 
 
         /// <summary>
-        /// A lease or vendor change only happens for non-All types, so here the id is always
+        /// A lease or vendor change only happens for non-Property types, so here the id is always
         /// required to enable search.
         /// </summary>
         private void TenantVendorChanged(object sender, EventArgs e)

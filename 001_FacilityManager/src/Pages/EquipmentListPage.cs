@@ -122,7 +122,7 @@ namespace FacilityManager.Pages
     private void InitHeaderFrame()
     {
       // init the prop selector
-      talrarelLabel propLabel = new talrarelLabel { LabelType = LabelTypes.Small, HorizontalOptions = LayoutOptions.StartAndExpand, Text = FacilityManager.LocalizationResources.Locale.prop };
+      talrarelLabel propLabel = new talrarelLabel { LabelType = LabelTypes.SmallText, HorizontalOptions = LayoutOptions.StartAndExpand, Text = FacilityManager.LocalizationResources.Locale.prop };
       PropertyLookup = new LookupControl(false, true)
       {
         Placeholder = FacilityManager.LocalizationResources.Locale.select_prop,
@@ -131,7 +131,7 @@ namespace FacilityManager.Pages
       };
 
       // init the equipment type multi-lookup
-      talrarelLabel typeLabel = new talrarelLabel { LabelType = LabelTypes.Small, HorizontalOptions = LayoutOptions.StartAndExpand, Text = FacilityManager.LocalizationResources.Locale.eqType };
+      talrarelLabel typeLabel = new talrarelLabel { LabelType = LabelTypes.SmallText, HorizontalOptions = LayoutOptions.StartAndExpand, Text = FacilityManager.LocalizationResources.Locale.eqType };
       EQTypeLookup = new LookupControl(true, true)
       {
         Items = new System.Collections.Generic.List<EquipmentType>(),
@@ -158,7 +158,7 @@ namespace FacilityManager.Pages
         HorizontalOptions = LayoutOptions.Center,
         FontFamily = Utils.FontAwesomeUtil.GetFAPlatformFontFamily(),
         FontSize = 16,
-        Text = IconSet.fasSearch.GetDescription().ToString(),
+        Text = IconSet.fa_Search.GetDescription().ToString(),
         Padding = new Thickness(10, 0),
         Margin = 0,
         IsEnabled = false
@@ -244,7 +244,7 @@ namespace FacilityManager.Pages
       };
 
       // init the "last searched label"
-      LastSearchedLabel = new talrarelLabel { LabelType = LabelTypes.Small, HorizontalOptions = LayoutOptions.StartAndExpand, Margin = 10 };
+      LastSearchedLabel = new talrarelLabel { LabelType = LabelTypes.SmallText, HorizontalOptions = LayoutOptions.StartAndExpand, Margin = 10 };
 
       RefreshButton = new talrarelLabel
       {
@@ -252,7 +252,7 @@ namespace FacilityManager.Pages
         HorizontalOptions = LayoutOptions.EndAndExpand,
         Margin = 10,
         TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
-        Text = IconSet.fasSyncAlt.GetDescription().ToString(),
+        Text = IconSet.fa_Refresh.GetDescription().ToString(),
         IsEnabled = false
       };
       RefreshButton.GestureRecognizers.Add(new TapGestureRecognizer

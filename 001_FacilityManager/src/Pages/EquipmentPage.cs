@@ -1175,7 +1175,7 @@ namespace FacilityManager.Pages
             UnderWarrantyIcon = new talrarelLabel
             {
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                LabelType = LabelTypes.Icon,
+                LabelType = LabelTypes.Default,
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Success),
                 HorizontalOptions = LayoutOptions.End,
                 FontSize = 18

@@ -280,7 +280,7 @@ namespace FacilityManager.Pages {
             // when it runs.
             ListViewHeaderRight = GetListViewHeaderRightView();
             
-            SearchCount = new talrarelLabel { LabelType = LabelTypes.Header, HorizontalOptions = LayoutOptions.StartAndExpand, Margin = 10};
+            SearchCount = new talrarelLabel { LabelType = LabelTypes.Heading, HorizontalOptions = LayoutOptions.StartAndExpand, Margin = 10};
             var horzStack = new talrarelStackLayout { Orientation = StackOrientation.Horizontal, Padding = 0, Margin = 0 };
             horzStack.Children.Add(SearchCount);
             horzStack.Children.Add(ListViewHeaderRight);

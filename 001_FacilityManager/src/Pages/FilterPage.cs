@@ -75,7 +75,7 @@ namespace FacilityManager.Pages
                 Orientation = StackOrientation.Horizontal,
                 HorizontalOptions = LayoutOptions.Fill,
                 Children = {
-                    new talrarelLabel { LabelType = LabelTypes.ListHeading3, Text = LocalizationResources.Locale.filters},clearLabel
+                    new talrarelLabel { LabelType = LabelTypes.SectionSubTitle, Text = LocalizationResources.Locale.filters},clearLabel
                 }
             };
 
@@ -85,7 +85,7 @@ namespace FacilityManager.Pages
                 Spacing = 2,
                 Children =
                 {
-                    new talrarelLabel { LabelType = LabelTypes.InputLabel, Text = LocalizationResources.Locale.prop },
+                    new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.prop },
                     PropertyLookup
                 }
             };
@@ -103,7 +103,7 @@ namespace FacilityManager.Pages
                 Spacing = 2,
                 Children =
                 {
-                    new talrarelLabel { LabelType = LabelTypes.InputLabel, Text = LocalizationResources.Locale.fromDate },
+                    new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.fromDate },
                     FromDatePicker
                 }
             };
@@ -114,7 +114,7 @@ namespace FacilityManager.Pages
                 Spacing = 2,
                 Children =
                 {
-                    new talrarelLabel { LabelType = LabelTypes.InputLabel, Text = LocalizationResources.Locale.toDate },
+                    new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.toDate },
                     ToDatePicker
                 }
             };

@@ -95,7 +95,7 @@ namespace FacilityManager.Pages
             };
             TextButton = new talrarelButton()
             {
-                Text = IconSet.AnnotationTextBoxesIcon.GetDescription().ToString(),
+                Text = IconSet.md_Text_Fields.GetDescription().ToString(),
                 TextColor = Color.Black,
                 FontSize = 28,
                 FontFamily = MaterialIconsUtil.GetMIPlatformFontFamily(),
@@ -104,7 +104,7 @@ namespace FacilityManager.Pages
             };
             PaletteButton = new talrarelButton()
             {
-                Text = IconSet.FormatColorFillIcon.GetDescription().ToString(),
+                Text = IconSet.md_Format_Color_Fill.GetDescription().ToString(),
                 TextColor = Color.Black,
                 FontSize = 28,
                 FontFamily = MaterialIconsUtil.GetMIPlatformFontFamily(),

@@ -350,7 +350,7 @@ namespace FacilityManager.Pages
                     FontFamily = MaterialIconsUtil.GetMIPlatformFontFamily(),
                     FontSize = 18,
                     TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
-                    Text = EnumsHelper.GetDescription(IconSet.mi_assignment).ToString(),
+                    Text = EnumsHelper.GetDescription(IconSet.md_Assignment).ToString(),
                     Padding = 0,
                     Margin = 0
                 };
@@ -405,7 +405,7 @@ namespace FacilityManager.Pages
             {
                 FontSize = 20,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = EnumsHelper.GetDescription(IconSet.mi_chevron_right).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.fa_ChevronRight).ToString(),
                 Margin = 0,
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                 HorizontalTextAlignment = TextAlignment.End
@@ -567,7 +567,7 @@ namespace FacilityManager.Pages
 
             talrarelLabel titleLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.SubTitle,
+                LabelType = LabelTypes.SectionSubTitle,
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.SecondaryText),
                 FontSize = talrarelStyle.Variables.FontSizes.Large,
                 Text = detail.GroupName,
@@ -701,7 +701,7 @@ namespace FacilityManager.Pages
 
             Label titleLabel2 = new talrarelLabel
             {
-                LabelType = LabelTypes.SubTitle,
+                LabelType = LabelTypes.SectionSubTitle,
                 Text = detail.Description,
             };
 
@@ -731,7 +731,7 @@ namespace FacilityManager.Pages
             Label instructions = new talrarelLabel
             {
                 Text = detail.Instructions,
-                LabelType = LabelTypes.Body,
+                LabelType = LabelTypes.Default,
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText),
             };
             Label hideInstructionsIcon = new talrarelLabel
@@ -775,7 +775,7 @@ namespace FacilityManager.Pages
             Label caution = new talrarelLabel
             {
                 Text = detail.Caution,
-                LabelType = LabelTypes.Body,
+                LabelType = LabelTypes.Default,
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText),
             };
             Label hideCautionIcon = new talrarelLabel
@@ -849,7 +849,7 @@ namespace FacilityManager.Pages
                     Children = { 
                         new talrarelLabel{ 
                             VerticalOptions = LayoutOptions.Center,
-                            LabelType = LabelTypes.Body,
+                            LabelType = LabelTypes.Default,
                             Text = Locale.done
                         },
                         done
@@ -1386,7 +1386,7 @@ namespace FacilityManager.Pages
             {
                 talrarelLabel hoursHeaderLabel = new talrarelLabel{
                     Text = Locale.hours,
-                    LabelType = LabelTypes.Body
+                    LabelType = LabelTypes.Default
                 };
 
                 List<double> hoursArray = new List<double>();
@@ -1708,7 +1708,7 @@ namespace FacilityManager.Pages
                     }
                     else if (detail.Result == DetailResultEnum.NA)
                     {
-                        iconGlyph = EnumsHelper.GetDescription(IconSet.openiconic_minus).ToString() + " ";
+                        iconGlyph = EnumsHelper.GetDescription(IconSet.fa_Minus).ToString() + " ";
                         color = Color.Black;
                     }
 
@@ -1773,7 +1773,7 @@ namespace FacilityManager.Pages
         {
             talrarelLabel thankYouLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.SubTitle,
+                LabelType = LabelTypes.SectionSubTitle,
                 Text = Locale.ty
             };
 
@@ -1805,14 +1805,14 @@ namespace FacilityManager.Pages
 
             talrarelLabel labelOverallPassFail = new talrarelLabel
             {
-                LabelType = LabelTypes.SubTitle,
+                LabelType = LabelTypes.SectionSubTitle,
                 Text = Locale.overallPassFail
             };
 
             talrarelLabel labelPassFailBlurb = new talrarelLabel
             {
                 Text = Locale.inspectionWorkTY,
-                LabelType = LabelTypes.Body,
+                LabelType = LabelTypes.Default,
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText),
             };
 
@@ -2207,7 +2207,7 @@ namespace FacilityManager.Pages
         {
             FailBtn.Text = Locale.fail;
             PassBtn.Text = Locale.pass;
-            NABtn.Text = EnumsHelper.GetDescription(IconSet.openiconic_minus).ToString();
+            NABtn.Text = EnumsHelper.GetDescription(IconSet.fa_Minus).ToString();
             PassBtn.BackgroundColor = Color.FromHex(talrarelStyle.Variables.Colors.Success);
             FailBtn.BackgroundColor = Color.FromHex(talrarelStyle.Variables.Colors.Danger);
             NABtn.BackgroundColor = Color.FromHex("707070").AddLuminosity(-0.125);
@@ -2715,13 +2715,13 @@ namespace FacilityManager.Pages
             if (IsShowingTaskView)
             {
                 BodyFrame.Content = GetListViewFrame();
-                ToggleViewButton.Text = EnumsHelper.GetDescription(IconSet.mi_chevron_right).ToString();
+                ToggleViewButton.Text = EnumsHelper.GetDescription(IconSet.fa_ChevronRight).ToString();
                 IsShowingTaskView = false;
             }
             else
             {
                 BodyFrame.Content = GetTaskFrame();
-                ToggleViewButton.Text = EnumsHelper.GetDescription(IconSet.mi_keyboard_arrow_down).ToString();
+                ToggleViewButton.Text = EnumsHelper.GetDescription(IconSet.fa_ChevronDown).ToString();
                 IsShowingTaskView = true;
             }
         }
@@ -2733,13 +2733,13 @@ namespace FacilityManager.Pages
         {
             DetailIndex = (int)index;
             BodyFrame.Content = GetTaskFrame();
-            ToggleViewButton.Text = EnumsHelper.GetDescription(IconSet.mi_keyboard_arrow_down).ToString();
+            ToggleViewButton.Text = EnumsHelper.GetDescription(IconSet.fa_ChevronDown).ToString();
         }
 
         void BackClicked(object sender, EventArgs e)
         {
             BodyFrame.Content = GetTaskFrame();
-            ToggleViewButton.Text = EnumsHelper.GetDescription(IconSet.mi_keyboard_arrow_down).ToString();
+            ToggleViewButton.Text = EnumsHelper.GetDescription(IconSet.fa_ChevronDown).ToString();
         }
 
         /// <summary>
@@ -2781,7 +2781,7 @@ namespace FacilityManager.Pages
                     }
                     // This rule fires only when an overall result has been chosen while a task is
                     // still unset. With no overall result, unset tasks are allowed.
-                    if (CommInspectionDefaultOptions.cantSetResultIfDetailUnresolved && Inspection.Result != ResultEnum.NoneSet && detail.Result == DetailResultEnum.NoneSet && !errors.Contains(Locale.err_rsn_cantSetResultIfDetailUnset))
+                    if (CommInspectionDefaultOptions.cantSetResultIfDetailUnresolved && Inspection.Result != ResultEnum.Unset && detail.Result == DetailResultEnum.Unset && !errors.Contains(Locale.err_rsn_cantSetResultIfDetailUnset))
                     {
                         errors.Add(Locale.err_rsn_cantSetResultIfDetailUnset);
                     }
@@ -2790,7 +2790,7 @@ namespace FacilityManager.Pages
                     // empty required field, so a task can be listed more than once.
                     if (detail.OTMData != null && detail.Result != DetailResultEnum.NA)
                     {
-                        if (detail.Result != DetailResultEnum.NoneSet || Inspection.Result != ResultEnum.NoneSet)
+                        if (detail.Result != DetailResultEnum.Unset || Inspection.Result != ResultEnum.Unset)
                         {
                             foreach (var item in detail.OTMData)
                             {
@@ -2953,7 +2953,7 @@ namespace FacilityManager.Pages
                 CompleteButton.IsEnabled = false;
                 // Completion needs an overall pass or fail. With NoneSet, only the status alert is
                 // shown.
-                if (Inspection.Result != ResultEnum.NoneSet)
+                if (Inspection.Result != ResultEnum.Unset)
                 {
                     if (!await IsValidToSave())
                     {
@@ -3050,7 +3050,7 @@ namespace FacilityManager.Pages
                         SetupDAL.SetClockClosed(NewLabor);
                         if (openClockClosed)
                         {
-                            DisplayToast(Locale.openClockClosed, ToastType.Info, Locale.attention);
+                            DisplayToast(Locale.openClockClosed, ToastType.Information, Locale.attention);
                         }
                     }
 
@@ -3169,7 +3169,7 @@ namespace FacilityManager.Pages
                     SetupDAL.SetClockClosed(NewLabor);
                     if (openClockClosed)
                     {
-                        DisplayToast(Locale.openClockClosed, ToastType.Info, Locale.attention);
+                        DisplayToast(Locale.openClockClosed, ToastType.Information, Locale.attention);
                     }
                 }
 

@@ -174,7 +174,7 @@ namespace FacilityManager.Pages
             var fromIcon = new talrarelLabel
             {
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = IconSet.CalendarAlt.GetDescription().ToString(),
+                Text = IconSet.fa_Calendar.GetDescription().ToString(),
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                 HorizontalOptions = LayoutOptions.End,
                 Margin = new Thickness(0, 0, 5, 0),
@@ -199,7 +199,7 @@ namespace FacilityManager.Pages
             var toIcon = new talrarelLabel
             {
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = IconSet.CalendarAlt.GetDescription().ToString(),
+                Text = IconSet.fa_Calendar.GetDescription().ToString(),
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                 HorizontalOptions = LayoutOptions.End,
                 Margin = new Thickness(0, 0, 5, 0),
@@ -250,7 +250,7 @@ namespace FacilityManager.Pages
                 BorderColor = Color.Black,
                 BorderWidth = 1,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = IconSet.MinusSquare.GetDescription().ToString(),
+                Text = IconSet.fa_MinusSquare.GetDescription().ToString(),
                 TextColor = Color.Black,
                 Padding = 0,
                 Margin = 0,
@@ -272,7 +272,7 @@ namespace FacilityManager.Pages
                 BorderColor = Color.Black,
                 BorderWidth = 1,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = IconSet.PlusSquare.GetDescription().ToString(),
+                Text = IconSet.fa_PlusSquare.GetDescription().ToString(),
                 TextColor = Color.Black,
                 Padding = 0,
                 Margin = 0,
@@ -290,7 +290,7 @@ namespace FacilityManager.Pages
             {
                 IsPrimary = true,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = IconSet.Search.GetDescription().ToString(),
+                Text = IconSet.fa_Search.GetDescription().ToString(),
                 FontSize = 16
             };
             SearchButton.Clicked += (object sender, EventArgs e) =>

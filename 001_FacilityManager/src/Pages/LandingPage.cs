@@ -232,7 +232,7 @@ namespace FacilityManager.Pages
 
             lblSyncHeader = new talrarelLabel
             {
-                LabelType = LabelTypes.Header,
+                LabelType = LabelTypes.Heading,
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText),
                 Text = Locale.syncWork,
                 FontSize = 20,
@@ -331,7 +331,7 @@ namespace FacilityManager.Pages
                 {
                     new talrarelLabel
                     {
-                        LabelType = LabelTypes.Header,
+                        LabelType = LabelTypes.Heading,
                         TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Primary),
                         Text = Locale.wosFull,
                         FontSize = 24,
@@ -457,7 +457,7 @@ namespace FacilityManager.Pages
                 {
                     new talrarelLabel
                     {
-                        LabelType = LabelTypes.Header,
+                        LabelType = LabelTypes.Heading,
                         TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Primary),
                         Text = Locale.pm,
                         FontSize = 24,
@@ -576,7 +576,7 @@ namespace FacilityManager.Pages
                 {
                     new talrarelLabel
                     {
-                        LabelType = LabelTypes.Header,
+                        LabelType = LabelTypes.Heading,
                         TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Primary),
                         Text = Locale.inspections,
                         FontSize = 24,

@@ -144,7 +144,7 @@ namespace FacilityManager.Pages
 
             talrarelIcon companyIcon = new talrarelIcon("FontAwesome.otf")
             {
-                Icon = IconSet.AngleRight,
+                Icon = IconSet.fa_AngleRight,
                 IconSize = companyEntry.FontSize * 2,
                 IconColor = Color.White,
                 BorderColor = Color.Transparent,
@@ -194,7 +194,7 @@ namespace FacilityManager.Pages
 
             talrarelIcon usernameIcon = new talrarelIcon("FontAwesome.otf")
             {
-                Icon = IconSet.User,
+                Icon = IconSet.fa_User,
                 IconSize = usernameEntry.FontSize * 2,
                 IconColor = Color.White,
                 BorderColor = Color.Transparent,

@@ -119,7 +119,7 @@ namespace FacilityManager.Pages
                 Text = Material.ItemDescription,
             };
 
-            talrarelLabel itemTypeLabel = new talrarelLabel { Text = Locale.itemType, LabelType = LabelTypes.Header };
+            talrarelLabel itemTypeLabel = new talrarelLabel { Text = Locale.itemType, LabelType = LabelTypes.Heading };
             Picker itemTypePicker = new Picker
             {
                 Title = Locale.select_itemType,
@@ -183,7 +183,7 @@ namespace FacilityManager.Pages
                 }
             }
 
-            talrarelLabel descLabel = new talrarelLabel { Text = Locale.itemDesc, LabelType = LabelTypes.Header };
+            talrarelLabel descLabel = new talrarelLabel { Text = Locale.itemDesc, LabelType = LabelTypes.Heading };
             StackLayout descTextAndAsterisk = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
@@ -199,7 +199,7 @@ namespace FacilityManager.Pages
             });
 
 
-            talrarelLabel quantityLabel = new talrarelLabel { Text = Locale.qty, LabelType = LabelTypes.Header };
+            talrarelLabel quantityLabel = new talrarelLabel { Text = Locale.qty, LabelType = LabelTypes.Heading };
             StackLayout quantityTextAndAsterisk = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
@@ -217,7 +217,7 @@ namespace FacilityManager.Pages
             // Quantity accepts up to 4 decimal places, and price accepts 2 as currency.
             QuantityEntry = new FMEntry
             {
-                InputType = talrarelEntry.talrarelInputType.Decimal,
+                InputType = talrarelEntry.talrarelInputType.Number,
                 DecimalPlaces = 4,
                 Margin = 0,
                 Padding = 0,
@@ -226,7 +226,7 @@ namespace FacilityManager.Pages
                 Text = Material.Quantity.ToString(),
             };
 
-            talrarelLabel priceLabel = new talrarelLabel { Text = Locale.price, LabelType = LabelTypes.Header };
+            talrarelLabel priceLabel = new talrarelLabel { Text = Locale.price, LabelType = LabelTypes.Heading };
             UnitPriceEntry = new FMEntry
             {
                 InputType = talrarelEntry.talrarelInputType.Currency,

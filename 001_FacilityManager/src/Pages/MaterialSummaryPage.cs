@@ -158,7 +158,7 @@ namespace FacilityManager.Pages
             talrarelLabel calendarIcon = new talrarelLabel()
             {
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = EnumsHelper.GetDescription(IconSet.calendarDay).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.fa_Calendar).ToString(),
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                 HorizontalOptions = LayoutOptions.End,
                 Padding = 0,
@@ -181,7 +181,7 @@ namespace FacilityManager.Pages
             talrarelLabel secondCalendarIcon = new talrarelLabel()
             {
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = EnumsHelper.GetDescription(IconSet.calendarDay).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.fa_Calendar).ToString(),
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                 HorizontalOptions = LayoutOptions.End,
                 Margin = new Thickness(0,0,5,0),
@@ -259,7 +259,7 @@ namespace FacilityManager.Pages
             talrarelLabel filterText = new talrarelLabel()
             {
                 Padding = new Thickness(0, 5, 5, 5),
-                LabelType = LabelTypes.Bold
+                LabelType = LabelTypes.BoldText
             };
             
             expandedFilterGrid.GestureRecognizers.Add(new TapGestureRecognizer()
@@ -316,7 +316,7 @@ namespace FacilityManager.Pages
                 Padding = 5,
                 Margin = 0,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = EnumsHelper.GetDescription(IconSet.filter).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.fa_Filter).ToString(),
                 HorizontalTextAlignment = TextAlignment.End,
                 TextColor = Color.Black,
                 FontSize = 16
@@ -327,7 +327,7 @@ namespace FacilityManager.Pages
                 Padding = 5,
                 Margin = 0,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = EnumsHelper.GetDescription(IconSet.angleDown).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.fa_AngleDown).ToString(),
                 HorizontalTextAlignment = TextAlignment.End,
                 TextColor = Color.Black,
                 FontSize = 16
@@ -404,7 +404,7 @@ namespace FacilityManager.Pages
                 BorderColor = Color.Black,
                 BorderWidth = 1,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = EnumsHelper.GetDescription(IconSet.arrowAltCircleUp).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.fa_ArrowCircleOUp).ToString(),
                 TextColor = Color.Black,
                 Padding = 0,
                 Margin = 0,
@@ -424,7 +424,7 @@ namespace FacilityManager.Pages
                 BorderColor = Color.Black,
                 BorderWidth = 1,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = EnumsHelper.GetDescription(IconSet.arrowAltCircleDown).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.fa_ArrowCircleODown).ToString(),
                 TextColor = Color.Black,
                 Padding = 0,
                 Margin = 0,

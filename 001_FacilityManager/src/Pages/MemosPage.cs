@@ -207,19 +207,19 @@ namespace FacilityManager.Pages
 
             var dcLabel = new talrarelLabel
             {
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.SmallLabel,
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption,
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText)
             };
             dcLabel.SetBinding(Label.TextProperty, "UDate", BindingMode.Default);
             memosRowGrid.Children.Add(dcLabel, 0, 0);
 
             var typeLabel = new talrarelLabel
-            { LabelType = TALRAREL.Mobile.Utils.LabelTypes.SmallLabel, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) };
+            { LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) };
             typeLabel.SetBinding(Label.TextProperty, "EventDescription", BindingMode.Default);
             memosRowGrid.Children.Add(typeLabel, 1, 0);
 
             var notesLabel = new talrarelLabel {
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.SmallLabel,
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption,
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText),
                 LineBreakMode = LineBreakMode.TailTruncation
             };
@@ -254,18 +254,18 @@ namespace FacilityManager.Pages
             };
 
             var dcLabel = new talrarelLabel {
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.SmallLabel, Text = Locale.date
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption, Text = Locale.date
             };
             memosRowGrid.Children.Add(dcLabel, 0, 0);
 
             var typeLabel = new talrarelLabel {
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.SmallLabel, Text = Locale.type
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption, Text = Locale.type
             };
             memosRowGrid.Children.Add(typeLabel, 1, 0);
 
             var notesLabel = new talrarelLabel {
                 Text = Locale.notes,
-                LabelType = TALRAREL.Mobile.Utils.LabelTypes.SmallLabel
+                LabelType = TALRAREL.Mobile.Utils.LabelTypes.Caption
             };
             memosRowGrid.Children.Add(notesLabel, 2, 0);
 

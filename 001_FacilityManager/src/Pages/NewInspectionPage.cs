@@ -159,7 +159,7 @@ namespace FacilityManager.Pages
                         {
                             new talrarelLabel()
                             {
-                                LabelType = LabelTypes.FieldLabel,
+                                LabelType = LabelTypes.Caption,
                                 Text = LocalizationResources.Locale.prop
                             },
                             PropertyLookup
@@ -175,7 +175,7 @@ namespace FacilityManager.Pages
                         {
                             new talrarelLabel()
                             {
-                                LabelType = LabelTypes.FieldLabel,
+                                LabelType = LabelTypes.Caption,
                                 Text = LocalizationResources.Locale.temp
                             },
                             TemplatePicker
@@ -191,7 +191,7 @@ namespace FacilityManager.Pages
                         {
                             new talrarelLabel()
                             {
-                                LabelType = LabelTypes.FieldLabel,
+                                LabelType = LabelTypes.Caption,
                                 Text = LocalizationResources.Locale.assignToMe
                             },
                             AssignToMeSwitch

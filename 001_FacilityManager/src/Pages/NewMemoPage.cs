@@ -128,7 +128,7 @@ namespace FacilityManager.Pages
             }
 
             /* Memo date */
-            var dateLbl = new talrarelLabel { Text = Locale.date, LabelType = LabelTypes.NormalLabel_Bold };
+            var dateLbl = new talrarelLabel { Text = Locale.date, LabelType = LabelTypes.BoldText };
             MemoDatePicker = new talrarelDatePicker { Margin = 0, Padding = 0, IsRequired = true };
             // Every field is locked for an existing memo, so that memo is only viewed on this
             // page.
@@ -157,7 +157,7 @@ namespace FacilityManager.Pages
 
 
             /* Memo type */
-            var memoTypeLbl = new talrarelLabel { Text = Locale.memoType, LabelType = LabelTypes.NormalLabel_Bold };
+            var memoTypeLbl = new talrarelLabel { Text = Locale.memoType, LabelType = LabelTypes.BoldText };
             var memoTypePicker = new Picker
             {
                 Title = Locale.select_memoType,
@@ -192,7 +192,7 @@ namespace FacilityManager.Pages
 
 
             /* Memo Notes */
-            var notesLbl = new talrarelLabel { Text = Locale.notes, LabelType = LabelTypes.NormalLabel_Bold, };
+            var notesLbl = new talrarelLabel { Text = Locale.notes, LabelType = LabelTypes.BoldText, };
             var notesSl = new talrarelStackLayout
             {
                 Orientation = StackOrientation.Horizontal,

@@ -836,7 +836,7 @@ namespace FacilityManager.Pages
                     Placeholder = Locale.phone,
                     MaxLength = 20,
                     FontSize = 18,
-                    InputType = talrarelEntry.talrarelInputType.Phone
+                    InputType = talrarelEntry.talrarelInputType.Telephone
                 };
             phoneInput.SetBinding(talrarelEntry.TextProperty, "CallerPhone");
 

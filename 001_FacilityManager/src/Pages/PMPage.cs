@@ -275,7 +275,7 @@ namespace FacilityManager.Pages
             var techNotesBtn = new talrarelLabel { FontSize = 24, Text = "\uF044", FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(), Margin = 0, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info), HorizontalTextAlignment = TextAlignment.Center };
             techNotesBtn.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(TechNotesBtnClicked) });
 
-            ToggleViewButton = new talrarelLabel { FontSize = 20, FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(), Margin = 0, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info), HorizontalTextAlignment = TextAlignment.Center, Text = EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.BorderAll).ToString() };
+            ToggleViewButton = new talrarelLabel { FontSize = 20, FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(), Margin = 0, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info), HorizontalTextAlignment = TextAlignment.Center, Text = EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.fa_ThLarge).ToString() };
             ToggleViewButton.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(ToggleViewBtnClicked) });
 
             var headerBtns = new StackLayout { Orientation = StackOrientation.Horizontal, Margin = 0, Padding = 0, Spacing = 16 };
@@ -296,7 +296,7 @@ namespace FacilityManager.Pages
                     FontFamily = MaterialIconsUtil.GetMIPlatformFontFamily(),
                     FontSize = 18,
                     TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
-                    Text = EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.Description).ToString(),
+                    Text = EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.md_Description).ToString(),
                     Padding = 0,
                     Margin = 0
                 };
@@ -318,18 +318,18 @@ namespace FacilityManager.Pages
 
             if (!string.IsNullOrWhiteSpace(PM.EquipmentModel))
             {
-                equipmentInfo.Children.Add(new talrarelLabel { LabelType = LabelTypes.SubText, Text = Locale.modelNum }, 0, 0);
-                equipmentInfo.Children.Add(new talrarelLabel { LabelType = LabelTypes.SubText, TextColor = Color.Black, Text = PM.EquipmentModel }, 0, 1);
+                equipmentInfo.Children.Add(new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, Text = Locale.modelNum }, 0, 0);
+                equipmentInfo.Children.Add(new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, TextColor = Color.Black, Text = PM.EquipmentModel }, 0, 1);
                 if (!string.IsNullOrWhiteSpace(PM.EquipmentSerial))
                 {
-                    equipmentInfo.Children.Add(new talrarelLabel { LabelType = LabelTypes.SubText, Text = Locale.serialNum }, 1, 0);
-                    equipmentInfo.Children.Add(new talrarelLabel { LabelType = LabelTypes.SubText, TextColor = Color.Black, Text = PM.EquipmentSerial }, 1, 1);
+                    equipmentInfo.Children.Add(new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, Text = Locale.serialNum }, 1, 0);
+                    equipmentInfo.Children.Add(new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, TextColor = Color.Black, Text = PM.EquipmentSerial }, 1, 1);
                 }
             }
             else if (!string.IsNullOrWhiteSpace(PM.EquipmentSerial))
             {
-                equipmentInfo.Children.Add(new talrarelLabel { LabelType = LabelTypes.SubText, Text = Locale.serialNum }, 0, 0);
-                equipmentInfo.Children.Add(new talrarelLabel { LabelType = LabelTypes.SubText, TextColor = Color.Black, Text = PM.EquipmentSerial }, 0, 1);
+                equipmentInfo.Children.Add(new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, Text = Locale.serialNum }, 0, 0);
+                equipmentInfo.Children.Add(new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, TextColor = Color.Black, Text = PM.EquipmentSerial }, 0, 1);
             }
 
             taskInfo.Children.Add(equipmentInfo);
@@ -705,29 +705,29 @@ namespace FacilityManager.Pages
                 return null;
             }
 
-            var safetyInfoLabel = new talrarelFrame { Margin = 0, Padding = 16, BorderThickness = 1, BorderColor = Color.FromHex(talrarelStyle.Variables.Colors.Divider), Content = new talrarelLabel { LabelType = LabelTypes.SubHeading, Text = Locale.safetyInfo } };
+            var safetyInfoLabel = new talrarelFrame { Margin = 0, Padding = 16, BorderThickness = 1, BorderColor = Color.FromHex(talrarelStyle.Variables.Colors.Divider), Content = new talrarelLabel { LabelType = LabelTypes.SectionSubTitle, Text = Locale.safetyInfo } };
 
             var safetyInfo = new talrarelFrame { Margin = 0, Padding = 16, BorderThickness = 1, BorderColor = Color.FromHex(talrarelStyle.Variables.Colors.Divider) };
             var safetyInfoStack = new talrarelStackLayout { Margin = 0, Padding = 0 };
             if (!string.IsNullOrWhiteSpace(custom1))
             {
-                safetyInfoStack.Children.Add(new talrarelLabel { LabelType = LabelTypes.SubText, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText), Text = $"{PM.CustomLabel1} - {custom1}" });
+                safetyInfoStack.Children.Add(new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText), Text = $"{PM.CustomLabel1} - {custom1}" });
             }
             if (!string.IsNullOrWhiteSpace(custom2))
             {
-                safetyInfoStack.Children.Add(new talrarelLabel { LabelType = LabelTypes.SubText, Text = $"{PM.CustomLabel2} - {custom2}", TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) });
+                safetyInfoStack.Children.Add(new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, Text = $"{PM.CustomLabel2} - {custom2}", TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) });
             }
             if (!string.IsNullOrWhiteSpace(custom3))
             {
-                safetyInfoStack.Children.Add(new talrarelLabel { LabelType = LabelTypes.SubText, Text = $"{PM.CustomLabel3} - {custom3}", TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) });
+                safetyInfoStack.Children.Add(new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, Text = $"{PM.CustomLabel3} - {custom3}", TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) });
             }
             if (!string.IsNullOrWhiteSpace(custom4))
             {
-                safetyInfoStack.Children.Add(new talrarelLabel { LabelType = LabelTypes.SubText, Text = $"{PM.CustomLabel4} - {custom4}", TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) });
+                safetyInfoStack.Children.Add(new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, Text = $"{PM.CustomLabel4} - {custom4}", TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) });
             }
             if (!string.IsNullOrWhiteSpace(custom5))
             {
-                safetyInfoStack.Children.Add(new talrarelLabel { LabelType = LabelTypes.SubText, Text = $"{PM.CustomLabel5} - {custom5}", TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) });
+                safetyInfoStack.Children.Add(new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, Text = $"{PM.CustomLabel5} - {custom5}", TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) });
             }
             var okDetailsBtn = new talrarelButton { IsPrimary = true, BackgroundColor = Color.FromHex(talrarelStyle.Variables.Colors.Success), TextColor = Color.White, HorizontalOptions = LayoutOptions.Center, Text = Locale.ok, FontSize = 18, Padding = new Thickness(50, 5) };
             okDetailsBtn.Clicked += (object sender, EventArgs e) =>
@@ -754,7 +754,7 @@ namespace FacilityManager.Pages
                 // frame is built and overwrites the stored value.
                 detail.NotesCount = string.IsNullOrEmpty(detail.Notes) ? 0 : NoteCountRegex.Matches(detail.Notes).Count;
 
-                var groupTitle = new talrarelLabel { LabelType = LabelTypes.SubHeading, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.SecondaryText), FontSize = talrarelStyle.Variables.FontSizes.Large, Text = detail.GroupName };
+                var groupTitle = new talrarelLabel { LabelType = LabelTypes.SectionSubTitle, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.SecondaryText), FontSize = talrarelStyle.Variables.FontSizes.Large, Text = detail.GroupName };
 
                 var addNewTaskLabel = new talrarelLabel { Text = $"{Locale.addTask} \uF055", FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(), TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info), FontSize = 14, VerticalOptions = LayoutOptions.CenterAndExpand, HorizontalOptions = LayoutOptions.EndAndExpand, IsVisible = IsAssignedToMe && !ReadOnly };
                 addNewTaskLabel.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(AddTaskClicked) });
@@ -793,10 +793,10 @@ namespace FacilityManager.Pages
                 var taskInformationFrame = new talrarelFrame { Margin = 0, Padding = 0, BorderThickness = 1, BorderColor = Color.FromHex(talrarelStyle.Variables.Colors.Divider), Content = groupInformation };
 
                 var taskDetailsFrame = new talrarelFrame { Margin = 0, Padding = 16, BorderThickness = 1, BorderColor = Color.FromHex(talrarelStyle.Variables.Colors.Divider) };
-                var taskDescription = new talrarelLabel { LabelType = LabelTypes.SubHeading, FontSize = 18, Text = detail.Description };
+                var taskDescription = new talrarelLabel { LabelType = LabelTypes.SectionSubTitle, FontSize = 18, Text = detail.Description };
                 // Locale.of is a format with {0} for the 1-based position and {1} for the task
                 // count.
-                Count = new talrarelLabel { LabelType = LabelTypes.SubText, Text = string.Format("(" + Locale.of + ")", CurrentDetailIndex + 1, PM.Details.Count) };
+                Count = new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, Text = string.Format("(" + Locale.of + ")", CurrentDetailIndex + 1, PM.Details.Count) };
                 var taskHeaderInfo = new talrarelStackLayout { Orientation = StackOrientation.Vertical, HorizontalOptions = LayoutOptions.FillAndExpand, Spacing = 0 };
                 taskHeaderInfo.Children.Add(taskDescription);
                 taskHeaderInfo.Children.Add(Count);
@@ -804,7 +804,7 @@ namespace FacilityManager.Pages
                 var taskInformation = new talrarelStackLayout { Orientation = StackOrientation.Vertical, HorizontalOptions = LayoutOptions.FillAndExpand, Spacing = 16 };
                 taskInformation.Children.Add(taskHeaderInfo);
 
-                var taskInstructions = new talrarelLabel { LabelType = LabelTypes.SubText, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText), Text = detail.Instructions };
+                var taskInstructions = new talrarelLabel { LabelType = LabelTypes.ItemSubTitle, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText), Text = detail.Instructions };
                 var instructionsIcon = new talrarelLabel { FontSize = 18, VerticalOptions = LayoutOptions.Start, VerticalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info), Text = "\uF05A", FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(), Margin = 0 };
                 var ColumnSpacing = 5;
                 var instructionsRow2 = new Grid { ColumnDefinitions = { new ColumnDefinition { Width = GridLength.Auto }, new ColumnDefinition { Width = GridLength.Star } }, ColumnSpacing = ColumnSpacing };
@@ -818,7 +818,7 @@ namespace FacilityManager.Pages
                 instructionsRow2.Children.Add(instructionsIcon, 0, 0);
                 instructionsRow2.Children.Add(taskInstructions, 1, 0);
 
-                var taskCaution = new talrarelLabel { Text = detail.Caution, LabelType = LabelTypes.SubText, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) };
+                var taskCaution = new talrarelLabel { Text = detail.Caution, LabelType = LabelTypes.ItemSubTitle, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) };
                 var cautionIcon = new talrarelLabel { FontSize = 18, VerticalOptions = LayoutOptions.Start, VerticalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Warning), Text = "\uF06A", FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(), Margin = 0 };
                 var cautionRow = new Grid { ColumnDefinitions = { new ColumnDefinition { Width = GridLength.Auto }, new ColumnDefinition { Width = GridLength.Star } }, ColumnSpacing = ColumnSpacing };
                 cautionRow.GestureRecognizers.Add(new TapGestureRecognizer
@@ -843,7 +843,7 @@ namespace FacilityManager.Pages
                 // Only ad-hoc tasks (no template detail id) offer a continue-on choice.
                 if (detail.PMTemplateDetailId <= 0)
                 {
-                    var continueOnLabel = new talrarelLabel { Text = Locale.continueOn, LabelType = LabelTypes.SubText };
+                    var continueOnLabel = new talrarelLabel { Text = Locale.continueOn, LabelType = LabelTypes.ItemSubTitle };
                     var continueOnPicker = new Picker { Title = Locale.continueOn, ItemsSource = AdhocRecurrenceOptions, ItemDisplayBinding = new Binding($"{nameof(RecurrenceModel.NextOccurrence)}"), IsEnabled = AdhocRecurrenceOptions != null && AdhocRecurrenceOptions.Count > 0 };
                     iOSSpecific.Picker.SetUpdateMode(continueOnPicker.On<iOS>(), iOSSpecific.UpdateMode.WhenFinished);
                     if (detail.ContinueTaskPMTemplateRecurrenceId > 0)
@@ -1107,7 +1107,7 @@ namespace FacilityManager.Pages
 
             if (!PunchClockMode)
             {
-                var addHoursLabel = new talrarelLabel { Text = Locale.hours, LabelType = LabelTypes.SubText };
+                var addHoursLabel = new talrarelLabel { Text = Locale.hours, LabelType = LabelTypes.ItemSubTitle };
                 List<double> hours = new List<double>();
                 // This builds 0 to 13 hours in quarter steps, 53 values. A quarter is exact in
                 // binary, so the loop reaches 13 without drift.
@@ -1376,14 +1376,14 @@ namespace FacilityManager.Pages
 
         talrarelStackLayout GetCompletionFrame()
         {
-            var confirm = new talrarelLabel { LabelType = LabelTypes.SubHeading, Text = Locale.ty };
+            var confirm = new talrarelLabel { LabelType = LabelTypes.SectionSubTitle, Text = Locale.ty };
 
             var headerFrame = new talrarelFrame { Margin = 0, Padding = 16, BorderThickness = 1, BorderColor = Color.FromHex(talrarelStyle.Variables.Colors.Divider), Content = new talrarelStackLayout { Margin = 0, Padding = 0, Spacing = 0, Orientation = StackOrientation.Horizontal, Children = { confirm } } };
 
             var passFailFrame = new talrarelFrame { Margin = 0, Padding = 16, BorderThickness = 1, BorderColor = Color.FromHex(talrarelStyle.Variables.Colors.Divider) };
 
-            var confirmResponse = new talrarelLabel { Text = Locale.overallPassFail, LabelType = LabelTypes.SubHeading };
-            var passFailText = new talrarelLabel { Text = Locale.pmWorkTY, LabelType = LabelTypes.SubText, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) };
+            var confirmResponse = new talrarelLabel { Text = Locale.overallPassFail, LabelType = LabelTypes.SectionSubTitle };
+            var passFailText = new talrarelLabel { Text = Locale.pmWorkTY, LabelType = LabelTypes.ItemSubTitle, TextColor = Color.FromHex(talrarelStyle.Variables.Colors.BaseText) };
 
             CompletionFailBtn = new talrarelButton { IsPrimary = true, Text = Locale.fail, TextColor = Color.White, BackgroundColor = Color.FromHex(talrarelStyle.Variables.Colors.Danger), FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily() };
             if (!IsAssignedToMe || ReadOnly)
@@ -1525,7 +1525,7 @@ namespace FacilityManager.Pages
                 // Clock running long enough to count?
                 if ((DateTime.Now - NewLabor.StartDateTime.Value).TotalMinutes < 1)
                 {
-                    DisplayToast(Locale.err_invalidTime, ToastType.Severe, Locale.attention);
+                    DisplayToast(Locale.err_invalidTime, ToastType.Error, Locale.attention);
                     return;
                 }
             }
@@ -1871,13 +1871,13 @@ namespace FacilityManager.Pages
             if (IsShowingTaskView)
             {
                 BodyFrame.Content = GetListView();
-                ToggleViewButton.Text = EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.ListUL).ToString();
+                ToggleViewButton.Text = EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.fa_ListUl).ToString();
                 IsShowingTaskView = false;
             }
             else
             {
                 BodyFrame.Content = GetTaskFrame();
-                ToggleViewButton.Text = EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.BorderAll).ToString();
+                ToggleViewButton.Text = EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.fa_ThLarge).ToString();
                 IsShowingTaskView = true;
             }
         }
@@ -1888,7 +1888,7 @@ namespace FacilityManager.Pages
             CurrentDetailIndex = (int)index;
             BodyFrame.Content = GetTaskFrame();
             IsShowingTaskView = true;
-            ToggleViewButton.Text = EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.BorderAll).ToString();
+            ToggleViewButton.Text = EnumsHelper.GetDescription(TALRAREL.Mobile.Utils.IconSet.fa_ThLarge).ToString();
         }
 
         async void SignatureBtnClicked()

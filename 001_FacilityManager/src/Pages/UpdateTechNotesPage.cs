@@ -83,7 +83,7 @@ namespace FacilityManager.Pages
                 IsVisible = CanEditNotes && !ReadOnly,
                 FontSize = 14,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-                Text = IconSet.PenSquare.GetDescription().ToString() + " " + Locale.edit,
+                Text = IconSet.fa_PencilSquare.GetDescription().ToString() + " " + Locale.edit,
                 Margin = 0,
                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                 HorizontalTextAlignment = TextAlignment.End,
@@ -313,7 +313,7 @@ namespace FacilityManager.Pages
             // once.
             if(IsEditing)
             {
-                EditUndoButton.Text = IconSet.PenSquare.GetDescription().ToString() + " " + Locale.edit;
+                EditUndoButton.Text = IconSet.fa_PencilSquare.GetDescription().ToString() + " " + Locale.edit;
                 ExistingNotes.BackgroundColor = Color.FromHex(talrarelStyle.Variables.Colors.ScreenBackground);
                 ExistingNotes.IsReadOnly = true;
                 // Undo throws away rewrites and restores the text the page opened with.
@@ -323,7 +323,7 @@ namespace FacilityManager.Pages
             }
             else
             {
-                EditUndoButton.Text = IconSet.Undo.GetDescription().ToString() + " " + Locale.undo;
+                EditUndoButton.Text = IconSet.fa_Undo.GetDescription().ToString() + " " + Locale.undo;
                 NoteEditor.BackgroundColor = Color.FromHex(talrarelStyle.Variables.Colors.ScreenBackground);
                 NoteEditor.IsReadOnly = true;
                 // Entering edit mode clears any half-typed new note. Otherwise a later switch back

@@ -108,13 +108,13 @@ namespace FacilityManager.Pages
 
             var confirmLabel1 = new talrarelLabel
             {
-                LabelType = LabelTypes.H1,
+                LabelType = LabelTypes.PageTitle,
                 Text = confirmReason1
             };
 
             var confirmLabel2 = new talrarelLabel
             {
-                LabelType = LabelTypes.Body,
+                LabelType = LabelTypes.Default,
                 Text = confirmReason2
             };
 
@@ -143,7 +143,7 @@ namespace FacilityManager.Pages
 
             var categoryLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.H1,
+                LabelType = LabelTypes.PageTitle,
                 Text = WO.Category + " - " + WO.Subcategory
             };
 
@@ -198,7 +198,7 @@ namespace FacilityManager.Pages
 
             var reasonTitle = new talrarelLabel
             {
-                LabelType = LabelTypes.Body,
+                LabelType = LabelTypes.Default,
                 Text = LocalizationResources.Locale.reason
             };
 

@@ -178,17 +178,17 @@ namespace FacilityManager.Pages
             };
             smallDetailGrid.Children.Add(new talrarelLabel
             {
-                LabelType = LabelTypes.Detail,
+                LabelType = LabelTypes.ItemSubTitle,
                 Text = LocalizationResources.Locale.woFullNum
             }, 0, 0);
             smallDetailGrid.Children.Add(new talrarelLabel
             {
-                LabelType = LabelTypes.Detail,
+                LabelType = LabelTypes.ItemSubTitle,
                 Text = LocalizationResources.Locale.priority
             }, 1, 0);
             smallDetailGrid.Children.Add(new talrarelLabel
             {
-                LabelType = LabelTypes.Detail,
+                LabelType = LabelTypes.ItemSubTitle,
                 TextColor = Color.Black,
                 Text = WO.ID.ToString()
             }, 0, 1);
@@ -220,7 +220,7 @@ namespace FacilityManager.Pages
                         TextColor = Utils.FMColorMap.GetPriorityColor(priorityColor),
                     }, new talrarelLabel
                     {
-                        LabelType = LabelTypes.Detail,
+                        LabelType = LabelTypes.ItemSubTitle,
                         TextColor = Color.Black,
                         Text = WO.Priority
                     }}
@@ -271,7 +271,7 @@ namespace FacilityManager.Pages
 
             categoryGrid.Children.Add(new talrarelLabel
             {
-                LabelType = LabelTypes.Detail,
+                LabelType = LabelTypes.ItemSubTitle,
                 Text = LocalizationResources.Locale.category
             }, 1, 0);
 
@@ -286,7 +286,7 @@ namespace FacilityManager.Pages
                     {
                         Margin = 0,
                         Padding = 0,
-                        LabelType = LabelTypes.Detail,
+                        LabelType = LabelTypes.ItemSubTitle,
                         TextColor = Color.Black,
                         Text = WO.Category
                     }
@@ -301,7 +301,7 @@ namespace FacilityManager.Pages
                     {
                         Margin = 0,
                         Padding = 0,
-                        LabelType = LabelTypes.Detail,
+                        LabelType = LabelTypes.ItemSubTitle,
                         TextColor = Color.Black,
                         Text = WO.Subcategory
                     }

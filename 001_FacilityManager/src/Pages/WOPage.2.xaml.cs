@@ -157,7 +157,7 @@ namespace FacilityManager.Pages
 
                                     if (clockStillRunning)
                                     {
-                                        DisplayToast(Locale.openClockClosed, ToastType.Info, Locale.attention);
+                                        DisplayToast(Locale.openClockClosed, ToastType.Information, Locale.attention);
                                     }
                                 }
 

@@ -25,7 +25,7 @@ namespace FacilityManager.Pages
         {
             talrarelLabel PropertyName = new talrarelLabel()
             {
-                LabelType = LabelTypes.SubHeader,
+                LabelType = LabelTypes.SectionSubTitle,
                 Margin = 0,
                 Padding = 0,
                 FontAttributes = FontAttributes.Bold,
@@ -47,7 +47,7 @@ namespace FacilityManager.Pages
                         FontFamily = MaterialIconsUtil.GetMIPlatformFontFamily(),
                         FontSize = 18,
                         TextColor = Xamarin.Forms.Color.FromHex(talrarelStyle.Variables.Colors.Info),
-                        Text = IconSet.notebook.GetDescription().ToString(),
+                        Text = IconSet.md_Book.GetDescription().ToString(),
                         Margin = 0,
                         Padding = 0
                     };
@@ -74,8 +74,8 @@ namespace FacilityManager.Pages
                 Addr.Margin = 0;
                 Addr.Spacing = 0;
                 Addr.Orientation = StackOrientation.Vertical;
-                Addr.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Normal, Text = WO.Address2, TextColor = Xamarin.Forms.Color.Black });
-                Addr.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Normal, Text = WO.City + ", " + WO.State + " " + WO.ZipCode, TextColor = Color.Black });
+                Addr.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Default, Text = WO.Address2, TextColor = Xamarin.Forms.Color.Black });
+                Addr.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Default, Text = WO.City + ", " + WO.State + " " + WO.ZipCode, TextColor = Color.Black });
                 PropStack.Children.Add(Addr);
             }
 
@@ -85,29 +85,29 @@ namespace FacilityManager.Pages
             if (!string.IsNullOrEmpty(WO.BuildingCode))
             {
                 talrarelStackLayout buildingStack = new talrarelStackLayout { Orientation = StackOrientation.Horizontal, Spacing = 0 };
-                buildingStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Normal, Text = LocalizationResources.Locale.building + " " });
-                buildingStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Normal, Text = WO.BuildingCode, TextColor = Color.Black });
+                buildingStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Default, Text = LocalizationResources.Locale.building + " " });
+                buildingStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Default, Text = WO.BuildingCode, TextColor = Color.Black });
                 BuildingFloorUnit.Children.Add(buildingStack);
             }
             if (!string.IsNullOrEmpty(WO.FloorCode))
             {
                 talrarelStackLayout floorStack = new talrarelStackLayout { Orientation = StackOrientation.Horizontal, Spacing = 0 };
-                floorStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Normal, Text = LocalizationResources.Locale.floor + " " });
-                floorStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Normal, Text = WO.FloorCode, TextColor = Color.Black });
+                floorStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Default, Text = LocalizationResources.Locale.floor + " " });
+                floorStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Default, Text = WO.FloorCode, TextColor = Color.Black });
                 BuildingFloorUnit.Children.Add(floorStack);
             }
             if (!string.IsNullOrEmpty(WO.LocationDescription))
             {
                 talrarelStackLayout locationStack = new talrarelStackLayout { Orientation = StackOrientation.Horizontal, Spacing = 0 };
-                locationStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Normal, Text = LocalizationResources.Locale.location + " " });
-                locationStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Normal, Text = WO.LocationDescription, TextColor = Color.Black });
+                locationStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Default, Text = LocalizationResources.Locale.location + " " });
+                locationStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Default, Text = WO.LocationDescription, TextColor = Color.Black });
                 BuildingFloorUnit.Children.Add(locationStack);
             }
             if (!string.IsNullOrEmpty(WO.UnitCode))
             {
                 talrarelStackLayout UnitStack = new talrarelStackLayout() { Orientation = StackOrientation.Horizontal, Spacing = 0 };
-                UnitStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Normal, Text = LocalizationResources.Locale.unit + " " });
-                UnitStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Normal, Text = WO.UnitCode, TextColor = Color.Black });
+                UnitStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Default, Text = LocalizationResources.Locale.unit + " " });
+                UnitStack.Children.Add(new talrarelLabel() { LabelType = LabelTypes.Default, Text = WO.UnitCode, TextColor = Color.Black });
                 BuildingFloorUnit.Children.Add(UnitStack);
             }
             // The building/floor/location/unit block is added only if at least one of its four
@@ -120,8 +120,8 @@ namespace FacilityManager.Pages
             talrarelStackLayout rowStack = new talrarelStackLayout() { Orientation = StackOrientation.Vertical, Spacing = 0 };
             if (!string.IsNullOrEmpty(WO.TenantName))
             {
-                rowStack.Children.Add(new talrarelLabel() { Text = LocalizationResources.Locale.tenant, LabelType = LabelTypes.Normal });
-                rowStack.Children.Add(new talrarelLabel() { Text = WO.TenantName, LabelType = LabelTypes.Normal, TextColor = Color.Black });
+                rowStack.Children.Add(new talrarelLabel() { Text = LocalizationResources.Locale.tenant, LabelType = LabelTypes.Default });
+                rowStack.Children.Add(new talrarelLabel() { Text = WO.TenantName, LabelType = LabelTypes.Default, TextColor = Color.Black });
                 PropStack.Children.Add(rowStack);
             }
 
@@ -137,7 +137,7 @@ namespace FacilityManager.Pages
                     // The " : " separator is added only when a phone will follow, so a name with
                     // no phone has no trailing colon. For example, "Ann" with "5551234" becomes
                     // "Ann : ".
-                    talrarelLabel CallerName = new talrarelLabel() { Text = WO.CallerName + ((string.IsNullOrWhiteSpace(WO.CallerPhone) || string.IsNullOrWhiteSpace(WO.CallerName)) ? "" : " : "), LabelType = LabelTypes.Normal, TextColor = Color.Black };
+                    talrarelLabel CallerName = new talrarelLabel() { Text = WO.CallerName + ((string.IsNullOrWhiteSpace(WO.CallerPhone) || string.IsNullOrWhiteSpace(WO.CallerName)) ? "" : " : "), LabelType = LabelTypes.Default, TextColor = Color.Black };
                     rowStack2.Children.Add(CallerName);
                 }
                 if (!string.IsNullOrWhiteSpace(WO.CallerPhone))
@@ -199,7 +199,7 @@ namespace FacilityManager.Pages
                 // than 1, means the section is added only when a phone row or e-mail follows the
                 // heading.
                 talrarelStackLayout rowStack4 = new talrarelStackLayout { Orientation = StackOrientation.Vertical, Spacing = 0 };
-                rowStack4.Children.Add(new talrarelLabel() { Text = LocalizationResources.Locale.contact, LabelType = LabelTypes.Normal });
+                rowStack4.Children.Add(new talrarelLabel() { Text = LocalizationResources.Locale.contact, LabelType = LabelTypes.Default });
                 // rowStack2 can be empty when the name and phone are whitespace-only, or when only
                 // an e-mail exists. It is left out rather than added as a blank row.
                 if (rowStack2.Children.Count() > 0)
@@ -239,8 +239,8 @@ namespace FacilityManager.Pages
             if (!string.IsNullOrEmpty(WO.AccessNotes))
             {
                 talrarelStackLayout rowStack5 = new talrarelStackLayout() { Orientation = StackOrientation.Vertical, Spacing = 0 };
-                rowStack5.Children.Add(new talrarelLabel() { Text = LocalizationResources.Locale.aNotes, LabelType = LabelTypes.Normal });
-                rowStack5.Children.Add(new talrarelLabel() { Text = WO.AccessNotes, LabelType = LabelTypes.Normal, TextColor = Color.Black });
+                rowStack5.Children.Add(new talrarelLabel() { Text = LocalizationResources.Locale.aNotes, LabelType = LabelTypes.Default });
+                rowStack5.Children.Add(new talrarelLabel() { Text = WO.AccessNotes, LabelType = LabelTypes.Default, TextColor = Color.Black });
                 PropStack.Children.Add(rowStack5);
             }
 
@@ -249,8 +249,8 @@ namespace FacilityManager.Pages
             // spacing.
             if (!string.IsNullOrWhiteSpace(WO.TenantNotes))
             {
-                talrarelLabel tenantNotes = new talrarelLabel() { LabelType = LabelTypes.Normal, Text = LocalizationResources.Locale.tNotes };
-                talrarelLabel tenantNotes_ = new talrarelLabel { LabelType = LabelTypes.Normal, TextColor = Color.Black, Text = WO.TenantNotes };
+                talrarelLabel tenantNotes = new talrarelLabel() { LabelType = LabelTypes.Default, Text = LocalizationResources.Locale.tNotes };
+                talrarelLabel tenantNotes_ = new talrarelLabel { LabelType = LabelTypes.Default, TextColor = Color.Black, Text = WO.TenantNotes };
                 PropStack.Children.Add(tenantNotes);
                 PropStack.Children.Add(tenantNotes_);
             }

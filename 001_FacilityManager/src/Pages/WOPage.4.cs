@@ -35,7 +35,7 @@ namespace FacilityManager.Pages
 
             var editIcon = new talrarelLabel
             {
-                Text = Locale.editDesc + " " + IconSet.Pencil.GetDescription(),
+                Text = Locale.editDesc + " " + IconSet.fa_Pencil.GetDescription(),
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
@@ -94,7 +94,7 @@ namespace FacilityManager.Pages
             // descriptions take no space.
             if (!string.IsNullOrWhiteSpace(WO.BriefDescription))
             {
-                talrarelLabel briefLabel = new talrarelLabel { LabelType = LabelTypes.TextBold, FontAttributes = FontAttributes.Bold, FontSize = 18, Text = WO.BriefDescription };
+                talrarelLabel briefLabel = new talrarelLabel { LabelType = LabelTypes.BoldText, FontAttributes = FontAttributes.Bold, FontSize = 18, Text = WO.BriefDescription };
                 detailLayout.Children.Add(briefLabel);
             }
 
@@ -102,8 +102,8 @@ namespace FacilityManager.Pages
             // appears without a value.
             if (!string.IsNullOrWhiteSpace(WO.ProblemDescription))
             {
-                var descHeader = new talrarelLabel { LabelType = LabelTypes.Text, Text = Locale.desc };
-                var descLabel = new talrarelLabel { LabelType = LabelTypes.Text, TextColor = Color.Black, Text = WO.ProblemDescription };
+                var descHeader = new talrarelLabel { LabelType = LabelTypes.Default, Text = Locale.desc };
+                var descLabel = new talrarelLabel { LabelType = LabelTypes.Default, TextColor = Color.Black, Text = WO.ProblemDescription };
                 detailLayout.Children.Add(descHeader);
                 detailLayout.Children.Add(descLabel);
             }
@@ -134,8 +134,8 @@ namespace FacilityManager.Pages
                 Spacing = 0,
                 Children =
                 {
-                    new talrarelLabel { LabelType = LabelTypes.Text, Text = Locale.createdDate },
-                    new talrarelLabel { LabelType = LabelTypes.Text, TextColor = Color.Black, Text = WO.CallDate?.ToString("G", System.Globalization.CultureInfo.CurrentUICulture) ?? "" }
+                    new talrarelLabel { LabelType = LabelTypes.Default, Text = Locale.createdDate },
+                    new talrarelLabel { LabelType = LabelTypes.Default, TextColor = Color.Black, Text = WO.CallDate?.ToString("G", System.Globalization.CultureInfo.CurrentUICulture) ?? "" }
                 }
             }, 0, 0);
 
@@ -148,8 +148,8 @@ namespace FacilityManager.Pages
                     Spacing = 0,
                     Children =
                     {
-                        new talrarelLabel { LabelType = LabelTypes.Text, Text = Locale.dueDate },
-                        new talrarelLabel { LabelType = LabelTypes.Text, TextColor = Color.Black, Text = WO.DueDate?.ToString("d", System.Globalization.CultureInfo.CurrentUICulture) ?? "" }
+                        new talrarelLabel { LabelType = LabelTypes.Default, Text = Locale.dueDate },
+                        new talrarelLabel { LabelType = LabelTypes.Default, TextColor = Color.Black, Text = WO.DueDate?.ToString("d", System.Globalization.CultureInfo.CurrentUICulture) ?? "" }
                     }
                 }, 1, 0);
             }
@@ -159,8 +159,8 @@ namespace FacilityManager.Pages
                 Spacing = 0,
                 Children =
                 {
-                    new talrarelLabel { LabelType = LabelTypes.Text, Text = Locale.createdBy },
-                    new talrarelLabel { LabelType = LabelTypes.Text, TextColor = Color.Black, Text = WO.RequestedBy, LineBreakMode = LineBreakMode.TailTruncation }
+                    new talrarelLabel { LabelType = LabelTypes.Default, Text = Locale.createdBy },
+                    new talrarelLabel { LabelType = LabelTypes.Default, TextColor = Color.Black, Text = WO.RequestedBy, LineBreakMode = LineBreakMode.TailTruncation }
                 }
             }, 0, 1);
 
@@ -172,8 +172,8 @@ namespace FacilityManager.Pages
                 Spacing = 0,
                 Children =
                 {
-                    new talrarelLabel { LabelType = LabelTypes.Text, Text = Locale.origin },
-                    new talrarelLabel { LabelType = LabelTypes.Text, TextColor = Color.Black, Text = WO.WOOriginDesc }
+                    new talrarelLabel { LabelType = LabelTypes.Default, Text = Locale.origin },
+                    new talrarelLabel { LabelType = LabelTypes.Default, TextColor = Color.Black, Text = WO.WOOriginDesc }
                 }
             }, 1, 1);
 
@@ -183,20 +183,20 @@ namespace FacilityManager.Pages
                 Margin = 0,
                 Padding = 0,
                 Spacing = 0,
-                Children = { new talrarelLabel { LabelType = LabelTypes.Text, Text = Locale.assignedTo } }
+                Children = { new talrarelLabel { LabelType = LabelTypes.Default, Text = Locale.assignedTo } }
             };
 
             // Deleted labor lines are dropped and repeated employee names are shown once. Each
             // step of the chain is null-guarded, so a null Labors yields an empty list rather than
             // an exception.
             foreach (string employeeName in WO.Labors?.Where(l => !l.IsDeleted)?.Select(l => l.EmployeeName)?.Distinct()?.ToList() ?? new List<string>())
-                assignedToLayout.Children.Add(new talrarelLabel { LabelType = LabelTypes.Text, TextColor = Color.Black, Text = employeeName });
+                assignedToLayout.Children.Add(new talrarelLabel { LabelType = LabelTypes.Default, TextColor = Color.Black, Text = employeeName });
 
             // This tests the raw Labors list, deleted entries included. "Unassigned" appears only
             // when the list is null or has no entries. If every entry is deleted, the section
             // shows neither names nor "Unassigned".
             if (WO.Labors == null || WO.Labors.Count <= 0)
-                assignedToLayout.Children.Add(new talrarelLabel { LabelType = LabelTypes.Text, Text = Locale.unassigned });
+                assignedToLayout.Children.Add(new talrarelLabel { LabelType = LabelTypes.Default, Text = Locale.unassigned });
 
             grid.Children.Add(assignedToLayout, 0, 2);
             // The worker list spans both columns so that long names get the full card width.
@@ -220,7 +220,7 @@ namespace FacilityManager.Pages
                 Spacing = 0,
                 Children =
                 {
-                    new talrarelLabel { LabelType = LabelTypes.Text, Text = Locale.tenantResp },
+                    new talrarelLabel { LabelType = LabelTypes.Default, Text = Locale.tenantResp },
                     tenantResponsibleSwitch,
                 }
             }, 0, 3);
@@ -241,7 +241,7 @@ namespace FacilityManager.Pages
                 Spacing = 0,
                 Children =
                 {
-                    new talrarelLabel { LabelType = LabelTypes.Text, Text = Locale.okToEnter },
+                    new talrarelLabel { LabelType = LabelTypes.Default, Text = Locale.okToEnter },
                     okToEnterSwitch
                 }
             }, 1, 3);

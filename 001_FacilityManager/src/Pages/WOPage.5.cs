@@ -29,7 +29,7 @@ namespace FacilityManager.Pages
         {
             var editIcon = new talrarelLabel
             {
-                Text = IconSet.Edit.GetDescription().ToString(),
+                Text = IconSet.fa_Edit.GetDescription().ToString(),
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
@@ -40,7 +40,7 @@ namespace FacilityManager.Pages
 
             var cancelIcon = new talrarelLabel
             {
-                Text = IconSet.Times_circle.GetDescription().ToString(),
+                Text = IconSet.fa_TimesCircle.GetDescription().ToString(),
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
@@ -154,7 +154,7 @@ namespace FacilityManager.Pages
                 {
                     new talrarelLabel
                     {
-                        Text = IconSet.Phone.GetDescription().ToString(),
+                        Text = IconSet.fa_Phone.GetDescription().ToString(),
                         FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
                         FontSize = 14,
                         TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info)
@@ -174,7 +174,7 @@ namespace FacilityManager.Pages
                 {
                     new talrarelLabel
                     {
-                        Text = IconSet.Envelope.GetDescription().ToString(),
+                        Text = IconSet.fa_Envelope.GetDescription().ToString(),
                         FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
                         FontSize = 14,
                         TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info)

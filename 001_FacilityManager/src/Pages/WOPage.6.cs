@@ -52,7 +52,7 @@ namespace FacilityManager.Pages
                 // icon while the list is empty.
                 AddEditEquipmentButton = new talrarelLabel
                 {
-                    Text = WO.EquipmentList.Count > 0 ? IconSet.PencilEdit.GetDescription() : $"{Locale.addEquipment} {IconSet.Plus.GetDescription()}",
+                    Text = WO.EquipmentList.Count > 0 ? IconSet.fa_Edit.GetDescription() : $"{Locale.addEquipment} {IconSet.fa_Plus.GetDescription()}",
                     FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
                     HorizontalOptions = LayoutOptions.End,
                     VerticalOptions = LayoutOptions.Center,
@@ -64,7 +64,7 @@ namespace FacilityManager.Pages
 
                 CancelEditEquipmentButton = new talrarelLabel
                 {
-                    Text = IconSet.Times.GetDescription(),
+                    Text = IconSet.fa_Times.GetDescription(),
                     FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
                     HorizontalOptions = LayoutOptions.End,
                     VerticalOptions = LayoutOptions.Center,
@@ -91,7 +91,7 @@ namespace FacilityManager.Pages
 
                 ScanBarcodeButton = new talrarelLabel
                 {
-                    Text = IconSet.Qrcode.GetDescription(),
+                    Text = IconSet.fa_Qrcode.GetDescription(),
                     FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
                     HorizontalOptions = LayoutOptions.End,
                     VerticalOptions = LayoutOptions.Center,
@@ -159,7 +159,7 @@ namespace FacilityManager.Pages
 
             ScanBarcodeButton = new talrarelLabel
             {
-                Text = IconSet.BarcodeScan.GetDescription(),
+                Text = IconSet.fa_Barcode.GetDescription(),
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
@@ -288,7 +288,7 @@ namespace FacilityManager.Pages
                 EditUDFButton = new talrarelButton
                 {
                     IsPrimary = true,
-                   Text = $"{Locale.editInfo} {IconSet.PencilEdit.GetDescription()}",
+                   Text = $"{Locale.editInfo} {IconSet.fa_Edit.GetDescription()}",
                     FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
                     TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info),
                     FontSize = 14,
@@ -341,13 +341,13 @@ namespace FacilityManager.Pages
                         UDFDataStack.Children.Add(new talrarelLabel
                         {
                             Text = option.UDFText,
-                            LabelType = LabelTypes.SmallTitle,
+                            LabelType = LabelTypes.SectionSubTitle,
                             Margin = i > 0 ? new Thickness(0, 8, 0, 0) : 0
                         });
                         UDFDataStack.Children.Add(new talrarelLabel
                         {
                             Text = wo.UserDefinedFields[i],
-                            LabelType = LabelTypes.SmallTitle,
+                            LabelType = LabelTypes.SectionSubTitle,
                             TextColor = Color.Black
                         });
                     }

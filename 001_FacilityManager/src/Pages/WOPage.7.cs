@@ -140,7 +140,7 @@ namespace FacilityManager.Pages
                 var labelHours = new talrarelLabel
                 {
                     Text = LocalizationResources.Locale.hours,
-                    LabelType = LabelTypes.CellHeadline
+                    LabelType = LabelTypes.ItemTitle
                 };
 
                 var hours = new List<double>();

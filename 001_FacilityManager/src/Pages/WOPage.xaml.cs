@@ -255,22 +255,22 @@ namespace FacilityManager.Pages {
             };
 
             var descHeader = new talrarelLabel () {
-                LabelType = LabelTypes.sectionHeaderRow,
+                LabelType = LabelTypes.SectionTitle,
                 Text = Locale.itemDesc,
             };
             var descValue = new talrarelLabel () {
-                LabelType = LabelTypes.sectionHeaderRow,
+                LabelType = LabelTypes.SectionTitle,
                 TextColor = Color.FromHex (talrarelStyle.Variables.Colors.BaseText)
             };
             descValue.SetBinding (talrarelLabel.TextProperty, "ItemDescription");
             pnlItem.Children.Add (descHeader, 0, 0);
             pnlItem.Children.Add (descValue, 0, 1);
             var qtyHeader = new talrarelLabel () {
-                LabelType = LabelTypes.sectionHeaderRow,
+                LabelType = LabelTypes.SectionTitle,
                 Text = Locale.qty
             };
             var qtyValue = new talrarelLabel () {
-                LabelType = LabelTypes.sectionHeaderRow,
+                LabelType = LabelTypes.SectionTitle,
                 TextColor = Color.FromHex (talrarelStyle.Variables.Colors.BaseText)
             };
             qtyValue.SetBinding (talrarelLabel.TextProperty, "Quantity");
@@ -278,10 +278,10 @@ namespace FacilityManager.Pages {
             pnlItem.Children.Add (qtyValue, 1, 1);
             var priceHeader = new talrarelLabel () {
                 Text = Locale.price,
-                LabelType = LabelTypes.sectionHeaderRow
+                LabelType = LabelTypes.SectionTitle
             };
             var priceValue = new talrarelLabel () {
-                LabelType = LabelTypes.sectionHeaderRow,
+                LabelType = LabelTypes.SectionTitle,
                 TextColor = Color.FromHex (talrarelStyle.Variables.Colors.BaseText)
             };                        
             // "{0:C2}" formats the price as currency with two decimals in the current culture. For
@@ -411,7 +411,7 @@ namespace FacilityManager.Pages {
                 
                 if (wasClockOpened)
                 {
-                    DisplayToast(Locale.openClockClosed, ToastType.Info, Locale.attention);
+                    DisplayToast(Locale.openClockClosed, ToastType.Information, Locale.attention);
                 }
             }
 

@@ -117,7 +117,7 @@ namespace FacilityManager.Pages
                         var lblUDFText = new talrarelLabel
                         {
                             Text = udf.UDFText,
-                            LabelType = TALRAREL.Mobile.Utils.LabelTypes.Subheader
+                            LabelType = TALRAREL.Mobile.Utils.LabelTypes.SectionSubTitle
                         };
 
                         var stackUDFText = new talrarelStackLayout

@@ -80,7 +80,7 @@ namespace FacilityManager.Pages
                         // below is what was saved.
                         wo = response.Item;
                         EquipmentList.ItemsSource = WO.EquipmentList;
-                        AddEditEquipmentButton.Text = WO.EquipmentList.Count > 0 ? EnumsHelper.GetDescription(IconSet.Edit).ToString() : Locale.addEquipment + " " + EnumsHelper.GetDescription(IconSet.Plus).ToString();
+                        AddEditEquipmentButton.Text = WO.EquipmentList.Count > 0 ? EnumsHelper.GetDescription(IconSet.fa_Edit).ToString() : Locale.addEquipment + " " + EnumsHelper.GetDescription(IconSet.fa_Plus).ToString();
                     }
                     else
                     {

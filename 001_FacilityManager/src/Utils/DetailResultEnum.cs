@@ -1,7 +1,7 @@
 namespace FacilityManager.Utils
 {
 	/// <summary>
-	/// Pass starts at 1, so 0 is not a valid result.
+	/// Pass starts at 1; 0 is Unset, a detail with no result yet.
 	/// </summary>
 	public enum DetailResultEnum
 	{
@@ -9,5 +9,6 @@ namespace FacilityManager.Utils
 		Fail,
 		Corrected,
 		NA,
+		Unset = 0,
 	}
 }

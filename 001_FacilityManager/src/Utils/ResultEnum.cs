@@ -6,6 +6,7 @@ namespace FacilityManager.Utils
 	public enum ResultEnum
 	{
 		Pass = 1,
-		Fail
+		Fail,
+		Unset = 0
 	}
 }

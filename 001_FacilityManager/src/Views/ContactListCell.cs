@@ -99,7 +99,7 @@ namespace FacilityManager.Views
                 {
                     new talrarelLabel()
                         {
-                                Text = IconSet.phone_big.GetDescription().ToString(),
+                                Text = IconSet.fa_Phone.GetDescription().ToString(),
                                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
                                 FontSize = 14,
                                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info)
@@ -128,7 +128,7 @@ namespace FacilityManager.Views
                 {
                     new talrarelLabel()
                         {
-                                Text = IconSet.envelope.GetDescription().ToString(),
+                                Text = IconSet.fa_Envelope.GetDescription().ToString(),
                                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
                                 FontSize = 14,
                                 TextColor = Color.FromHex(talrarelStyle.Variables.Colors.Info)

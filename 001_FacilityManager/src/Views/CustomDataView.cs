@@ -91,7 +91,7 @@ namespace FacilityManager.Views
                             (dataEntry as FMEntry).SetBinding(talrarelEntry.TextProperty, "Value");
                             break;
                         case ColumnTypes.MONEY:
-                            dataEntry = new FMEntry { Margin = 0, Padding = 0, InputType = talrarelEntry.talrarelInputType.Money };
+                            dataEntry = new FMEntry { Margin = 0, Padding = 0, InputType = talrarelEntry.talrarelInputType.Currency };
                             (dataEntry as FMEntry).SetBinding(talrarelEntry.TextProperty, "Value");
                             break;
                         // Types with no case of their own, including TEXT, get a free-text entry

@@ -249,13 +249,13 @@ namespace FacilityManager.Views
             if (SortingBy != column)
             {
                 SortAsc = true;
-                SortCaret.Text = IconSet.caret_up.GetDescription().ToString();
+                SortCaret.Text = IconSet.fa_CaretUp.GetDescription().ToString();
             }
             else
             {
                 SortAsc = !SortAsc;
-                if (SortAsc) SortCaret.Text = IconSet.caret_up.GetDescription().ToString();
-                else SortCaret.Text = IconSet.caret_down.GetDescription().ToString();
+                if (SortAsc) SortCaret.Text = IconSet.fa_CaretUp.GetDescription().ToString();
+                else SortCaret.Text = IconSet.fa_CaretDown.GetDescription().ToString();
             }
 
             // Updated only after the comparison above, which relies on the previous column.

@@ -86,7 +86,7 @@ namespace FacilityManager.Views
                 ColumnSpacing = 10
             };
             CategoryIcon = new Xamarin.Forms.Image();
-            var categoryCaption = new talrarelLabel { LabelType = LabelTypes.Graph, Text = LocalizationResources.Locale.category };
+            var categoryCaption = new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.category };
             Category = new talrarelLabel();
             Subcategory = new talrarelLabel();
             TALRAREL.Mobile.Controls.talrarelStackLayout catLayout = new TALRAREL.Mobile.Controls.talrarelStackLayout
@@ -129,7 +129,7 @@ namespace FacilityManager.Views
             //Id
             IdLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.Graph,
+                LabelType = LabelTypes.Caption,
                 FontSize = 22,
                 TextColor = Color.FromHex(Theme.talrarelStyle.Variables.Colors.Info)
             };
@@ -138,7 +138,7 @@ namespace FacilityManager.Views
             PrimaryLabel = new talrarelLabel { FontSize = 18 };
             // Starts hidden, and only PM rows turn it on, so other rows do not reserve an empty
             // line.
-            SecondaryLabel = new talrarelLabel { LabelType = LabelTypes.Graph, LineBreakMode = LineBreakMode.TailTruncation, IsVisible = false };
+            SecondaryLabel = new talrarelLabel { LabelType = LabelTypes.Caption, LineBreakMode = LineBreakMode.TailTruncation, IsVisible = false };
 
             //Property Details
             PropertyLabel = new talrarelLabel { FontSize = 14 };
@@ -148,7 +148,7 @@ namespace FacilityManager.Views
                 FontFamily = MaterialIconsUtil.GetMIPlatformFontFamily(),
                 FontSize = 18,
                 TextColor = Color.FromHex(Theme.talrarelStyle.Variables.Colors.Info),
-                Text = EnumsHelper.GetDescription(IconSet.NotebookOutline).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.md_Book).ToString(),
                 Margin = new Thickness(0),
                 Padding = new Thickness(0)
             };
@@ -169,11 +169,11 @@ namespace FacilityManager.Views
                 Children = { PropertyLabel }
             };
 
-            PropertyDetailLabel = new talrarelLabel { LabelType = LabelTypes.Graph };
+            PropertyDetailLabel = new talrarelLabel { LabelType = LabelTypes.Caption };
             // Hidden until a row supplies secondary property details.
-            PropertySecondaryDetailLabel = new talrarelLabel { LabelType = LabelTypes.Graph, IsVisible = false };
+            PropertySecondaryDetailLabel = new talrarelLabel { LabelType = LabelTypes.Caption, IsVisible = false };
 
-            OriginLabel = new talrarelLabel { LabelType = LabelTypes.Graph };
+            OriginLabel = new talrarelLabel { LabelType = LabelTypes.Caption };
             OriginStack = new TALRAREL.Mobile.Controls.talrarelStackLayout
             {
                 Orientation = StackOrientation.Horizontal,
@@ -376,7 +376,7 @@ namespace FacilityManager.Views
             }
 
             // Secondary Info
-            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Graph, Text = LocalizationResources.Locale.status }, 0, 0);
+            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.status }, 0, 0);
             var statusStack = new TALRAREL.Mobile.Controls.talrarelStackLayout
             {
                 Margin = new Thickness(0),
@@ -392,17 +392,17 @@ namespace FacilityManager.Views
             // Otherwise column 1 of these rows stays empty.
             if (!string.IsNullOrWhiteSpace(VM.Priority))
             {
-                SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Graph, Text = LocalizationResources.Locale.priority }, 1, 0);
+                SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.priority }, 1, 0);
                 SecondaryInfoGrid.Children.Add(GetPriorityStack(), 1, 1);
             }
 
-            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Graph, Text = LocalizationResources.Locale.createdDate }, 0, 2);
+            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.createdDate }, 0, 2);
             // The "d" format gives the short date pattern of the current UI culture. A missing
             // created date shows as an empty string rather than a caption over nothing.
             SecondaryInfoGrid.Children.Add(new talrarelLabel { Text = VM.CreatedDate != null ? ((System.DateTime)VM.CreatedDate).ToString("d", CultureInfo.CurrentUICulture) : "" }, 0, 3);
             if (VM.DueDate != null)
             {
-                SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Graph, Text = LocalizationResources.Locale.dueDate }, 1, 2);
+                SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.dueDate }, 1, 2);
                 // The due date is shown with the Overdue display type whenever it is present.
                 SecondaryInfoGrid.Children.Add(new talrarelLabel { Text = ((System.DateTime)VM.DueDate).ToString("d", CultureInfo.CurrentUICulture), LabelDisplayType = talrarelLabel.LabelDisplayTypes.Overdue }, 1, 3);
             }
@@ -528,14 +528,14 @@ namespace FacilityManager.Views
             SecondaryInfoGrid.Children.Add(recurrenceLabel, 0, 0);
             Grid.SetColumnSpan(recurrenceLabel, 2);
 
-            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Graph, Text = LocalizationResources.Locale.status }, 0, 1);
+            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.status }, 0, 1);
             SecondaryInfoGrid.Children.Add(new talrarelLabel { Text = VM.Status }, 0, 2);
 
 
-            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Graph, Text = LocalizationResources.Locale.status_scheduled }, 1, 1);
+            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.status_scheduled }, 1, 1);
             SecondaryInfoGrid.Children.Add(new talrarelLabel { Text = VM.ScheduledDate != null ? ((System.DateTime)VM.ScheduledDate).ToString("d", CultureInfo.CurrentUICulture) : "" }, 1, 2);
 
-            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Graph, Text = LocalizationResources.Locale.due }, 0, 3);
+            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.due }, 0, 3);
             SecondaryInfoGrid.Children.Add(new talrarelLabel { Text = VM.DueDate != null ? ((System.DateTime)VM.DueDate).ToString("d", CultureInfo.CurrentUICulture) : "" }, 0, 4);
 
             //if not empty, add assigned to to its own row
@@ -646,10 +646,10 @@ namespace FacilityManager.Views
 
             // Status and scheduled date sit in rows 0–1. The assignee below spans both columns in
             // row 2.
-            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Graph, Text = LocalizationResources.Locale.status }, 0, 0);
+            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.status }, 0, 0);
             SecondaryInfoGrid.Children.Add(new talrarelLabel { Text = VM.Status }, 0, 1);
 
-            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Graph, Text = LocalizationResources.Locale.status_scheduled }, 1, 0);
+            SecondaryInfoGrid.Children.Add(new talrarelLabel { LabelType = LabelTypes.Caption, Text = LocalizationResources.Locale.status_scheduled }, 1, 0);
             SecondaryInfoGrid.Children.Add(new talrarelLabel { Text = VM.ScheduledDate != null ? ((System.DateTime)VM.ScheduledDate).ToString("d", CultureInfo.CurrentUICulture) : "" }, 1, 1);
 
             //if not empty, add assigned to to its own row

@@ -129,7 +129,7 @@ namespace FacilityManager.Views {
 
         SkillLabel = new talrarelLabel {
           HorizontalOptions = LayoutOptions.Start,
-          LabelType = LabelTypes.LabelSecondary,
+          LabelType = LabelTypes.ItemSubTitle,
           FontSize = 10,
           HorizontalTextAlignment = TextAlignment.Start,
           Padding = new Thickness(0)

@@ -85,7 +85,7 @@ namespace FacilityManager.Views {
       IdLabel = new talrarelLabel {
         HorizontalOptions = LayoutOptions.Start,
         VerticalOptions = LayoutOptions.Start,
-        LabelType = TALRAREL.Mobile.Utils.LabelTypes.LabelSecondary,
+        LabelType = TALRAREL.Mobile.Utils.LabelTypes.ItemSubTitle,
         TextColor = Color.FromHex(Theme.talrarelStyle.Variables.Colors.Info),
         TextDecorations = TextDecorations.Underline,
         HorizontalTextAlignment = TextAlignment.Start
@@ -116,7 +116,7 @@ namespace FacilityManager.Views {
       IdCellContent.Children.Add(WarningLabel);
 
       DescriptionLabel = new talrarelLabel {
-        LabelType = TALRAREL.Mobile.Utils.LabelTypes.LabelSecondary,
+        LabelType = TALRAREL.Mobile.Utils.LabelTypes.ItemSubTitle,
         HorizontalOptions = LayoutOptions.Start,
         VerticalOptions = LayoutOptions.Start,
         HorizontalTextAlignment = TextAlignment.Start,
@@ -124,7 +124,7 @@ namespace FacilityManager.Views {
       };
 
       HoursLabel = new talrarelLabel {
-        LabelType = TALRAREL.Mobile.Utils.LabelTypes.LabelSecondary,
+        LabelType = TALRAREL.Mobile.Utils.LabelTypes.ItemSubTitle,
         HorizontalOptions = LayoutOptions.End,
         HorizontalTextAlignment = TextAlignment.End,
         Padding = new Thickness(0)
@@ -139,7 +139,7 @@ namespace FacilityManager.Views {
       HourSkillStack.Children.Add(HoursLabel);
 
       SkillLabel = new talrarelLabel {
-        LabelType = TALRAREL.Mobile.Utils.LabelTypes.LabelSecondary,
+        LabelType = TALRAREL.Mobile.Utils.LabelTypes.ItemSubTitle,
         HorizontalOptions = LayoutOptions.End,
         FontSize = 10,
         HorizontalTextAlignment = TextAlignment.End,

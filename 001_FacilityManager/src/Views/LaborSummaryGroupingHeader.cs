@@ -63,7 +63,7 @@ namespace FacilityManager.Views
 
             Arrow = new talrarelLabel()
             {
-                LabelType = LabelTypes.Headline,
+                LabelType = LabelTypes.Heading,
                 HorizontalOptions = LayoutOptions.End,
                 HorizontalTextAlignment = TextAlignment.End,
                 TextColor = Color.Black,
@@ -73,7 +73,7 @@ namespace FacilityManager.Views
 
             DayLabel = new talrarelLabel()
             {
-                LabelType = LabelTypes.Headline,
+                LabelType = LabelTypes.Heading,
                 HorizontalOptions = LayoutOptions.Start,
                 HorizontalTextAlignment = TextAlignment.Start,
                 TextColor = Color.Black,
@@ -83,7 +83,7 @@ namespace FacilityManager.Views
 
             DateLabel = new talrarelLabel()
             {
-                LabelType = LabelTypes.Headline,
+                LabelType = LabelTypes.Heading,
                 HorizontalOptions = LayoutOptions.End,
                 HorizontalTextAlignment = TextAlignment.End,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
@@ -92,7 +92,7 @@ namespace FacilityManager.Views
 
             HoursLabel = new talrarelLabel()
             {
-                LabelType = LabelTypes.Headline,
+                LabelType = LabelTypes.Heading,
                 HorizontalOptions = LayoutOptions.Center,
                 HorizontalTextAlignment = TextAlignment.Center,
                 FontSize = 16,
@@ -160,14 +160,14 @@ namespace FacilityManager.Views
         {
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             {
-                return (int)value > 0 ? IconSet.ArrowDown.GetDescription().ToString() : IconSet.ArrowUp.GetDescription().ToString();
+                return (int)value > 0 ? IconSet.fa_ArrowDown.GetDescription().ToString() : IconSet.fa_ArrowUp.GetDescription().ToString();
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
             {
                 // Turns the glyph back into a count of 1 or 0 only; the real item count cannot be
                 // recovered.
-                return (string)value == IconSet.ArrowDown.GetDescription().ToString() ? 1 : 0;
+                return (string)value == IconSet.fa_ArrowDown.GetDescription().ToString() ? 1 : 0;
             }
         }
 

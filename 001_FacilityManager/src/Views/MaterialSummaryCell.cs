@@ -84,7 +84,7 @@ namespace FacilityManager.Views
 
             IdLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.Headline,
+                LabelType = LabelTypes.Heading,
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.Start,
                 HorizontalTextAlignment = TextAlignment.Start,
@@ -121,7 +121,7 @@ namespace FacilityManager.Views
 
             DescriptionLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.Headline,
+                LabelType = LabelTypes.Heading,
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.Start,
                 HorizontalTextAlignment = TextAlignment.Start,
@@ -130,7 +130,7 @@ namespace FacilityManager.Views
 
             QuantityLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.Headline,
+                LabelType = LabelTypes.Heading,
                 HorizontalOptions = LayoutOptions.End,
                 HorizontalTextAlignment = TextAlignment.End,
                 Padding = 0
@@ -139,7 +139,7 @@ namespace FacilityManager.Views
 
             PriceLabel = new talrarelLabel
             {
-                LabelType = LabelTypes.Headline,
+                LabelType = LabelTypes.Heading,
                 HorizontalOptions = LayoutOptions.End,
                 HorizontalTextAlignment = TextAlignment.End,
                 Padding = 0

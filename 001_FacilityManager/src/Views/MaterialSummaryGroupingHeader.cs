@@ -60,12 +60,12 @@ namespace FacilityManager.Views
                 // non-int value throws on the unboxing cast.
                 if ((Int32)value > 0)
                 {
-                    return EnumsHelper.GetDescription(IconSet.AngleUp).ToString();
+                    return EnumsHelper.GetDescription(IconSet.fa_AngleUp).ToString();
 
                 }
                 else
                 {
-                    return EnumsHelper.GetDescription(IconSet.AngleDown).ToString();
+                    return EnumsHelper.GetDescription(IconSet.fa_AngleDown).ToString();
                 }
             }
 
@@ -73,7 +73,7 @@ namespace FacilityManager.Views
             {
                 // Only the exact up-arrow glyph maps back to 1. Anything else, including null,
                 // maps to 0.
-                if ((string)value == EnumsHelper.GetDescription(IconSet.AngleUp).ToString())
+                if ((string)value == EnumsHelper.GetDescription(IconSet.fa_AngleUp).ToString())
                 {
                     return 1;
                 }
@@ -114,7 +114,7 @@ namespace FacilityManager.Views
 
             Arrow = new talrarelLabel
             {
-                LabelType = LabelTypes.H2,
+                LabelType = LabelTypes.Heading,
                 HorizontalTextAlignment = TextAlignment.End,
                 TextColor = Xamarin.Forms.Color.Black,
                 FontSize = 20,
@@ -125,7 +125,7 @@ namespace FacilityManager.Views
 
             DayLabel = new talrarelLabel()
             {
-                LabelType = LabelTypes.H2,
+                LabelType = LabelTypes.Heading,
                 HorizontalTextAlignment = TextAlignment.Start
 
                 ,
@@ -137,7 +137,7 @@ namespace FacilityManager.Views
 
             DateLabel = new talrarelLabel()
             {
-                LabelType = LabelTypes.H2,
+                LabelType = LabelTypes.Heading,
                 HorizontalTextAlignment = TextAlignment.End,
                 HorizontalOptions = LayoutOptions.End,
                 FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
@@ -146,7 +146,7 @@ namespace FacilityManager.Views
 
             QuantityLabel = new talrarelLabel()
             {
-                LabelType = LabelTypes.H2,
+                LabelType = LabelTypes.Heading,
                 HorizontalTextAlignment = TextAlignment.Center,
                 HorizontalOptions = LayoutOptions.Center,
                 FontSize = 16,

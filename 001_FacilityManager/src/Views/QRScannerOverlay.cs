@@ -71,7 +71,7 @@ namespace FacilityManager.Views
             BackButton = new talrarelLabel()
             {
                 FontFamily = MaterialIconsUtil.GetMIPlatformFontFamily(),
-                Text = EnumsHelper.GetDescription(IconSet.TimesCircle).ToString(),
+                Text = EnumsHelper.GetDescription(IconSet.md_Cancel).ToString(),
                 TextColor = Color.White,
                 FontSize = 36,
                 Padding = new Thickness(5),

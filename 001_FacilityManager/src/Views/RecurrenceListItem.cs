@@ -92,7 +92,7 @@ namespace FacilityManager.Views
             CategoryIcon = new Image();
             CategoryLabel = new talrarelLabel()
             {
-                LabelType = LabelTypes.H2,
+                LabelType = LabelTypes.Heading,
                 HorizontalTextAlignment = TextAlignment.Start,
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.Start,
@@ -113,7 +113,7 @@ namespace FacilityManager.Views
 
             TemplateLabel = new talrarelLabel()
             {
-                LabelType = LabelTypes.H2,
+                LabelType = LabelTypes.Heading,
                 HorizontalTextAlignment = TextAlignment.Start,
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.Start,
@@ -122,7 +122,7 @@ namespace FacilityManager.Views
             };
             AssigneeLabel = new talrarelLabel()
             {
-                LabelType = LabelTypes.H3,
+                LabelType = LabelTypes.SectionSubTitle,
                 HorizontalTextAlignment = TextAlignment.Start,
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.Start,

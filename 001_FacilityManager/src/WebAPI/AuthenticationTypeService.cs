@@ -25,6 +25,7 @@ namespace FacilityManager.WebAPI
                     BaseUrl = new System.Uri(string.Format("https://{0}.vendor.example/api/", domain));
                 }
             }
+            BaseUrl = ServerUrl(BaseUrl);
 
             Route = "common/GetAuthenticationType";
             QueryParameters = new Dictionary<string, string>()

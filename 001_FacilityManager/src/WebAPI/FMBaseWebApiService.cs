@@ -44,6 +44,7 @@ namespace FacilityManager.WebAPI
                     BaseUrl = new System.Uri(string.Format("https://{0}.vendor.example/facilitymanager/api/", FMSession.Domain));
                 }
             }
+            BaseUrl = ServerUrl(BaseUrl);
 
             this.SetFMRequestHeaders();
             // Dates are written without a time zone or fractional seconds, for example
@@ -122,6 +123,16 @@ namespace FacilityManager.WebAPI
         /// Values are URL-encoded but keys are not. A null or empty dictionary returns an empty
         /// string, so Url has no "?".
         /// </summary>
+        /// <summary>
+        /// Where FM_SERVER_URL is set, it is the host of every call instead of the one built from the
+        /// company domain; the path stays.
+        /// </summary>
+        protected static System.Uri ServerUrl(System.Uri url)
+        {
+            string serverUrl = Environment.GetEnvironmentVariable("FM_SERVER_URL");
+            return string.IsNullOrWhiteSpace(serverUrl) ? url : new System.Uri(new System.Uri(serverUrl), url.AbsolutePath);
+        }
+
         protected string GetQueryParameterString()
         {
             if (QueryParameters == null || QueryParameters.Count == 0)

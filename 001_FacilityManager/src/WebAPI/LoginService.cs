@@ -30,6 +30,7 @@ namespace FacilityManager.WebAPI
                     BaseUrl = new System.Uri(string.Format("https://{0}.vendor.example/api/", FMSession.Domain));
                 }
             }
+            BaseUrl = ServerUrl(BaseUrl);
 
             // Any credentials are passed as query parameters on the token route.
             Route = "oauth2/token";

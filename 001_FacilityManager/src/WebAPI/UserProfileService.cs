@@ -31,6 +31,7 @@ namespace FacilityManager.WebAPI
                     BaseUrl = new System.Uri(string.Format("https://{0}.vendor.example/api/", FMSession.Domain));
                 }
             }
+            BaseUrl = ServerUrl(BaseUrl);
 
             Route = "userprofile";
             Url = new System.Uri(string.Format("{0}{1}{2}", BaseUrl, Route, GetQueryParameterString()));

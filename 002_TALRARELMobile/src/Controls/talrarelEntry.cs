@@ -23,7 +23,8 @@ namespace TALRAREL.Mobile.Controls
             Currency,
             Email,
             Telephone,
-            PlainText
+            PlainText,
+            Url
         }
         readonly talrarelBaseEntry entry;
         /// <summary>
@@ -289,6 +290,9 @@ namespace TALRAREL.Mobile.Controls
                         break;
                     case talrarelInputType.PlainText:
                         entry.Keyboard = Keyboard.Plain;
+                        break;
+                    case talrarelInputType.Url:
+                        entry.Keyboard = Keyboard.Url;
                         break;
                 }
             }

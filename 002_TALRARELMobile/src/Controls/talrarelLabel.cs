@@ -48,7 +48,7 @@ namespace TALRAREL.Mobile.Controls
         #region Public Properties
         /// <summary>
         /// Applies the theme's size and colour for the type; blank theme values leave the label's
-        /// current value.
+        /// current value. BoldText and SmallBoldLabel also make the text bold.
         /// </summary>
         public LabelTypes LabelType
         {
@@ -59,6 +59,7 @@ namespace TALRAREL.Mobile.Controls
             set
             {
                 labelType = value;
+                FontAttributes = labelType == LabelTypes.BoldText || labelType == LabelTypes.SmallBoldLabel ? FontAttributes.Bold : FontAttributes;
 
                 if (talrarelConfigurations.ApplyTheme)
                 {
@@ -98,6 +99,7 @@ namespace TALRAREL.Mobile.Controls
                             break;
                         case LabelTypes.SmallText:
                         case LabelTypes.TinyText:
+                        case LabelTypes.SmallBoldLabel:
                             fontSize = Theme.talrarelStyle.Variables.FontSizes.Small;
                             break;
                     }

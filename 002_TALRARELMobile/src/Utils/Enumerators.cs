@@ -17,7 +17,9 @@ namespace TALRAREL.Mobile.Utils
         Heading,
         SmallText,
         TinyText,
-        LargeText
+        LargeText,
+        BoldText,
+        SmallBoldLabel
     }
 
     public enum LineStyles

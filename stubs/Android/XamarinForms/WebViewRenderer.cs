@@ -89,7 +89,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public void LoadUrl(string url)
         {
-            _ = NavigateAsync(url, WebNavigationEvent.NewPage, true);
+            _ = NavigateAsync(url, WebNavigationEvent.NewPage);
         }
 
         public void LoadHtml(string html, string baseUrl)
@@ -116,7 +116,7 @@ namespace Xamarin.Forms.Platform.Android
             history.RemoveAt(history.Count - 1);
             string previous = history[history.Count - 1];
             history.RemoveAt(history.Count - 1);
-            _ = NavigateAsync(previous, WebNavigationEvent.Back, true);
+            _ = NavigateAsync(previous, WebNavigationEvent.Back);
         }
 
         private void OnReloadRequested(object sender, EventArgs e)
@@ -124,7 +124,7 @@ namespace Xamarin.Forms.Platform.Android
             if (LoadedUrl == null)
                 return;
             history.RemoveAt(history.Count - 1);
-            _ = NavigateAsync(LoadedUrl, WebNavigationEvent.Refresh, true);
+            _ = NavigateAsync(LoadedUrl, WebNavigationEvent.Refresh);
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace Xamarin.Forms.Platform.Android
             return !args.Cancel;
         }
 
-        private async Task NavigateAsync(string url, WebNavigationEvent navigationEvent, bool firstRequest)
+        private async Task NavigateAsync(string url, WebNavigationEvent navigationEvent)
         {
             int generation = ++loadGeneration;
             if (Element == null || string.IsNullOrWhiteSpace(url))
