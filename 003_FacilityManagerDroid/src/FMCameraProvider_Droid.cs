@@ -188,7 +188,7 @@ namespace FacilityManager.Droid
       if (requestCode == (int)ActivityRequestCodeEnum.CameraImage)
       {
         string location = "";
-        if (new Permissions_Droid().CheckPermissionStatus(FMPermissionsEnum.Location))
+        if (new Permissions_Droid().CheckPermissionStatus(FMPermissionsEnum.GPS))
         {
           try
           {

@@ -32,7 +32,7 @@ namespace FacilityManager.Droid
         var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
 
         var builder = new NotificationCompat.Builder(this, "fm_notifications")
-            .SetSmallIcon(Resource.Drawable.Icon)
+            .SetSmallIcon(Resource.Drawable.icon)
             .SetContentTitle(title)
             .SetContentText(body)
             .SetAutoCancel(true)

@@ -118,7 +118,7 @@ namespace FacilityManager.Droid
           l.Add(Android.Manifest.Permission.Camera);
           l.Add(Android.Manifest.Permission.WriteExternalStorage);
           break;
-        case FMPermissionsEnum.Location:
+        case FMPermissionsEnum.GPS:
           l.Add(Android.Manifest.Permission.AccessCoarseLocation);
           l.Add(Android.Manifest.Permission.AccessFineLocation);
           break;

@@ -1,9 +1,18 @@
 #pragma warning disable 1591
 
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("FacilityManager.Droid.Resource", IsApplication=true)]
+
 namespace FacilityManager.Droid
 {
 	public partial class Resource
 	{
+		
+		public static void UpdateIdValues()
+		{
+			global::TALRAREL.Mobile.Droid.Resource.Drawable.icon = global::FacilityManager.Droid.Resource.Drawable.icon;
+			global::TALRAREL.Mobile.Droid.Resource.Drawable.notificationicon = global::FacilityManager.Droid.Resource.Drawable.notificationicon;
+		}
+		
 		public class Drawable
 		{
 

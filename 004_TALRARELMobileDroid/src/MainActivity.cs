@@ -11,7 +11,6 @@ using Android.Webkit;
 using TALRAREL.Mobile.Droid.Utils;
 using Android.Net;
 using Java.IO;
-using ElectronicRegistrationLauncher.Views.NavMenu;
 using TALRAREL.Mobile.BaseApp;
 using static TALRAREL.Mobile.Utils.talrarelDatabaseLogging;
 using System.IO;
@@ -99,7 +98,7 @@ namespace TALRAREL.Mobile.Droid
         }
         catch (Exception exc1)
         {
-          LogMessage(exc1.Message, talrarelLogType.Error, "", "", "", "");
+          LogMessage(exc1.Message, talrarelLogType.ERROR, "", "", "", "");
         }
 
         // Null results tell the web view that nothing was picked. The callback is cleared
@@ -212,7 +211,7 @@ namespace TALRAREL.Mobile.Droid
         }
         catch (Exception error)
         {
-          talrarelDatabaseLogging.LogMessage(error.Message, talrarelDatabaseLogging.talrarelLogType.Error, "", "", "", "");
+          talrarelDatabaseLogging.LogMessage(error.Message, talrarelDatabaseLogging.talrarelLogType.ERROR, "", "", "", "");
         }
       }
     }

@@ -1,5 +1,3 @@
-using ElectronicRegistrationLauncher;
-using ElectronicRegistrationLauncher.Views.Validation;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -10,9 +8,12 @@ using TALRAREL.Mobile.Controls;
 using Android.Graphics;
 using TALRAREL.Mobile.Droid.Interfaces;
 using System.Reflection;
-using static TALRAREL.Mobile.Themes.themes;
 
-[assembly: ExportRenderer(typeof(talrarelBaseContentPage3), typeof(talrarelBaseContentPage3Renderer))]
+[assembly: ExportRenderer(typeof(talrarelBaseContentPage3), typeof(TALRAREL.Mobile.Droid.talrarelBaseContentPage3Renderer))]
+[assembly: ExportRenderer(typeof(talrarelBaseContentPage), typeof(TALRAREL.Mobile.Droid.talrarelBaseContentPageRenderer))]
+[assembly: ExportRenderer(typeof(talrarelLabel), typeof(TALRAREL.Mobile.Droid.talrarelLabelRenderer))]
+[assembly: ExportRenderer(typeof(talrarelMasterDetail), typeof(TALRAREL.Mobile.Droid.talrarelMasterDetailRenderer))]
+[assembly: ExportRenderer(typeof(talrarelSlidePopupView), typeof(TALRAREL.Mobile.Droid.talrarelSlidePopupViewRenderer))]
 
 namespace TALRAREL.Mobile.Droid
 {

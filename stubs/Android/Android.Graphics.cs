@@ -484,6 +484,36 @@ namespace Android.Graphics
         }
     }
 
+    public class PathEffect : Java.Lang.Object
+    {
+        internal virtual SKPathEffect ToSKPathEffect()
+        {
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Dashes for stroked lines: intervals alternate on and off lengths, phase is the offset into them.
+    /// </summary>
+    public class DashPathEffect : PathEffect
+    {
+        private readonly float[] intervals;
+        private readonly float phase;
+
+        public DashPathEffect(float[] intervals, float phase)
+        {
+            if (intervals == null || intervals.Length < 2 || intervals.Length % 2 != 0)
+                throw new ArgumentException("intervals array must have an even number of elements, at least 2");
+            this.intervals = (float[])intervals.Clone();
+            this.phase = phase;
+        }
+
+        internal override SKPathEffect ToSKPathEffect()
+        {
+            return SKPathEffect.CreateDash(intervals, phase);
+        }
+    }
+
     public class Paint : Java.Lang.Object
     {
         private Style style = Style.Fill;
@@ -513,6 +543,8 @@ namespace Android.Graphics
 
         public Typeface Typeface { get; private set; }
 
+        public PathEffect PathEffect { get; private set; }
+
         public void SetStyle(Style style)
         {
             this.style = style;
@@ -527,6 +559,12 @@ namespace Android.Graphics
         {
             Typeface = typeface;
             return typeface;
+        }
+
+        public PathEffect SetPathEffect(PathEffect effect)
+        {
+            PathEffect = effect;
+            return effect;
         }
 
         /// <summary>
@@ -556,7 +594,8 @@ namespace Android.Graphics
                 StrokeWidth = StrokeWidth,
                 TextSize = TextSize,
                 TextAlign = TextAlign.Value,
-                Typeface = (Typeface ?? Typeface.Default).Skia
+                Typeface = (Typeface ?? Typeface.Default).Skia,
+                PathEffect = PathEffect?.ToSKPathEffect()
             };
         }
 
@@ -660,6 +699,13 @@ namespace Android.Graphics
         {
             using (var skPaint = paint.ToSKPaint())
                 canvas.DrawText(text, x, y, skPaint);
+            canvas.Flush();
+        }
+
+        public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint)
+        {
+            using (var skPaint = paint.ToSKPaint())
+                canvas.DrawLine(startX, startY, stopX, stopY, skPaint);
             canvas.Flush();
         }
 

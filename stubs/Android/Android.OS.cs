@@ -181,4 +181,34 @@ namespace Android.OS
             IsSent = true;
         }
     }
+
+    /// <summary>
+    /// Cancels an operation it was handed to (a fingerprint scan).
+    /// </summary>
+    public sealed class CancellationSignal : Java.Lang.Object
+    {
+        private Action onCancel;
+
+        public bool IsCanceled { get; private set; }
+
+        public void Cancel()
+        {
+            if (IsCanceled)
+                return;
+            IsCanceled = true;
+            onCancel?.Invoke();
+        }
+
+        internal void SetOnCancel(Action action)
+        {
+            onCancel = action;
+        }
+    }
+
+    /// <summary>
+    /// A thread's message queue; here only a parameter type (null means the main thread).
+    /// </summary>
+    public class Handler : Java.Lang.Object
+    {
+    }
 }

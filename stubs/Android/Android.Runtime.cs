@@ -1,6 +1,7 @@
 // Stand-in for the Android host (Mono.Android), namespace Android.Runtime: the binding attributes 003/004
 // carry, the resource id refresh the designers call, and the object that wraps a Java array.
 using System;
+using System.Reflection;
 
 namespace Android.Runtime
 {
@@ -17,13 +18,46 @@ namespace Android.Runtime
         public bool Conditional { get; set; }
     }
 
+    /// <summary>
+    /// Names an assembly's resource designer class; the application's one is marked IsApplication.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ResourceDesignerAttribute : Attribute
+    {
+        public ResourceDesignerAttribute(string fullName)
+        {
+            FullName = fullName;
+        }
+
+        public string FullName { get; }
+
+        public bool IsApplication { get; set; }
+    }
+
     public static class ResourceIdManager
     {
+        private static bool initialized;
+
         /// <summary>
-        /// Resource ids here are the constants in the designers, so there is nothing to refresh.
+        /// Once: the application's designer (its static UpdateIdValues) copies the app's resource
+        /// ids into the library designers' fields, as at the start of an Android app.
         /// </summary>
         public static void UpdateIdValues()
         {
+            if (initialized)
+                return;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                var designer = assembly.GetCustomAttribute<ResourceDesignerAttribute>();
+                if (designer == null || !designer.IsApplication)
+                    continue;
+                var method = assembly.GetType(designer.FullName)?.GetMethod("UpdateIdValues", BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null);
+                if (method == null)
+                    continue;
+                initialized = true;
+                method.Invoke(null, null);
+                return;
+            }
         }
     }
 

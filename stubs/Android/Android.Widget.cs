@@ -21,6 +21,8 @@ namespace Android.Widget
     {
         private Java.Lang.ICharSequence text = new SpannableString("");
         private float textSizePixels;
+        private int selectionStart;
+        private int selectionEnd;
 
         public TextView(Context context) : base(context)
         {
@@ -91,12 +93,37 @@ namespace Android.Widget
         {
             MinHeight = minPixels;
         }
+
+        /// <summary>
+        /// The selection's start and end (the cursor when they are equal), within the text.
+        /// </summary>
+        public int SelectionStart => System.Math.Min(selectionStart, text.Length());
+
+        public int SelectionEnd => System.Math.Min(selectionEnd, text.Length());
+
+        /// <summary>
+        /// The menu shown when text is selected; kept, not shown.
+        /// </summary>
+        public ActionMode.ICallback CustomSelectionActionModeCallback { get; set; }
+
+        protected void Select(int start, int end)
+        {
+            if (start < 0 || end < 0 || start > text.Length() || end > text.Length())
+                throw new IndexOutOfRangeException("setSelection(" + start + ", " + end + ") out of bounds, length " + text.Length());
+            selectionStart = System.Math.Min(start, end);
+            selectionEnd = System.Math.Max(start, end);
+        }
     }
 
     public class EditText : TextView
     {
         public EditText(Context context) : base(context)
         {
+        }
+
+        public void SetSelection(int start, int stop)
+        {
+            Select(start, stop);
         }
     }
 

@@ -81,7 +81,7 @@ namespace AndroidDevice
             string title = leaf.Title;
             if (string.IsNullOrEmpty(title))
                 title = chain.Select(p => p.Title).LastOrDefault(t => !string.IsNullOrEmpty(t));
-            text.AppendLine("== " + Clean(title ?? "") + " ==");
+            text.AppendLine("== " + (string.IsNullOrEmpty(title) ? "(no title)" : Clean(title)) + " ==");
 
             if (overlay != null)
             {
@@ -125,7 +125,7 @@ namespace AndroidDevice
                 items.Add(new ScreenItem { Number = number, Kind = ScreenItemKind.FlyoutToggle, Page = flyout });
                 bar.Add("[" + number + "] " + (flyout.IsPresented ? "Close menu" : "Menu"));
             }
-            if (hasBar || chain.OfType<NavigationPage>().Any() == false)
+            if (hasBar)
             {
                 var seen = new HashSet<ToolbarItem>();
                 foreach (Page page in chain.AsEnumerable().Reverse())
@@ -252,7 +252,7 @@ namespace AndroidDevice
             }
 
             if (tappable)
-                Add(new ScreenItem { Element = element }, depth, "Tap area: " + Summary(element) + disabled);
+                Add(new ScreenItem { Element = element }, depth, "Tap area: " + Clean(Summary(element)) + disabled);
             ReadElementChildren(element, depth, inRow);
         }
 

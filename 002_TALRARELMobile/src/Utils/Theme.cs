@@ -286,6 +286,8 @@ namespace TALRAREL.Mobile.Utils
                     public string BackgroundColor { get; set; } = "#F5F5F5";
                     public string Padding { get; set; } = "10";
                     public string TitleBarBackgroundColor { get; set; } = "#1976D2";
+                    // Blank gives the status bar the title bar's colour.
+                    public string StatusBarBackgroundColor { get; set; } = "";
                     public string TitleBarTextColor { get; set; } = "#FFFFFF";
                     public string TitleBarPadding { get; set; } = "10.5";
                     public string TitleBarTextAlignment { get; set; } = "Left";

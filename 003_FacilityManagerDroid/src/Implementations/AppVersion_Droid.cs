@@ -2,6 +2,7 @@ using Android.Content.PM;
 using FacilityManager.Interfaces;
 using Plugin.CurrentActivity;
 
+[assembly: Xamarin.Forms.Dependency(typeof(FacilityManager.Droid.Implementations.AppVersion_Droid))]
 
 namespace FacilityManager.Droid.Implementations
 {

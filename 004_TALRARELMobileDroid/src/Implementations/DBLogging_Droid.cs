@@ -5,6 +5,8 @@ using System.Diagnostics;
 using AndroidApp = Android.App;
 using Android.Runtime;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALRAREL.Mobile.Droid.Implementations.DBLogging_Droid))]
+
 namespace TALRAREL.Mobile.Droid.Implementations
 {
     public class DBLogging_Droid: IDBLogging

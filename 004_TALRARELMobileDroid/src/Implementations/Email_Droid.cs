@@ -9,6 +9,8 @@ using TALRAREL.Mobile.Interfaces;
 using TALRAREL.Mobile.Utils;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALRAREL.Mobile.Droid.Implementations.Email_Droid))]
+
 namespace TALRAREL.Mobile.Droid.Implementations
 {
     public class Email_Droid : IEmail

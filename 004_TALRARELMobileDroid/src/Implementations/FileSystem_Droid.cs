@@ -11,6 +11,8 @@ using TALRAREL.Mobile.Droid.Utils;
 using TALRAREL.Mobile.Interfaces;
 using TALRAREL.Mobile.Utils;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALRAREL.Mobile.Droid.Implementations.FileSystem_Droid))]
+
 namespace TALRAREL.Mobile.Droid.Implementations
 {
     /// <summary>
@@ -33,7 +35,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             catch (Exception ex)
             {
                 talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: GetApplicationFileDirectory.",
-                    talrarelDatabaseLogging.talrarelLogType.Error_Log);
+                    talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
             return filepath;
         }
@@ -53,7 +55,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             catch (Exception ex)
             {
                 talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: SaveText.",
-                    talrarelDatabaseLogging.talrarelLogType.Error_Log);
+                    talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
 
             return true;
@@ -77,7 +79,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             catch (Exception ex)
             {
                 talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: LoadText.",
-                    talrarelDatabaseLogging.talrarelLogType.Error_Log);
+                    talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
 
             return text;
@@ -94,7 +96,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             catch (Exception ex)
             {
                 talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: FileExists.",
-                    talrarelDatabaseLogging.talrarelLogType.Error_Log);
+                    talrarelDatabaseLogging.talrarelLogType.ERROR);
                 return false;
             }
         }
@@ -109,7 +111,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             catch (Exception ex)
             {
                 talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: RenameFile.",
-                    talrarelDatabaseLogging.talrarelLogType.Error_Log);
+                    talrarelDatabaseLogging.talrarelLogType.ERROR);
                 return false;
             }
 
@@ -135,7 +137,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             catch (Exception ex)
             {
                 talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: DeleteFile.",
-                    talrarelDatabaseLogging.talrarelLogType.Error_Log);
+                    talrarelDatabaseLogging.talrarelLogType.ERROR);
                 return false;
             }
 
@@ -189,7 +191,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             catch (Exception ex)
             {
                 talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: SaveFile.",
-                    talrarelDatabaseLogging.talrarelLogType.Error_Log);
+                    talrarelDatabaseLogging.talrarelLogType.ERROR);
 
                 return "";
             }
@@ -264,7 +266,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             catch (Exception ex)
             {
                 talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: OpenFile.",
-                    talrarelDatabaseLogging.talrarelLogType.Error_Log);
+                    talrarelDatabaseLogging.talrarelLogType.ERROR);
 
             }
         }
@@ -279,7 +281,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             catch (Exception ex)
             {
                 talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: GetFileNames.",
-                    talrarelDatabaseLogging.talrarelLogType.Error_Log);
+                    talrarelDatabaseLogging.talrarelLogType.ERROR);
                 return null;
             }
         }
@@ -304,7 +306,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             catch (Exception ex)
             {
                 talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: GetExternalStoragePath.",
-                talrarelDatabaseLogging.talrarelLogType.Error_Log);
+                talrarelDatabaseLogging.talrarelLogType.ERROR);
                 return null;
             }
 

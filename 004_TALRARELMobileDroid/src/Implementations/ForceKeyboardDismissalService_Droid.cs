@@ -4,6 +4,8 @@ using TALRAREL.Mobile.Droid.Utils;
 using Android.Content;
 using Android.Views;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALRAREL.Mobile.Droid.Implementations.ForceKeyboardDismissalService_Droid))]
+
 namespace TALRAREL.Mobile.Droid.Implementations
 {
     public class ForceKeyboardDismissalService_Droid : IForceKeyboardDismissalService

@@ -11,6 +11,8 @@ using TALRAREL.Mobile.Droid.Utils;
 using TALRAREL.Mobile.Interfaces;
 using TALRAREL.Mobile.Utils;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALRAREL.Mobile.Droid.Implementations.talrarelAudioRecorder))]
+
 namespace TALRAREL.Mobile.Droid.Implementations
 {
     public class talrarelAudioRecorder : IAudioRecorder, INotifyPropertyChanged
@@ -137,7 +139,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             }
             catch (Exception ex)
             {
-                talrarelDatabaseLogging.SaveLog("talrarelAudioRecorder.Droid: StartRecording, " + ex.Message, talrarelDatabaseLogging.talrarelLogType.Error);
+                talrarelDatabaseLogging.SaveLog("talrarelAudioRecorder.Droid: StartRecording, " + ex.Message, talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
         }
 
@@ -160,7 +162,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             }
             catch (Exception ex)
             {
-                talrarelDatabaseLogging.SaveLog("talrarelAudioRecorder.Droid: StopRecording, " + ex.Message, talrarelDatabaseLogging.talrarelLogType.Error);
+                talrarelDatabaseLogging.SaveLog("talrarelAudioRecorder.Droid: StopRecording, " + ex.Message, talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
         }
 
@@ -206,7 +208,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             }
             catch (Exception ex)
             {
-                talrarelDatabaseLogging.SaveLog("talrarelAudioRecorder.Droid: StartPlaying, " + ex.Message, talrarelDatabaseLogging.talrarelLogType.Error);
+                talrarelDatabaseLogging.SaveLog("talrarelAudioRecorder.Droid: StartPlaying, " + ex.Message, talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
         }
 
@@ -231,7 +233,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             }
             catch (Exception ex)
             {
-                talrarelDatabaseLogging.SaveLog("talrarelAudioRecorder.Droid: StopPlaying, " + ex.Message, talrarelDatabaseLogging.talrarelLogType.Error);
+                talrarelDatabaseLogging.SaveLog("talrarelAudioRecorder.Droid: StopPlaying, " + ex.Message, talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
         }
 

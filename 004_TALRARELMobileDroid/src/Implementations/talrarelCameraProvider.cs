@@ -14,6 +14,8 @@ using Xamarin.Forms;
 using Android.Database;
 using Android.Content;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALRAREL.Mobile.Droid.Implementations.talrarelCameraProvider))]
+
 namespace TALRAREL.Mobile.Droid.Implementations
 {
     public class talrarelCameraProvider : ICameraProvider

@@ -13,6 +13,8 @@ using TALRAREL.Mobile.Interfaces;
 using Android.Content;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALRAREL.Mobile.Droid.Implementations.talrarelFingerprint))]
+
 namespace TALRAREL.Mobile.Droid.Implementations
 {
     /// <summary>

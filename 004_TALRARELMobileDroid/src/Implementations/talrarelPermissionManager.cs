@@ -11,6 +11,8 @@ using AndroidX.Core.App;
 using TALRAREL.Mobile.Interfaces;
 using TALRAREL.Mobile.Utils;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALRAREL.Mobile.Droid.Implementations.talrarelPermissionManager))]
+
 namespace TALRAREL.Mobile.Droid.Implementations
 {
     /// <summary>

@@ -11,6 +11,8 @@ using TALRAREL.Mobile.Interfaces;
 
 using static TALRAREL.Mobile.Utils.talrarelDatabaseLogging;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALRAREL.Mobile.Droid.Implementations.talrarelServices))]
+
 namespace TALRAREL.Mobile.Droid.Implementations
 {
     /// <summary>
@@ -47,7 +49,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             catch(Exception ex)
             {
                 // Failures are only logged, and the caller cannot tell that nothing happened.
-                talrarelDatabaseLogging.SaveLog("talrarelServices.Droid: MakePhoneCall, " + ex.Message, talrarelLogType.Error);
+                talrarelDatabaseLogging.SaveLog("talrarelServices.Droid: MakePhoneCall, " + ex.Message, talrarelLogType.ERROR);
             }
 
 
@@ -70,7 +72,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             }
             catch(Exception ex)
             {
-                talrarelDatabaseLogging.SaveLog("talrarelServices.Droid: SendSMS, " + ex.Message, talrarelLogType.Error);
+                talrarelDatabaseLogging.SaveLog("talrarelServices.Droid: SendSMS, " + ex.Message, talrarelLogType.ERROR);
             }
 
         }

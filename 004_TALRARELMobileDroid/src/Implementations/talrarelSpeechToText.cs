@@ -17,6 +17,8 @@ using Xamarin.Forms;
 
 using static TALRAREL.Mobile.Utils.talrarelDatabaseLogging;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALRAREL.Mobile.Droid.Implementations.talrarelSpeechToText))]
+
 namespace TALRAREL.Mobile.Droid.Implementations
 {
     /// <summary>
@@ -99,12 +101,12 @@ namespace TALRAREL.Mobile.Droid.Implementations
                 }
                 else
                 {
-                    talrarelDatabaseLogging.LogMessage("talrarelSpeechToText Droid: Start, Microphone not available.", talrarelDatabaseLogging.talrarelLogType.Error);
+                    talrarelDatabaseLogging.LogMessage("talrarelSpeechToText Droid: Start, Microphone not available.", talrarelDatabaseLogging.talrarelLogType.ERROR);
                 }
             }
             catch(Exception ex)
             {
-                talrarelDatabaseLogging.LogMessage("talrarelSpeechToText iOS: Start, " + ex.Message, talrarelDatabaseLogging.talrarelLogType.Error);
+                talrarelDatabaseLogging.LogMessage("talrarelSpeechToText iOS: Start, " + ex.Message, talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
         }
 

@@ -67,7 +67,7 @@ namespace TALRAREL.Mobile.Droid.Notifications
             }
             catch (Exception ex)
             {
-                talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: talrarelFirebaseMessagingService, OnMessageReceived.", talrarelDatabaseLogging.talrarelLogType.Error);
+                talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: talrarelFirebaseMessagingService, OnMessageReceived.", talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
         }
 
@@ -150,7 +150,7 @@ namespace TALRAREL.Mobile.Droid.Notifications
             }
             catch (Exception ex)
             {
-                talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: talrarelFirebaseMessagingService, SendNotification.", talrarelDatabaseLogging.talrarelLogType.Error);
+                talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: talrarelFirebaseMessagingService, SendNotification.", talrarelDatabaseLogging.talrarelLogType.ERROR);
             }
         }
     }

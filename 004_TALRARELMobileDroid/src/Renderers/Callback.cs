@@ -1,5 +1,5 @@
 using Xamarin.Forms.Platform.Android;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Controls;
 using Android.Views;
 using Android.Text.Method;

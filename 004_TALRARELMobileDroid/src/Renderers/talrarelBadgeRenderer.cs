@@ -4,6 +4,8 @@ using Xamarin.Forms.Platform.Android;
 using Android.Runtime;
 using TALRAREL.Mobile.Controls;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelBadge), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelBadgeRenderer))]
+
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     public class talrarelBadgeRenderer : ViewRenderer

@@ -11,6 +11,8 @@ using Xamarin.Forms.Platform.Android;
 using AndroidX.AppCompat.Widget;
 using TALRAREL.Mobile.Controls;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelButton), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelButtonRenderer))]
+
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     public class talrarelButtonRenderer : ButtonRenderer

@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelCaldanexOneViewer), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelCaldanexOneViewerRenderer))]
+
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     using TALRAREL.Mobile.Controls;

@@ -9,8 +9,11 @@ using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-using TALRAREL.Mobile.Utils.Theme;
+using TALRAREL.Mobile.Utils;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Controls;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelBaseDatePicker), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelDatePickerRenderer))]
 
 namespace TALRAREL.Mobile.Droid.Renderers
 {
@@ -100,7 +103,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
             {
                 SetFontSize(element);
             }
-            if (e.PropertyName == talrarelBaseDatePicker.HorizontalTextAlignmentProperty.PropertyName)
+            if (e.PropertyName == "HorizontalTextAlignment")
             {
                 SetHorizontalTextAlignment(element);
             }
@@ -126,7 +129,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
             }
             // This reacts only when HasFocus becomes true. The dialog buttons set it to false, and
             // that must not reopen the picker.
-            if (e.PropertyName == talrarelBaseDatePicker.HasFocusProperty.PropertyName && element.HasFocus)
+            if (e.PropertyName == "HasFocus" && element.HasFocus)
             {
                 ShowDatePicker();
             }

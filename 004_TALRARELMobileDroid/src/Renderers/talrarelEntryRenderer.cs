@@ -8,8 +8,11 @@ using Android.Views.InputMethods;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-using TALRAREL.Mobile.Utils.Theme;
+using TALRAREL.Mobile.Utils;
+using static TALRAREL.Mobile.Utils.Theme;
 using TALRAREL.Mobile.Controls;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelBaseEntry), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelEntryRenderer))]
 
 namespace TALRAREL.Mobile.Droid.Renderers
 {

@@ -8,6 +8,8 @@ using TALRAREL.Mobile.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelFrame), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelFrameRenderer))]
+
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     /// <summary>

@@ -4,11 +4,14 @@ using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.OS;
+using Android.Views;
 using Java.Lang;
 using TALRAREL.Mobile.Controls;
 using TALRAREL.Mobile.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelImage), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelImageRenderer))]
 
 namespace TALRAREL.Mobile.Droid.Renderers
 {
@@ -143,7 +146,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                             }
                         }
                         break;
-                    case Shapes.Rectangle:
+                    case Shapes.Default:
                         if (((talrarelImage)Element).CornerRadius > 0)
                         {
                             float cornerRadius = ((talrarelImage)Element).CornerRadius;
@@ -194,7 +197,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                             path.AddRect(xOffset, 0, (System.Math.Min(Width, Height) + xOffset), System.Math.Min(Width, Height), Path.Direction.Ccw);
                         }
                         break;
-                    case Shapes.Rectangle:
+                    case Shapes.Default:
                         path.AddRect(0, 0, Width, Height, Path.Direction.Ccw);
                         break;
                 }

@@ -6,6 +6,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelLine), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelLineRenderer))]
+
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     /// <summary>

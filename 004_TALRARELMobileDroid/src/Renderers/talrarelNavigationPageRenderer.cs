@@ -12,6 +12,8 @@ using AndroidX.Fragment.App;
 using TALRAREL.Mobile.Views;
 using Android.Graphics;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Views.talrarelNavigationPage), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelNavigationPageRenderer))]
+
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     /// <summary>

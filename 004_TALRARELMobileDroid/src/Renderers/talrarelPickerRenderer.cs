@@ -10,6 +10,8 @@ using TALRAREL.Mobile.Utils;
 using XF = Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelBasePicker), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelPickerRenderer))]
+
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     /// <summary>

@@ -4,6 +4,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Context = Android.Content.Context;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelStackLayout), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelStackLayoutRenderer))]
+
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     /// <summary>

@@ -6,6 +6,8 @@ using TALRAREL.Mobile.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelBaseSwitch), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelSwitchRenderer))]
+
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     /// <summary>

@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelBaseTimePicker), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelTimePickerRenderer))]
+
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     using System;
@@ -15,7 +17,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
     using System.ComponentModel;
     using TimePicker = Controls.talrarelBaseTimePicker;
     using TALRAREL.Mobile.Utils;
-    using Theme = TALRAREL.Mobile.Utils.Theme.talrarelTheme;
+    using static TALRAREL.Mobile.Utils.Theme;
 
     /// <summary>
     /// Renders the custom time picker as text in 12-hour AM/PM form, showing the placeholder while

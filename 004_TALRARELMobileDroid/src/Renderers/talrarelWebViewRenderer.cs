@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelWebView), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelWebViewRenderer))]
+
 namespace TALRAREL.Mobile.Droid.Renderers
 {
     using System;

@@ -23,10 +23,12 @@ using System.Linq;
 using Java.Interop;
 using Java.Security;
 using TALRAREL.Mobile.Controls;
-using TALRAREL.Mobile.Utils.Theme;
+using static TALRAREL.Mobile.Utils.Theme;
 using DeviceInfoItem = Xamarin.Forms.Device;
 using Xamarin.Forms.Platform.Android;
 
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALRAREL.Mobile.Controls.talrarelWebViewer), typeof(TALRAREL.Mobile.Droid.Renderers.talrarelWebViewerRenderer))]
 
 namespace TALRAREL.Mobile.Droid.Renderers
 {
@@ -290,7 +292,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                 }
                 catch (System.Exception ex)
                 {
-                    talrarelDatabaseLogging.LogMessage(ex.Message);
+                    talrarelDatabaseLogging.LogMessage(ex.Message, talrarelDatabaseLogging.talrarelLogType.ERROR);
                 }
                 // Returns true even when an exception was logged, so WebView treats the request as
                 // handled and expects the callback to be answered.

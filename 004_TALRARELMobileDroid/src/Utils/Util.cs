@@ -26,9 +26,9 @@ namespace TALRAREL.Mobile.Droid.Utils
             if (resultCode != ConnectionResult.Success)
             {
                 if (GoogleApiAvailability.Instance.IsUserResolvableError(resultCode))
-                    talrarelDatabaseLogging.LogMessage(GoogleApiAvailability.Instance.GetErrorString(resultCode), talrarelDatabaseLogging.talrarelLogType.Error);
+                    talrarelDatabaseLogging.LogMessage(GoogleApiAvailability.Instance.GetErrorString(resultCode), talrarelDatabaseLogging.talrarelLogType.ERROR);
                 else
-                    talrarelDatabaseLogging.LogMessage("This device does not support push notification", talrarelDatabaseLogging.talrarelLogType.Error);
+                    talrarelDatabaseLogging.LogMessage("This device does not support push notification", talrarelDatabaseLogging.talrarelLogType.ERROR);
 
                 return false;
             }

@@ -511,7 +511,7 @@ namespace TALRAREL.Mobile.Droid.Utils
                 }
                 catch (Exception e)
                 {
-                    talrarelDatabaseLogging.LogMessage($"talrarelCaldanexOneView Droid: EvaluateJavaScript, {e.Message}", talrarelDatabaseLogging.talrarelLogType.Error);
+                    talrarelDatabaseLogging.LogMessage($"talrarelCaldanexOneView Droid: EvaluateJavaScript, {e.Message}", talrarelDatabaseLogging.talrarelLogType.ERROR);
                 }
             }
         }

@@ -1,5 +1,6 @@
 using Android.Content;
 using Android.Graphics;
+using Android.Text;
 using Android.Text.Style;
 using Android.Util;
 using Android.Widget;

@@ -29,6 +29,11 @@ namespace Xamarin.Forms.Platform.Android
             this.looper = looper;
         }
 
+        /// <summary>
+        /// The context of the last Forms.Init.
+        /// </summary>
+        private Context Context => Forms.Context ?? context;
+
         public bool IsInvokeRequired => !looper.IsCurrentThread;
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
@@ -162,7 +167,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public IIsolatedStorageFile GetUserStoreForApplication()
         {
-            return new AppIsolatedStorage(context.FilesDir.AbsolutePath);
+            return new AppIsolatedStorage(Context.FilesDir.AbsolutePath);
         }
 
         /// <summary>
@@ -173,7 +178,7 @@ namespace Xamarin.Forms.Platform.Android
             var intent = new Intent(Intent.ActionView);
             intent.SetData(global::Android.Net.Uri.Parse(uri.AbsoluteUri));
             intent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
-            context.StartActivity(intent);
+            Context.StartActivity(intent);
         }
 
         public void QuitApplication()

@@ -16,6 +16,12 @@ namespace Xamarin.Forms.Platform.Android
     internal sealed class Deserializer : IDeserializer
     {
         private const string PropertyStoreFile = "PropertyStore.forms";
+        private static int pendingWrites;
+
+        /// <summary>
+        /// A write of the properties is under way.
+        /// </summary>
+        internal static bool HasPendingWrites => System.Threading.Volatile.Read(ref pendingWrites) > 0;
 
         private static string StorePath => Path.Combine(global::Android.App.Application.Context.FilesDir.AbsolutePath, PropertyStoreFile);
 
@@ -56,27 +62,40 @@ namespace Xamarin.Forms.Platform.Android
         {
             properties = new Dictionary<string, object>(properties);
             string path = StorePath;
+            System.Threading.Interlocked.Increment(ref pendingWrites);
             return Task.Run(() =>
             {
-                string temp = path + ".tmp";
-                using (var stream = new FileStream(temp, FileMode.Create, FileAccess.Write))
-                using (XmlDictionaryWriter writer = XmlDictionaryWriter.CreateBinaryWriter(stream))
+                try
                 {
-                    try
-                    {
-                        var serializer = new DataContractSerializer(typeof(Dictionary<string, object>));
-                        serializer.WriteObject(writer, properties);
-                        writer.Flush();
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.WriteLine("Could not serialize properties: " + e.Message);
-                        Log.Warning("Xamarin.Forms PropertyStore", $"Exception while writing Application properties: {e}");
-                        return;
-                    }
+                    Write(path, properties);
                 }
-                File.Move(temp, path, true);
+                finally
+                {
+                    System.Threading.Interlocked.Decrement(ref pendingWrites);
+                }
             });
+        }
+
+        private static void Write(string path, IDictionary<string, object> properties)
+        {
+            string temp = path + ".tmp";
+            using (var stream = new FileStream(temp, FileMode.Create, FileAccess.Write))
+            using (XmlDictionaryWriter writer = XmlDictionaryWriter.CreateBinaryWriter(stream))
+            {
+                try
+                {
+                    var serializer = new DataContractSerializer(typeof(Dictionary<string, object>));
+                    serializer.WriteObject(writer, properties);
+                    writer.Flush();
+                }
+                catch (Exception e)
+                {
+                    Debug.WriteLine("Could not serialize properties: " + e.Message);
+                    Log.Warning("Xamarin.Forms PropertyStore", $"Exception while writing Application properties: {e}");
+                    return;
+                }
+            }
+            File.Move(temp, path, true);
         }
     }
 }

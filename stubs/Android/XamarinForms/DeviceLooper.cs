@@ -103,11 +103,12 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Waits until the main thread has nothing to do: no work queued or running, and no async void
-        /// operation under way unless the app waits for the user (userWaits, e.g. a dialog shown; it
-        /// is called on the waiting thread). Returns false when the timeout passes first.
+        /// Waits until the main thread has nothing to do: no work queued or running, no animation, no
+        /// other work the host knows of (otherWork) and no async void operation under way unless the
+        /// app waits for the user (userWaits, e.g. a dialog shown). Both are called on the waiting
+        /// thread. Returns false when the timeout passes first.
         /// </summary>
-        public bool WaitForIdle(TimeSpan timeout, Func<bool> userWaits = null)
+        public bool WaitForIdle(TimeSpan timeout, Func<bool> userWaits = null, Func<bool> otherWork = null)
         {
             if (IsCurrentThread)
                 throw new InvalidOperationException("WaitForIdle can't be called on the main thread.");
@@ -126,7 +127,7 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 if (idle && OutstandingOperations > 0)
                     idle = userWaits != null && userWaits();
-                if (idle && !DeviceTicker.IsIdle)
+                if (idle && (!DeviceTicker.IsIdle || Deserializer.HasPendingWrites || otherWork != null && otherWork()))
                     idle = false;
 
                 if (idle && count == lastExecuted)

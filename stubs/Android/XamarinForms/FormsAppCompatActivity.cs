@@ -21,7 +21,6 @@ namespace Xamarin.Forms.Platform.Android
             OnResume,
             OnPause,
             OnStop,
-            OnRestart,
             OnDestroy
         }
 
@@ -62,6 +61,8 @@ namespace Xamarin.Forms.Platform.Android
                 platform.Dispose();
             platform = new PlatformNavigation(this, application);
             FormsHost.CurrentActivity = this;
+            if (currentState == LifecycleState.OnResume)
+                platform.Attach();
 
             SetMainPage();
         }
@@ -92,18 +93,13 @@ namespace Xamarin.Forms.Platform.Android
             OnStateChanged();
         }
 
-        protected virtual void OnRestart()
-        {
-            previousState = currentState;
-            currentState = LifecycleState.OnRestart;
-        }
-
         protected override void OnResume()
         {
             base.OnResume();
             previousState = currentState;
             currentState = LifecycleState.OnResume;
             OnStateChanged();
+            platform?.Attach();
         }
 
         protected override void OnPause()
@@ -148,7 +144,7 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Start after the first create, resume after a restart, sleep when stopped after a pause.
+        /// Start after the first create, sleep when stopped after a pause.
         /// </summary>
         private void OnStateChanged()
         {
@@ -156,8 +152,6 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             if (previousState == LifecycleState.OnCreate && currentState == LifecycleState.OnStart)
                 application.SendStart();
-            else if (previousState == LifecycleState.OnRestart && currentState == LifecycleState.OnStart)
-                application.SendResume();
             else if (previousState == LifecycleState.OnPause && currentState == LifecycleState.OnStop)
                 application.SendSleep();
         }

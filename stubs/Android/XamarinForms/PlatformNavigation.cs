@@ -24,6 +24,7 @@ namespace Xamarin.Forms.Platform.Android
         private readonly HashSet<Page> watched = new HashSet<Page>();
         private List<Page> shown = new List<Page>();
         private Page root;
+        private bool attached;
         private bool updating;
         private bool updateAgain;
         private bool disposed;
@@ -55,6 +56,17 @@ namespace Xamarin.Forms.Platform.Android
             root = newRoot;
             modals.Clear();
             application.NavigationProxy.Inner = this;
+            Update();
+        }
+
+        /// <summary>
+        /// The activity's window is on screen (first resume): from now on pages appear.
+        /// </summary>
+        public void Attach()
+        {
+            if (attached)
+                return;
+            attached = true;
             Update();
         }
 
@@ -140,8 +152,8 @@ namespace Xamarin.Forms.Platform.Android
 
         /// <summary>
         /// Brings the screen in line with the pages: disappearing for the pages gone from it, renderers
-        /// and layout for the ones on it, appearing for the new ones. Navigation done by appearing
-        /// handlers is taken in another pass.
+        /// and layout for the ones on it, appearing for the new ones once the window is attached.
+        /// Navigation done by appearing handlers is taken in another pass.
         /// </summary>
         private void Update()
         {
@@ -179,6 +191,12 @@ namespace Xamarin.Forms.Platform.Android
 
                     if (top != null)
                         LayOut(top, visible);
+
+                    if (!attached)
+                    {
+                        ReleaseGonePages();
+                        continue;
+                    }
 
                     List<Page> appearing = visible.Where(p => !shown.Contains(p)).ToList();
                     shown = visible;
