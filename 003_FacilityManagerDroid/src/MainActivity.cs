@@ -16,7 +16,7 @@ namespace FacilityManager.Droid
   /// The launcher activity: starts Forms and the app, and hands activity and permission results
   /// on to the platform services that wait for them.
   /// </summary>
-  [Activity(Label = "FacilityManager", Icon = "@drawable/icon", MainLauncher = true,
+  [Activity(Name = "facilitymanager.droid.MainActivity", Label = "FacilityManager", Icon = "@drawable/icon", MainLauncher = true,
     LaunchMode = LaunchMode.SingleTop, ScreenOrientation = ScreenOrientation.Portrait,
     ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize | ConfigChanges.SmallestScreenSize | ConfigChanges.ScreenLayout | ConfigChanges.UiMode)]
   public class MainActivity : talrarelMainActivity

@@ -5,7 +5,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using Android.App;
 using Android.Content;
 
@@ -258,7 +260,7 @@ namespace Android.Host
             Manufacturer = "Generic";
             Model = "Android stand-in";
             OsRelease = "13";
-            RequestedPermissions = new List<string>
+            RequestedPermissions = ManifestPermissions() ?? new List<string>
             {
                 Manifest.Permission.Camera,
                 Manifest.Permission.ReadExternalStorage,
@@ -277,6 +279,22 @@ namespace Android.Host
             IsKeyguardSecure = false;
             PlayServicesStatus = 0;
             FirebaseToken = null;
+        }
+
+        /// <summary>
+        /// The uses-permission names of the app's manifest, AndroidManifest.xml beside the program
+        /// (FacilityManager.Droid ships it there), or null when there is none.
+        /// </summary>
+        private static List<string> ManifestPermissions()
+        {
+            var path = Path.Combine(System.AppContext.BaseDirectory, "AndroidManifest.xml");
+            if (!File.Exists(path))
+                return null;
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            return XDocument.Load(path).Root.Elements("uses-permission")
+                .Select(e => (string)e.Attribute(android + "name"))
+                .Where(name => !string.IsNullOrEmpty(name))
+                .ToList();
         }
 
         #region Used by the stand-in
@@ -305,6 +323,8 @@ namespace Android.Host
         private static void SetHome()
         {
             System.Environment.SetEnvironmentVariable("HOME", FilesDirectory);
+            // .NET on Linux gives XDG_DOCUMENTS_DIR (else HOME/Documents) for Personal.
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", FilesDirectory);
         }
 
         internal static string FilesDirectory => EnsureDirectory(Path.Combine(AppDirectory, "files"));

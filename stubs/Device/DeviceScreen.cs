@@ -101,6 +101,8 @@ namespace AndroidDevice
                 throw new InvalidOperationException("The device has already started an app.");
             started = true;
             ClearMessages();
+            // The phone's language, which Android gives the app as its culture.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
             CrossMedia.DevicePhotoPicker = max =>
             {
                 var pick = new PhotoPick(max);

@@ -17,7 +17,7 @@ namespace Server.Stub
         public static void Map(RouteGroupBuilder api, Store store, Tokens tokens)
         {
             // Users of the seed sign in by single sign-on (mode 1, yAuth). An address the server
-            // does not know is answered as a local (password) account, mode 0, with no URL.
+            // does not know gets 404 with a Message, which the app shows.
             api.MapGet("/common/GetAuthenticationType", (HttpRequest req) =>
             {
                 string email = req.Query["UserName"].ToString().Trim();
@@ -25,7 +25,7 @@ namespace Server.Stub
                 {
                     if (store.EmployeeByEmail(email) == null)
                     {
-                        return Json.Ok(new JObject { ["mode"] = 0, ["yardioneurl"] = null });
+                        return Json.Error(404, $"No account was found for {email}.");
                     }
                 }
                 string url = $"{req.Scheme}://{req.Host}/signin/authorize?response_type=token&login_hint={Uri.EscapeDataString(email)}";

@@ -25,7 +25,13 @@ namespace FacilityManager.Tests.Support
                     return;
                 AppDirectory = Directory.CreateTempSubdirectory("fm-tests-").FullName;
                 Environment.SetEnvironmentVariable("FM_APP_DIR", AppDirectory);
-                Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
+                // The test assembly names no type of 003/004, so nothing loads them for DependencyService.
+                System.Reflection.Assembly.Load("FacilityManager.Droid");
+                System.Reflection.Assembly.Load("TALRAREL.Mobile.Droid");
+                var activity = new Android.App.Activity();
+                // The process starts with its Application, which makes the app's files folder its home.
+                _ = activity.Application;
+                Xamarin.Forms.Forms.Init(activity, null);
                 TALRAREL.Mobile.BaseApp.talrarelConfigurations.AppName = "FacilityManager";
             }
         }

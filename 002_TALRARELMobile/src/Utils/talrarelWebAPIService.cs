@@ -526,12 +526,14 @@ namespace TALRAREL.Mobile.Utils
             {
               webResponse.RawResponse = sWebResponse;
               webResponse.Response = gson;
+              webResponse.IsSuccess = false;
               webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
               return webResponse;
             }
             else
             {
               webResponse.RawResponse = sWebResponse;
+              webResponse.IsSuccess = false;
               webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
               return webResponse;
             }
@@ -572,6 +574,7 @@ namespace TALRAREL.Mobile.Utils
           }
           // The user sees only the short text. The full detail, with exception, status, class and
           // method, goes to the database log.
+          webResponse.IsSuccess = false;
           webResponse.ErrorMessage = sErrorMessage;
           talrarelDatabaseLogging.LogMessage(sErrorLog, talrarelDatabaseLogging.talrarelLogType.ERROR);
           return webResponse;
@@ -983,12 +986,14 @@ namespace TALRAREL.Mobile.Utils
             {
               webResponse.RawResponse = sWebResponse;
               webResponse.Response = gson;
+              webResponse.IsSuccess = false;
               webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
               return webResponse;
             }
             else
             {
               webResponse.RawResponse = sWebResponse;
+              webResponse.IsSuccess = false;
               webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
               return webResponse;
             }
@@ -1027,6 +1032,7 @@ namespace TALRAREL.Mobile.Utils
           {
             sErrorLog += "Method Name: " + MethodName + ". ";
           }
+          webResponse.IsSuccess = false;
           webResponse.ErrorMessage = sErrorMessage;
           talrarelDatabaseLogging.LogMessage(sErrorLog, talrarelDatabaseLogging.talrarelLogType.ERROR);
           return webResponse;

@@ -3,11 +3,14 @@ using System.Net;
 namespace TALRAREL.Mobile.Utils
 {
     /// <summary>
-    /// Outcome of one web call. IsSuccess starts as true; each failure path of the services sets
-    /// it to false.
+    /// Outcome of one web call. IsSuccess starts as true and follows the status code when one is
+    /// stored (2xx only); each failure path of the services sets it to false, and the services set
+    /// it back to true where a reply counts as success whatever its status.
     /// </summary>
     public class talrarelWebResponse<T>
     {
+        private HttpStatusCode statusCode;
+
         public talrarelWebResponse()
         {
             IsSuccess = true;
@@ -21,6 +24,14 @@ namespace TALRAREL.Mobile.Utils
 
         public string RawResponse { get; set; }
 
-        public HttpStatusCode StatusCode { get; set; }
+        public HttpStatusCode StatusCode
+        {
+            get { return statusCode; }
+            set
+            {
+                statusCode = value;
+                IsSuccess = (int)value >= 200 && (int)value <= 299;
+            }
+        }
     }
 }
