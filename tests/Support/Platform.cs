@@ -29,8 +29,9 @@ namespace FacilityManager.Tests.Support
                 System.Reflection.Assembly.Load("FacilityManager.Droid");
                 System.Reflection.Assembly.Load("TALRAREL.Mobile.Droid");
                 var activity = new Android.App.Activity();
-                // The process starts with its Application, which makes the app's files folder its home.
-                _ = activity.Application;
+                // As the launcher activity does: the current activity (it also starts the Application,
+                // which makes the app's files folder the process's home), then Forms.
+                Plugin.CurrentActivity.CrossCurrentActivity.Current.Init(activity, null);
                 Xamarin.Forms.Forms.Init(activity, null);
                 TALRAREL.Mobile.BaseApp.talrarelConfigurations.AppName = "FacilityManager";
             }

@@ -120,10 +120,6 @@ namespace FacilityManager.WebAPI
         }
 
         /// <summary>
-        /// Values are URL-encoded but keys are not. A null or empty dictionary returns an empty
-        /// string, so Url has no "?".
-        /// </summary>
-        /// <summary>
         /// Where FM_SERVER_URL is set, it is the host of every call instead of the one built from the
         /// company domain; the path stays.
         /// </summary>
@@ -133,6 +129,10 @@ namespace FacilityManager.WebAPI
             return string.IsNullOrWhiteSpace(serverUrl) ? url : new System.Uri(new System.Uri(serverUrl), url.AbsolutePath);
         }
 
+        /// <summary>
+        /// Values are URL-encoded but keys are not. A null or empty dictionary returns an empty
+        /// string, so Url has no "?".
+        /// </summary>
         protected string GetQueryParameterString()
         {
             if (QueryParameters == null || QueryParameters.Count == 0)

@@ -526,14 +526,12 @@ namespace TALRAREL.Mobile.Utils
             {
               webResponse.RawResponse = sWebResponse;
               webResponse.Response = gson;
-              webResponse.IsSuccess = false;
               webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
               return webResponse;
             }
             else
             {
               webResponse.RawResponse = sWebResponse;
-              webResponse.IsSuccess = false;
               webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
               return webResponse;
             }
@@ -986,14 +984,12 @@ namespace TALRAREL.Mobile.Utils
             {
               webResponse.RawResponse = sWebResponse;
               webResponse.Response = gson;
-              webResponse.IsSuccess = false;
               webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
               return webResponse;
             }
             else
             {
               webResponse.RawResponse = sWebResponse;
-              webResponse.IsSuccess = false;
               webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
               return webResponse;
             }
