@@ -1,6 +1,6 @@
 // Stand-in for the Android host (Xamarin.Essentials' Android part), namespace Xamarin.Essentials: Platform,
-// which the netstandard Xamarin.Essentials assembly lacks. It keeps the activity it is given; no Essentials
-// request of its own waits for permission results here, so those are taken and dropped.
+// which the netstandard Xamarin.Essentials assembly lacks. It keeps the activity it is given and hands the
+// permission results on to the Essentials requests that wait for them (Essentials/Permissions.cs).
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -25,8 +25,11 @@ namespace Xamarin.Essentials
             currentActivity = activity;
         }
 
+        public static event System.Action<int, string[], Permission[]> RequestPermissionsResult;
+
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults)
         {
+            RequestPermissionsResult?.Invoke(requestCode, permissions, grantResults);
         }
     }
 }

@@ -12,8 +12,6 @@ namespace TALRAREL.Mobile.Utils
     internal class talrarelHorizontalGestures : talrarelGestureBase, IDragGesture
 	{
 		double _width;
-		Rect _showPosition;
-		Rect _hidePosition;
 
 		internal talrarelHorizontalGestures(talrarelSlideMenuView view, double density) : base(view, density)
 		{
@@ -49,84 +47,13 @@ namespace TALRAREL.Mobile.Utils
 			SetPosition(_willShown ? _hidePosition : _showPosition);
 		}
 
-		public void DragBegin(double x, double y)
+		protected override void MoveBy(double dx, double dy)
 		{
-			_oldX = x;
-			_oldY = y;
+			_left = Between(_left + dx, _showPosition.left, _hidePosition.left);
+			_right = _left + _width;
 		}
 
-		/// <summary>
-		/// Moves the menu with the finger, never past its shown or hidden position.
-		/// </summary>
-		public void DragMoving(double x, double y)
-		{
-			double left = _left + (x - _oldX);
-			_oldX = x;
-			_oldY = y;
-
-			double min = Math.Min(_showPosition.left, _hidePosition.left);
-			double max = Math.Max(_showPosition.left, _hidePosition.left);
-			left = Math.Max(min, Math.Min(max, left));
-
-			_left = left;
-			_right = left + _width;
-			RequestLayout?.Invoke(_left, _top, _right, _bottom, _density);
-			NeedShowBackgroundView?.Invoke(true, ShownRatio());
-		}
-
-		/// <summary>
-		/// A menu left more than half way out is shown; otherwise it is hidden.
-		/// </summary>
-		public void DragFinished()
-		{
-			if (ShownRatio() > 0.5)
-			{
-				LayoutShowStatus();
-			}
-			else
-			{
-				LayoutHideStatus();
-			}
-		}
-
-		public void LayoutShowStatus()
-		{
-			SetPosition(_showPosition);
-			_willShown = false;
-			RequestLayout?.Invoke(_left, _top, _right, _bottom, _density);
-			NeedShowBackgroundView?.Invoke(true, 1);
-		}
-
-		public void LayoutHideStatus()
-		{
-			SetPosition(_hidePosition);
-			_willShown = true;
-			RequestLayout?.Invoke(_left, _top, _right, _bottom, _density);
-			NeedShowBackgroundView?.Invoke(false, 0);
-		}
-
-		public Rect GetShowPosition()
-		{
-			return _showPosition;
-		}
-
-		public Rect GetHidePosition()
-		{
-			return _hidePosition;
-		}
-
-		void SetPosition(Rect position)
-		{
-			_left = position.left;
-			_top = position.top;
-			_right = position.right;
-			_bottom = position.bottom;
-		}
-
-		/// <summary>
-		/// How far the menu is out, from 0 when hidden to 1 when fully shown.
-		/// </summary>
-		double ShownRatio()
+		protected override double ShownRatio()
 		{
 			if (_width <= 0)
 			{

@@ -12,8 +12,6 @@ namespace TALRAREL.Mobile.Utils
     internal class talrarelVerticalGesture : talrarelGestureBase, IDragGesture
 	{
 		double _height;
-		Rect _showPosition;
-		Rect _hidePosition;
 
 		internal talrarelVerticalGesture(talrarelSlideMenuView view, double density) : base(view, density)
 		{
@@ -49,84 +47,13 @@ namespace TALRAREL.Mobile.Utils
 			SetPosition(_willShown ? _hidePosition : _showPosition);
 		}
 
-		public void DragBegin(double x, double y)
+		protected override void MoveBy(double dx, double dy)
 		{
-			_oldX = x;
-			_oldY = y;
+			_top = Between(_top + dy, _showPosition.top, _hidePosition.top);
+			_bottom = _top + _height;
 		}
 
-		/// <summary>
-		/// Moves the menu with the finger, never past its shown or hidden position.
-		/// </summary>
-		public void DragMoving(double x, double y)
-		{
-			double top = _top + (y - _oldY);
-			_oldX = x;
-			_oldY = y;
-
-			double min = Math.Min(_showPosition.top, _hidePosition.top);
-			double max = Math.Max(_showPosition.top, _hidePosition.top);
-			top = Math.Max(min, Math.Min(max, top));
-
-			_top = top;
-			_bottom = top + _height;
-			RequestLayout?.Invoke(_left, _top, _right, _bottom, _density);
-			NeedShowBackgroundView?.Invoke(true, ShownRatio());
-		}
-
-		/// <summary>
-		/// A menu left more than half way out is shown; otherwise it is hidden.
-		/// </summary>
-		public void DragFinished()
-		{
-			if (ShownRatio() > 0.5)
-			{
-				LayoutShowStatus();
-			}
-			else
-			{
-				LayoutHideStatus();
-			}
-		}
-
-		public void LayoutShowStatus()
-		{
-			SetPosition(_showPosition);
-			_willShown = false;
-			RequestLayout?.Invoke(_left, _top, _right, _bottom, _density);
-			NeedShowBackgroundView?.Invoke(true, 1);
-		}
-
-		public void LayoutHideStatus()
-		{
-			SetPosition(_hidePosition);
-			_willShown = true;
-			RequestLayout?.Invoke(_left, _top, _right, _bottom, _density);
-			NeedShowBackgroundView?.Invoke(false, 0);
-		}
-
-		public Rect GetShowPosition()
-		{
-			return _showPosition;
-		}
-
-		public Rect GetHidePosition()
-		{
-			return _hidePosition;
-		}
-
-		void SetPosition(Rect position)
-		{
-			_left = position.left;
-			_top = position.top;
-			_right = position.right;
-			_bottom = position.bottom;
-		}
-
-		/// <summary>
-		/// How far the menu is out, from 0 when hidden to 1 when fully shown.
-		/// </summary>
-		double ShownRatio()
+		protected override double ShownRatio()
 		{
 			if (_height <= 0)
 			{

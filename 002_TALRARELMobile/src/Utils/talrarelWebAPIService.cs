@@ -737,9 +737,9 @@ namespace TALRAREL.Mobile.Utils
 
               if (data != null)
               {
-                // Form fields are every property the runtime reports for the object's type, keyed
-                // by property name. Values are converted with ToString, and null values stay null.
-                dictionary = data.GetType().GetRuntimeProperties().ToDictionary(x => x.Name, x => x.GetValue(data) != null ? x.GetValue(data).ToString() : null);
+                // Form fields are every readable property the runtime reports for the object's type,
+                // keyed by property name. Values are converted with ToString, and null values stay null.
+                dictionary = data.GetType().GetRuntimeProperties().Where(x => x.CanRead).ToDictionary(x => x.Name, x => x.GetValue(data) != null ? x.GetValue(data).ToString() : null);
               }
 
               content = new FormUrlEncodedContent(dictionary);

@@ -4,36 +4,10 @@ using Android.Widget;
 
 namespace Xamarin.Forms.Platform.Android
 {
-    public abstract class EntryRendererBase<TControl> : ViewRenderer<Entry, TControl> where TControl : global::Android.Views.View
+    public abstract class EntryRendererBase<TControl> : InputViewRendererBase<Entry, TControl> where TControl : global::Android.Views.View
     {
         protected EntryRendererBase(Context context) : base(context)
         {
-        }
-
-        protected abstract EditText EditText { get; }
-
-        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
-        {
-            base.OnElementChanged(e);
-            if (e.NewElement != null && Control == null)
-                SetNativeControl(CreateNativeControl());
-            UpdateText();
-        }
-
-        protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-        {
-            base.OnElementPropertyChanged(sender, e);
-            if (e.PropertyName == Entry.TextProperty.PropertyName || e.PropertyName == Entry.PlaceholderProperty.PropertyName)
-                UpdateText();
-        }
-
-        private void UpdateText()
-        {
-            if (EditText != null && Element != null)
-            {
-                EditText.Text = Element.Text;
-                EditText.Hint = Element.Placeholder;
-            }
         }
     }
 
