@@ -687,9 +687,7 @@ namespace Android.Graphics
 
         public void DrawRoundRect(RectF rect, float rx, float ry, Paint paint)
         {
-            using (var skPaint = paint.ToSKPaint())
-                canvas.DrawRoundRect(rect.ToSKRect(), rx, ry, skPaint);
-            canvas.Flush();
+            Draw(paint, skPaint => canvas.DrawRoundRect(rect.ToSKRect(), rx, ry, skPaint));
         }
 
         /// <summary>
@@ -697,22 +695,23 @@ namespace Android.Graphics
         /// </summary>
         public void DrawText(string text, float x, float y, Paint paint)
         {
-            using (var skPaint = paint.ToSKPaint())
-                canvas.DrawText(text, x, y, skPaint);
-            canvas.Flush();
+            Draw(paint, skPaint => canvas.DrawText(text, x, y, skPaint));
         }
 
         public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint)
         {
-            using (var skPaint = paint.ToSKPaint())
-                canvas.DrawLine(startX, startY, stopX, stopY, skPaint);
-            canvas.Flush();
+            Draw(paint, skPaint => canvas.DrawLine(startX, startY, stopX, stopY, skPaint));
         }
 
         public void DrawPath(Path path, Paint paint)
         {
+            Draw(paint, skPaint => canvas.DrawPath(path.Skia, skPaint));
+        }
+
+        private void Draw(Paint paint, Action<SKPaint> draw)
+        {
             using (var skPaint = paint.ToSKPaint())
-                canvas.DrawPath(path.Skia, skPaint);
+                draw(skPaint);
             canvas.Flush();
         }
 

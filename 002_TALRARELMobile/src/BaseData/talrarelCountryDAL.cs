@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using TALRAREL.Mobile.Models;
-using TALRAREL.Mobile.Utils;
 
 namespace TALRAREL.Mobile.BaseData
 {
@@ -25,14 +24,9 @@ namespace TALRAREL.Mobile.BaseData
         /// Replaces the stored countries with the server's list. A failed call keeps the stored
         /// ones.
         /// </summary>
-        public async Task SyncCountryAsnc()
+        public Task SyncCountryAsnc()
         {
-            talrarelWebResponse<List<Country>> webResponse = await new talrarelWebAPIService<List<Country>>("GetCountries").SendWebRequestAsync(new Dictionary<string, string>());
-            if (webResponse.IsSuccess && webResponse.Response != null)
-            {
-                DeleteAll<Country>();
-                InsertAll(webResponse.Response);
-            }
+            return SyncAllAsync<Country>("GetCountries");
         }
         #endregion
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using TALRAREL.Mobile.Models;
-using TALRAREL.Mobile.Utils;
 
 namespace TALRAREL.Mobile.BaseData
 {
@@ -24,14 +23,9 @@ namespace TALRAREL.Mobile.BaseData
         /// <summary>
         /// Replaces the stored states with the server's list. A failed call keeps the stored ones.
         /// </summary>
-        public async Task SyncStatesAsync()
+        public Task SyncStatesAsync()
         {
-            talrarelWebResponse<List<State>> webResponse = await new talrarelWebAPIService<List<State>>("GetStates").SendWebRequestAsync(new Dictionary<string, string>());
-            if (webResponse.IsSuccess && webResponse.Response != null)
-            {
-                DeleteAll<State>();
-                InsertAll(webResponse.Response);
-            }
+            return SyncAllAsync<State>("GetStates");
         }
         #endregion
 

@@ -1,4 +1,9 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using SQLite;
+
+using TALRAREL.Mobile.Models;
+using TALRAREL.Mobile.Utils;
 
 namespace TALRAREL.Mobile.BaseData
 {
@@ -29,5 +34,21 @@ namespace TALRAREL.Mobile.BaseData
         {
             get { return Database; }
         }
+
+        #region Sync
+        /// <summary>
+        /// Replaces the stored rows of T with the list the mobile service's method returns. A failed
+        /// call keeps the stored ones.
+        /// </summary>
+        protected async Task SyncAllAsync<T>(string method) where T : talrarelBaseModel, new()
+        {
+            talrarelWebResponse<List<T>> webResponse = await new talrarelWebAPIService<List<T>>(method).SendWebRequestAsync(new Dictionary<string, string>());
+            if (webResponse.IsSuccess && webResponse.Response != null)
+            {
+                DeleteAll<T>();
+                InsertAll(webResponse.Response);
+            }
+        }
+        #endregion
     }
 }

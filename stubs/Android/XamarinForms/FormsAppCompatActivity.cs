@@ -80,42 +80,32 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnCreate(savedInstanceState);
             PopupManager.Subscribe(this);
-            previousState = currentState;
-            currentState = LifecycleState.OnCreate;
-            OnStateChanged();
+            OnStateChanged(LifecycleState.OnCreate);
         }
 
         protected override void OnStart()
         {
             base.OnStart();
-            previousState = currentState;
-            currentState = LifecycleState.OnStart;
-            OnStateChanged();
+            OnStateChanged(LifecycleState.OnStart);
         }
 
         protected override void OnResume()
         {
             base.OnResume();
-            previousState = currentState;
-            currentState = LifecycleState.OnResume;
-            OnStateChanged();
+            OnStateChanged(LifecycleState.OnResume);
             platform?.Attach();
         }
 
         protected override void OnPause()
         {
             base.OnPause();
-            previousState = currentState;
-            currentState = LifecycleState.OnPause;
-            OnStateChanged();
+            OnStateChanged(LifecycleState.OnPause);
         }
 
         protected override void OnStop()
         {
             base.OnStop();
-            previousState = currentState;
-            currentState = LifecycleState.OnStop;
-            OnStateChanged();
+            OnStateChanged(LifecycleState.OnStop);
         }
 
         protected override void OnDestroy()
@@ -129,8 +119,7 @@ namespace Xamarin.Forms.Platform.Android
             if (FormsHost.CurrentActivity == this)
                 FormsHost.CurrentActivity = null;
             base.OnDestroy();
-            previousState = currentState;
-            currentState = LifecycleState.OnDestroy;
+            OnStateChanged(LifecycleState.OnDestroy);
         }
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
@@ -144,10 +133,12 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Start after the first create, sleep when stopped after a pause.
+        /// Records the new state; the app starts after the first create and sleeps when stopped after a pause.
         /// </summary>
-        private void OnStateChanged()
+        private void OnStateChanged(LifecycleState state)
         {
+            previousState = currentState;
+            currentState = state;
             if (application == null)
                 return;
             if (previousState == LifecycleState.OnCreate && currentState == LifecycleState.OnStart)
