@@ -12,6 +12,7 @@
 //   answer <reply>      answer the dialog: yes, no, a button's text, or the text for its edit box
 //   photo <file> ...    give photos to the camera, gallery or photo picker that asks for them
 //   scan <image>        show an image to the barcode scanner on screen
+//   sign N              draw a stroke (a zigzag) on the signature pad that item N is or lies in
 //   quit                leave the app (it is paused, stopped and destroyed)
 using System;
 using System.Collections.Generic;
@@ -23,6 +24,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Host;
 using Plugin.Media;
+using SignaturePad.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ZXing.Net.Mobile.Forms;
@@ -298,11 +300,14 @@ namespace AndroidDevice
                     case "scan":
                         Scan(rest);
                         break;
+                    case "sign":
+                        WithItem(rest, (item, _) => Sign(item));
+                        break;
                     case "quit":
                         Quit();
                         break;
                     default:
-                        Tell("Unknown command \"" + verb + "\". Commands: tap N, type N text, pick N value, back, answer reply, photo file, scan image, quit.");
+                        Tell("Unknown command \"" + verb + "\". Commands: tap N, type N text, pick N value, back, answer reply, photo file, scan image, sign N, quit.");
                         return;
                 }
             }
@@ -615,19 +620,13 @@ namespace AndroidDevice
                     ((IElementController)timePicker).SetValueFromRenderer(TimePicker.TimeProperty, time);
                     Unfocus();
                     return;
-                case Switch toggle:
+                case Switch _:
+                case CheckBox _:
                     bool? on = OnOff(value);
                     if (on == null)
                         Tell("Give on or off.");
                     else
-                        ((IElementController)toggle).SetValueFromRenderer(Switch.IsToggledProperty, on.Value);
-                    return;
-                case CheckBox checkBox:
-                    bool? check = OnOff(value);
-                    if (check == null)
-                        Tell("Give on or off.");
-                    else
-                        ((IElementController)checkBox).SetValueFromRenderer(CheckBox.IsCheckedProperty, check.Value);
+                        ((IElementController)item.Element).SetValueFromRenderer(item.Element is Switch ? Switch.IsToggledProperty : CheckBox.IsCheckedProperty, on.Value);
                     return;
                 case Slider slider:
                 case Stepper stepper:
@@ -904,6 +903,22 @@ namespace AndroidDevice
                 if (result == null)
                     Tell("The scanner found no code in the image.");
             });
+        }
+
+        /// <summary>
+        /// The pen goes down on the pad, draws a zigzag across it and lifts off.
+        /// </summary>
+        private void Sign(ScreenItem item)
+        {
+            Element element = item.Element;
+            while (element != null && !(element is SignaturePadView))
+                element = element.Parent;
+            if (!(element is SignaturePadView pad))
+            {
+                Tell("That is not on a signature pad.");
+                return;
+            }
+            pad.AddStroke(new[] { new Point(10, 40), new Point(40, 10), new Point(70, 40), new Point(100, 10), new Point(130, 40) });
         }
 
         private static ZXingScannerView FindScanner(Element element)

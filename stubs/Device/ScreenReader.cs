@@ -230,6 +230,9 @@ namespace AndroidDevice
                     return;
                 case WebView webView:
                     string url = (Platform.GetRenderer(webView) as WebViewRenderer)?.LoadedUrl ?? (webView.Source as UrlWebViewSource)?.Url;
+                    // An HTML source shows its text, as a person reads it.
+                    if (url == null && webView.Source is HtmlWebViewSource htmlSource && htmlSource.Html != null)
+                        url = "(html) " + Clean(System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(htmlSource.Html, @"(<[^>]*>|\s)+", " ")));
                     Add(new ScreenItem { Element = webView }, depth, "WebView: " + (url ?? "(blank)"));
                     return;
                 case ActivityIndicator indicator:

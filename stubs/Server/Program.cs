@@ -67,6 +67,18 @@ namespace Server.Stub
                 }
             });
 
+            // What the office does on the web between two setup downloads: a row added to a setup
+            // list (PropertyList, CategoryList...).
+            app.MapPost("/stub/setup/{list}", async (string list, HttpRequest req) =>
+            {
+                var row = await Json.ReadBody(req);
+                lock (store.Lock)
+                {
+                    store.SetupList(list).Add(row);
+                }
+                return Results.Ok();
+            });
+
             app.Run();
         }
     }

@@ -213,7 +213,7 @@ namespace Server.Stub
             foreach (var att in Json.Objects(List("attachments")).Where(a => Json.PointerType(Json.Str(a, "ObjectType")) == type && Json.Long(a, "ObjectId") == objectId))
             {
                 var copy = (JObject)att.DeepClone();
-                Json.Set(copy, "Data", "");
+                Json.Set(copy, "Data", JValue.CreateNull());
                 result.Add(copy);
             }
             return result;

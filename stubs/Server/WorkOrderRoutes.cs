@@ -126,8 +126,30 @@ namespace Server.Stub
             lock (store.Lock)
             {
                 var wo = Save(store, body);
+                if (wo != null && Json.Bool(body, "MyWorkCompleted"))
+                {
+                    CompleteWork(store, wo, store.EmployeeByEmail(req.HttpContext.Items["email"] as string));
+                }
                 return wo == null ? Json.Error(404, $"Work order {Json.Long(body, "ID")} was not found.") : Json.Ok(store.WorkOrderOut(wo));
             }
+        }
+
+        /// <summary>
+        /// The sender has completed their work: their labor is completed, and the work order too once
+        /// no one's labor is left open.
+        /// </summary>
+        private static void CompleteWork(Store store, JObject wo, JObject employee)
+        {
+            var labors = Json.Objects(Json.Get(wo, "Labors")).Where(l => !Json.Bool(l, "IsDeleted")).ToList();
+            foreach (var l in labors.Where(l => employee != null && Json.Long(l, "EmployeeId") == Json.Long(employee, "ID")))
+            {
+                Json.Set(l, "IsCompleted", true);
+            }
+            if (labors.All(l => Json.Bool(l, "IsCompleted")))
+            {
+                Json.Set(wo, "Status", Completed);
+            }
+            Changed(store, wo);
         }
 
         /// <summary>

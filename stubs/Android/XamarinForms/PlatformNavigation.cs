@@ -9,6 +9,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
+using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -289,7 +290,22 @@ namespace Xamarin.Forms.Platform.Android
             if (!(page is NavigationPage || page is FlyoutPage || page is IPageContainer<Page>))
                 return;
             if (watched.Add(page))
+            {
                 page.PropertyChanged += OnContainerPropertyChanged;
+                if (page is NavigationPage navigation)
+                    ((INavigationPageController)navigation).PopRequested += OnPopRequested;
+            }
+        }
+
+        /// <summary>
+        /// As the platform's navigation renderer does, a pop ends after its transition, on a later turn
+        /// of the main thread; navigation asked for meanwhile waits for it.
+        /// </summary>
+        private void OnPopRequested(object sender, NavigationRequestedEventArgs e)
+        {
+            var done = new TaskCompletionSource<bool>();
+            Device.BeginInvokeOnMainThread(() => done.SetResult(true));
+            e.Task = done.Task;
         }
 
         private void OnContainerPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -374,7 +390,11 @@ namespace Xamarin.Forms.Platform.Android
             page.DescendantAdded -= OnDescendantAdded;
             page.DescendantRemoved -= OnDescendantRemoved;
             if (watched.Remove(page))
+            {
                 page.PropertyChanged -= OnContainerPropertyChanged;
+                if (page is NavigationPage navigation)
+                    ((INavigationPageController)navigation).PopRequested -= OnPopRequested;
+            }
             foreach (VisualElement element in ElementsOf(page).ToList())
                 Platform.GetRenderer(element)?.Dispose();
             Platform.GetRenderer(page)?.Dispose();
