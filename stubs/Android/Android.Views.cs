@@ -1,7 +1,7 @@
 // Stand-in for the Android host (Mono.Android), namespace Android.Views: the view tree (views keep their
 // properties, parent and children; Layout sets their frame and calls OnSizeChanged/OnLayout; Draw calls
 // OnDraw and draws the children), windows with a decor view that holds the content frame, and the event,
-// menu and flag types 003/004 use.
+// menu and flag types 003/004 use, and touches given to a view's Touch listeners.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -95,6 +95,8 @@ namespace Android.Views
 
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
+        public event EventHandler<TouchEventArgs> Touch;
+
         public void SetBackground(Drawable background)
         {
             Background = background;
@@ -142,6 +144,20 @@ namespace Android.Views
             var handler = Click;
             handler?.Invoke(this, EventArgs.Empty);
             return handler != null;
+        }
+
+        /// <summary>
+        /// Gives a touch to the view's Touch listeners; true when one handled it (as a listener
+        /// does unless it says otherwise).
+        /// </summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e)
+        {
+            var handler = Touch;
+            if (handler == null)
+                return false;
+            var args = new TouchEventArgs(true, e);
+            handler(this, args);
+            return args.Handled;
         }
 
         public bool RequestFocus()
@@ -231,6 +247,19 @@ namespace Android.Views
             }
 
             public bool HasFocus { get; }
+        }
+
+        public class TouchEventArgs : EventArgs
+        {
+            public TouchEventArgs(bool handled, MotionEvent e)
+            {
+                Handled = handled;
+                Event = e;
+            }
+
+            public bool Handled { get; set; }
+
+            public MotionEvent Event { get; }
         }
     }
 
@@ -487,9 +516,16 @@ namespace Android.Views
         Down = 0,
         Up = 1,
         Move = 2,
-        Cancel = 3
+        Cancel = 3,
+        PointerDown = 5,
+        PointerUp = 6,
+        Mask = 255,
+        PointerIndexMask = 65280
     }
 
+    /// <summary>
+    /// One touch event of one pointer (id 0), at x, y in pixels relative to the view it is given to.
+    /// </summary>
     public sealed class MotionEvent : Java.Lang.Object
     {
         private readonly float x;
@@ -510,9 +546,22 @@ namespace Android.Views
 
         public MotionEventActions Action { get; }
 
+        public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
+
+        public int ActionIndex => ((int)Action & (int)MotionEventActions.PointerIndexMask) >> 8;
+
+        public int PointerCount => 1;
+
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
         {
             return new MotionEvent(downTime, eventTime, action, x, y);
+        }
+
+        public int GetPointerId(int pointerIndex)
+        {
+            if (pointerIndex != 0)
+                throw new ArgumentOutOfRangeException(nameof(pointerIndex));
+            return 0;
         }
 
         public float GetX()
@@ -520,8 +569,20 @@ namespace Android.Views
             return x;
         }
 
+        public float GetX(int pointerIndex)
+        {
+            GetPointerId(pointerIndex);
+            return x;
+        }
+
         public float GetY()
         {
+            return y;
+        }
+
+        public float GetY(int pointerIndex)
+        {
+            GetPointerId(pointerIndex);
             return y;
         }
     }

@@ -13,6 +13,8 @@
 //   photo <file> ...    give photos to the camera, gallery or photo picker that asks for them
 //   scan <image>        show an image to the barcode scanner on screen
 //   sign N              draw a stroke (a zigzag) on the signature pad that item N is or lies in
+//   drag N x1,y1 x2,y2  put a finger down on item N at x1,y1, move it to x2,y2 and lift it (units from
+//                       the item's top left), through the Touch event of the item's native view
 //   quit                leave the app (it is paused, stopped and destroyed)
 using System;
 using System.Collections.Generic;
@@ -303,11 +305,14 @@ namespace AndroidDevice
                     case "sign":
                         WithItem(rest, (item, _) => Sign(item));
                         break;
+                    case "drag":
+                        WithItem(rest, (item, points) => Drag(item, points));
+                        break;
                     case "quit":
                         Quit();
                         break;
                     default:
-                        Tell("Unknown command \"" + verb + "\". Commands: tap N, type N text, pick N value, back, answer reply, photo file, scan image, sign N, quit.");
+                        Tell("Unknown command \"" + verb + "\". Commands: tap N, type N text, pick N value, back, answer reply, photo file, scan image, sign N, drag N x1,y1 x2,y2, quit.");
                         return;
                 }
             }
@@ -919,6 +924,48 @@ namespace AndroidDevice
                 return;
             }
             pad.AddStroke(new[] { new Point(10, 40), new Point(40, 10), new Point(70, 40), new Point(100, 10), new Point(130, 40) });
+        }
+
+        /// <summary>
+        /// The finger goes down at the first point, moves there from the second in four steps and
+        /// lifts off; the native view of the item gets each event in pixels relative to it.
+        /// </summary>
+        private void Drag(ScreenItem item, string arguments)
+        {
+            string[] parts = arguments.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length != 2 || !TryParsePoint(parts[0], out Point from) || !TryParsePoint(parts[1], out Point to))
+            {
+                Tell("Give two points: drag N x1,y1 x2,y2");
+                return;
+            }
+            AView view = item.Element is VisualElement visual ? Platform.GetRenderer(visual)?.View : item.NativeView;
+            if (view == null)
+            {
+                Tell("That has no view to touch.");
+                return;
+            }
+            float density = view.Resources.DisplayMetrics.Density;
+            long downTime = Environment.TickCount64;
+            const int steps = 4;
+            for (int step = 0; step <= steps + 1; step++)
+            {
+                var action = step == 0 ? Android.Views.MotionEventActions.Down : step > steps ? Android.Views.MotionEventActions.Up : Android.Views.MotionEventActions.Move;
+                double t = Math.Min(step, steps) / (double)steps;
+                float x = (float)((from.X + (to.X - from.X) * t) * density);
+                float y = (float)((from.Y + (to.Y - from.Y) * t) * density);
+                view.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(downTime, downTime + step * 16, action, x, y, 0));
+            }
+        }
+
+        private static bool TryParsePoint(string text, out Point point)
+        {
+            string[] xy = text.Split(',');
+            point = default(Point);
+            if (xy.Length != 2 || !double.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x)
+                || !double.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y))
+                return false;
+            point = new Point(x, y);
+            return true;
         }
 
         private static ZXingScannerView FindScanner(Element element)

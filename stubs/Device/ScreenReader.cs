@@ -256,6 +256,8 @@ namespace AndroidDevice
 
             if (tappable)
                 Add(new ScreenItem { Element = element }, depth, "Tap area: " + Clean(Summary(element)) + disabled);
+            else if (element is VisualElement touchable && touchable.Effects.Count > 0)
+                Add(new ScreenItem { Element = element }, depth, "Touch area: " + Clean(Summary(element)) + disabled);
             ReadElementChildren(element, depth, inRow);
         }
 

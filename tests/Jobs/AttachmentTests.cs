@@ -8,7 +8,7 @@ using Xunit;
 namespace FacilityManager.Tests.Jobs
 {
     /// <summary>
-    /// Photos of a work order: taken or picked and uploaded; viewed and deleted.
+    /// Photos of a work order: taken or picked and uploaded; viewed, annotated and deleted.
     /// </summary>
     public class AttachmentTests
     {
@@ -69,6 +69,30 @@ namespace FacilityManager.Tests.Jobs
             string screen = device.Do("answer yes");
             Assert.DoesNotContain("Image: (StreamImageSource)", screen);
             Assert.DoesNotContain(server.Data()["attachments"], a => (long)a["ID"] == 9001);
+        }
+
+        [Fact]
+        public void AnnotatingAServerPhoto_DrawsOnIt_AndUploadsTheChangedImage()
+        {
+            using var server = ServerProcess.Start();
+            using var device = OpenWorkOrder(server, "alice@acme.example", "Continue");
+            string before = (string)server.Data()["attachments"].First(a => (long)a["ID"] == 9001)["Data"];
+            PMTests.Tap(device, "Image: icon_download.png");
+            PMTests.Tap(device, "Image: (StreamImageSource)");
+            PMTests.Tap(device, "Edit");
+            // The brush (paint-brush glyph), then a stroke across the photo, which fills the
+            // canvas's width: undo comes on.
+            PMTests.Tap(device, "Button: <U+F1FC>");
+            string drawn = device.Do("drag " + device.Item("Touch area: (SKCanvasView)") + " 40,150 300,350");
+            Assert.DoesNotContain("<U+F0E2> (disabled)", drawn);
+            Assert.Contains("== Work Order ==", PMTests.Tap(device, "Save"));
+
+            string after = (string)server.Data()["attachments"].First(a => (long)a["ID"] == 9001)["Data"];
+            Assert.NotEqual(before, after);
+            // hallway.png is plain grey (200); the black stroke is in the uploaded image.
+            using var annotated = SKBitmap.Decode(System.Convert.FromBase64String(after));
+            Assert.Equal((8, 8), (annotated.Width, annotated.Height));
+            Assert.Contains(annotated.Pixels, p => p.Red < 100);
         }
     }
 }

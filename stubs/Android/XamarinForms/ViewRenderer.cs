@@ -1,5 +1,5 @@
 // Stand-in for the Xamarin.Forms Android platform: the renderer of a Forms view shown by one native
-// control (Control), which SetNativeControl sets and CreateNativeControl makes.
+// control (Control), which SetNativeControl sets and CreateNativeControl makes; effects get it as theirs.
 using Android.Content;
 
 namespace Xamarin.Forms.Platform.Android
@@ -24,6 +24,12 @@ namespace Xamarin.Forms.Platform.Android
             Control = control;
             if (control != null)
                 AddView(control);
+        }
+
+        protected override void OnRegisterEffect(PlatformEffect effect)
+        {
+            base.OnRegisterEffect(effect);
+            effect.SetControl(Control);
         }
 
         protected override void Dispose(bool disposing)

@@ -1,14 +1,16 @@
 // Stand-in for the Xamarin.Forms Android platform: the base of every renderer. SetElement keeps the element,
 // raises OnElementChanged and forwards the element's property changes to OnElementPropertyChanged, as the
-// platform does; nothing is drawn.
+// platform does, and is the element's effect control provider: the element's effects attach to it once
+// the element is set, and detach when it is disposed; nothing is drawn.
 using System;
 using System.ComponentModel;
 using Android.Content;
 using Android.Views;
+using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms.Platform.Android
 {
-    public abstract class VisualElementRenderer<TElement> : FormsViewGroup, IVisualElementRenderer where TElement : VisualElement
+    public abstract class VisualElementRenderer<TElement> : FormsViewGroup, IVisualElementRenderer, IEffectControlProvider where TElement : VisualElement
     {
         private EventHandler<VisualElementChangedEventArgs> elementChangedHandlers;
         private bool disposed;
@@ -55,6 +57,19 @@ namespace Xamarin.Forms.Platform.Android
             element.PropertyChanged += OnElementPropertyChangedHandler;
 
             OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
+
+            EffectUtilities.RegisterEffectControlProvider(this, oldElement, element);
+        }
+
+        void IEffectControlProvider.RegisterEffect(Effect effect)
+        {
+            if (effect is PlatformEffect platformEffect)
+                OnRegisterEffect(platformEffect);
+        }
+
+        protected virtual void OnRegisterEffect(PlatformEffect effect)
+        {
+            effect.SetContainer(this);
         }
 
         public virtual SizeRequest GetDesiredSize(int widthConstraint, int heightConstraint)
@@ -101,6 +116,7 @@ namespace Xamarin.Forms.Platform.Android
             disposed = true;
             if (disposing && Element != null)
             {
+                EffectUtilities.UnregisterEffectControlProvider(this, Element);
                 Element.PropertyChanged -= OnElementPropertyChangedHandler;
                 if (Platform.GetRenderer(Element) == this)
                     Platform.SetRenderer(Element, null);
