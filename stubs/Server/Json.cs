@@ -20,8 +20,8 @@ namespace Server.Stub
         public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
 
         /// <summary>
-        /// Numbers of the app's PointerTypeEnum, so that a type sent by name (form bodies) or by
-        /// number (JSON bodies, routes) compares alike.
+        /// Numbers of the app's PointerTypeEnum, so that a type sent by name (the attachment delete
+        /// route) or by number (JSON bodies, other routes) compares alike.
         /// </summary>
         private static readonly Dictionary<string, int> PointerTypes = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase)
         {
@@ -102,7 +102,7 @@ namespace Server.Stub
 
         /// <summary>
         /// Reads the ISO form the app sends in JSON, and the culture forms DateTime.ToString gives
-        /// in form bodies.
+        /// in form fields and queries.
         /// </summary>
         public static DateTime? ParseDate(string text)
         {
@@ -179,9 +179,8 @@ namespace Server.Stub
         }
 
         /// <summary>
-        /// The app posts its objects as JSON, or as form fields (one per top-level property, values
-        /// by ToString, nested objects as type names, which are dropped here); an empty body gives
-        /// an empty object.
+        /// The app posts its objects as JSON, and its dictionaries (filters) as form fields; an empty
+        /// body gives an empty object.
         /// </summary>
         public static async Task<JToken> ReadBody(HttpRequest request)
         {
@@ -199,11 +198,7 @@ namespace Server.Stub
                 var form = new JObject();
                 foreach (var pair in QueryHelpers.ParseQuery(text))
                 {
-                    string value = pair.Value.ToString();
-                    if (!Regex.IsMatch(value, @"^(System|FacilityManager|TALRAREL|Xamarin)\.\S+$"))
-                    {
-                        form[pair.Key] = FormValue(value);
-                    }
+                    form[pair.Key] = FormValue(pair.Value.ToString());
                 }
                 return form;
             }
@@ -260,7 +255,7 @@ namespace Server.Stub
             foreach (var p in source.Properties().ToList())
             {
                 var existing = Get(target, p.Name);
-                // A list or object the body leaves out (form fields give null) keeps what is held.
+                // Lists and objects are the caller's to apply; a null sent for one keeps what is held.
                 if (skip.Contains(p.Name, StringComparer.OrdinalIgnoreCase) || DeviceOnly.Contains(p.Name, StringComparer.OrdinalIgnoreCase) || p.Value is JContainer || existing is JContainer)
                 {
                     continue;

@@ -212,12 +212,23 @@ namespace Server.Stub
             }
             if (Json.Get(body, "EquipmentList") is JArray equipment)
             {
+                // The app sends the equipment's id alone (0 to unlink); names come from the
+                // equipment list.
                 var list = new JArray();
                 foreach (var x in equipment.OfType<JObject>())
                 {
+                    var item = store.Find("equipment", Json.Long(x, "EquipmentId"));
+                    if (item == null)
+                    {
+                        continue;
+                    }
                     var copy = new JObject { ["ID"] = Json.Long(x, "ID") > 0 ? Json.Long(x, "ID") : store.NewId() };
                     Json.Apply(copy, x, "ID");
                     Json.Set(copy, "WorkOrderId", id);
+                    Json.Set(copy, "EquipmentName", Json.Get(item, "Name")?.DeepClone());
+                    Json.Set(copy, "EquipmentDescription", Json.Get(item, "Description")?.DeepClone());
+                    Json.Set(copy, "ParentEquipmentId", Json.Long(item, "ParentEquipmentId"));
+                    Json.Set(copy, "ParentEquipmentName", Json.Get(item, "ParentEquipmentName")?.DeepClone());
                     list.Add(copy);
                 }
                 Json.Set(wo, "EquipmentList", list);

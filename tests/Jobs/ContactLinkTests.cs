@@ -11,7 +11,7 @@ namespace FacilityManager.Tests.Jobs
     public class ContactLinkTests
     {
         [Fact]
-        public void ScanningAnEquipmentLabel_PicksItForTheWorkOrder_OnlyWhenItIsAtTheProperty()
+        public void ScanningAnEquipmentLabel_LinksItToTheWorkOrder_OnlyWhenItIsAtTheProperty()
         {
             using var server = ServerProcess.Start();
             using var device = AttachmentTests.OpenWorkOrder(server, "bob@acme.example", "Start");
@@ -23,6 +23,10 @@ namespace FacilityManager.Tests.Jobs
             PMTests.Tap(device, "<U+F02A>");
             string screen = device.Do("scan " + EquipmentTests.QrImage("{\"ID\":5001,\"Name\":\"RTU-1\"}"));
             Assert.Contains("Tap area: RTU-1 | <U+F00D>", screen);
+            PMTests.Tap(device, "Button: Save");
+            var link = server.Data()["workOrders"].First(w => (long)w["ID"] == 1003)["EquipmentList"].Single();
+            Assert.Equal(5001, (long)link["EquipmentId"]);
+            Assert.Equal("RTU-1", (string)link["EquipmentName"]);
         }
 
         [Fact]
@@ -45,6 +49,7 @@ namespace FacilityManager.Tests.Jobs
             Assert.Equal("dispatch@rapidplumbing.example", (string)email["EmailToCommaSeparated"]);
             Assert.Equal("bob@acme.example", (string)email["ReplyToEmail"]);
             Assert.Equal("Please come Monday.", (string)email["Notes"]);
+            Assert.Equal(1003, (long)email["WorkOrderId"]);
         }
 
         [Fact]

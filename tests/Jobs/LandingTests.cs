@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using FacilityManager.Tests.Support;
+using FacilityManager.Utils;
 using Xunit;
 
 namespace FacilityManager.Tests.Jobs
@@ -117,7 +118,7 @@ namespace FacilityManager.Tests.Jobs
                 Assert.Contains("\"bob@acme.example\" (Email)", screen);
                 Assert.Contains("Button: NEXT", screen);
                 var status = server.Data()["mobileStatuses"].Single(s => (long)s["PersonId"] == 102);
-                Assert.Equal("Unavailable", (string)status["Status"]);
+                Assert.Equal((int)MobileStatusEnum.Unavailable, (int)status["Status"]);
                 device.Do("quit");
             }
             using (var device = DeviceProcess.Start(server, appDirectory))

@@ -1,5 +1,6 @@
 using System.Linq;
 using FacilityManager.Tests.Support;
+using FacilityManager.Utils;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -46,15 +47,18 @@ namespace FacilityManager.Tests.Jobs
             Tap(device, "Button: Fail");
             Assert.Contains("Dialog: Saved", Tap(device, "Button: Complete"));
             Assert.Contains("Label: 0 of 0", device.Do("answer OK"));
-            device.Do("back");
-            Assert.Contains("1 change on this device", device.Screen);
+            Assert.Contains("No changes on this device", device.Do("back"));
 
             var pm = server.Data()["pms"].First(p => (long)p["ID"] == 3002);
+            Assert.Equal("Completed", (string)pm["Status"]);
+            Assert.Equal((int)ResultEnum.Fail, (int)pm["Result"]);
+            Assert.Equal((int)DetailResultEnum.Pass, (int)pm["Details"].First(d => (long)d["ID"] == 30021)["Result"]);
+            Assert.Equal((int)DetailResultEnum.Fail, (int)pm["Details"].First(d => (long)d["ID"] == 30022)["Result"]);
+            Assert.Equal((int)DetailResultEnum.Corrected, (int)pm["Details"].First(d => (string)d["Description"] == "Check flue draft")["Result"]);
             var labor = pm["Labors"].Single();
             Assert.Equal(102, (long)labor["PersonId"]);
             Assert.Equal(1.0, (double)labor["Hours"]);
             Assert.EndsWith("Valve stuck", (string)pm["Details"].First(d => (long)d["ID"] == 30022)["Notes"]);
-            Assert.Contains(pm["Details"], d => (string)d["Description"] == "Check flue draft");
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using FacilityManager.Tests.Support;
+using FacilityManager.Utils;
 using Xunit;
 
 namespace FacilityManager.Tests.Jobs
@@ -41,7 +42,7 @@ namespace FacilityManager.Tests.Jobs
                 Assert.Equal("1/1/1", Counts(screen, "PM"));
                 Assert.Equal("1/1/1", Counts(screen, "Inspections"));
                 var data = server.Data();
-                Assert.Contains(data["mobileStatuses"], s => (long)s["PersonId"] == 102 && (string)s["Status"] == "Available");
+                Assert.Contains(data["mobileStatuses"], s => (long)s["PersonId"] == 102 && (int)s["Status"] == (int)MobileStatusEnum.Available);
                 Assert.Contains(data["firebaseTokens"], t => (string)t["MultitenantUserName"] == "bob@acme.example");
             }
             using (var device = DeviceProcess.Start(server, appDirectory))

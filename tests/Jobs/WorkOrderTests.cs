@@ -167,6 +167,9 @@ namespace FacilityManager.Tests.Jobs
             Tap(device, "Air filter");
             Assert.Contains("delete this material", Tap(device, "Delete Material"));
             Assert.DoesNotContain("Air filter", device.Do("answer yes"));
+            SyncFromList(device);
+            Assert.Empty(WorkOrder(server, 1003)["Materials"]);
+            Assert.DoesNotContain("Air filter", Tap(device, "Button: Continue"));
         }
 
         [Fact]
@@ -204,12 +207,14 @@ namespace FacilityManager.Tests.Jobs
             SyncFromList(device);
             var wo = WorkOrder(server, 1003);
             Assert.True((bool)wo["TenantResponsible"]);
-            Assert.Equal("4711", (string)wo["UserDefined1"]);
-            Assert.Equal("Wear", (string)wo["UserDefined2"]);
+            Assert.Equal("4711", (string)wo["UserDefinedFields"][0]);
+            Assert.Equal("Wear", (string)wo["UserDefinedFields"][1]);
+            Tap(device, "Button: Continue");
+            Assert.Contains("\"4711\"", Tap(device, "Edit Info"));
         }
 
         [Fact]
-        public void Memo_IsAddedAndKeptOnTheDevice()
+        public void Memo_IsAdded_SyncedAndShownAfterReopening()
         {
             using var server = ServerProcess.Start();
             using var device = DeviceProcess.Start(server);
@@ -220,7 +225,31 @@ namespace FacilityManager.Tests.Jobs
             device.Do("type " + device.Item("Editor:") + " Ordered a thermocouple.");
             Assert.Contains("| Parts order | Ordered a thermocouple.", Tap(device, "Button: Save"));
             device.Do("back");
+            SyncFromList(device);
+            Assert.Contains(WorkOrder(server, 1003)["Memos"], m => (string)m["Text"] == "Ordered a thermocouple.");
+            Tap(device, "Button: Continue");
             Assert.Contains("| Parts order | Ordered a thermocouple.", Tap(device, "Memos"));
+        }
+
+        [Fact]
+        public void AssignTo_ATeamMember_GivesThemTheWorkOrder()
+        {
+            using var server = ServerProcess.Start();
+            using var device = DeviceProcess.Start(server);
+            SignInTests.SignIn(device, "alice@acme.example");
+            device.WaitFor("== Teams ==");
+            Tap(device, "North Team");
+            device.WaitFor("== Workload ==");
+            Tap(device, "Button: View");
+            Tap(device, "Tap area: Unassigned");
+            Assert.Contains("Label: 1004", Tap(device, "Button: View"));
+            Assert.Contains("Button: Bob Brown", Tap(device, "Assign To"));
+            string screen = device.Do("answer Bob Brown");
+            Assert.Contains("== Work Order ==", screen);
+            Assert.DoesNotContain("| 1004 |", screen);
+            var wo = WorkOrder(server, 1004);
+            Assert.Equal("Scheduled", (string)wo["Status"]);
+            Assert.Equal(102, (long)wo["Labors"].Single()["EmployeeId"]);
         }
 
         [Fact]

@@ -92,9 +92,9 @@ namespace FacilityManager.WebAPI
         }
 
         /// <summary>
-        /// Same flow as the dictionary overload, but it sends a typed body.
+        /// Same flow as the dictionary overload, but it sends a typed body, as JSON unless asked otherwise.
         /// </summary>
-        public async new Task<talrarelWebResponse<T>> SendWebRequestAsync(T data, string AppName = "", string AppVersion = "", ContentDataType dataType = ContentDataType.FormUrlEncoded)
+        public async new Task<talrarelWebResponse<T>> SendWebRequestAsync(T data, string AppName = "", string AppVersion = "", ContentDataType dataType = ContentDataType.JSON)
         {
             if (!string.IsNullOrWhiteSpace(FMSession.AccessToken) && !FacilityManager.Utils.Common.IsJWTValid(FMSession.AccessToken))
             {
