@@ -25,6 +25,9 @@ namespace Android.App
 
         public Activity()
         {
+            // An activity runs in its app's process, which the host starts first (its home is the
+            // app's files folder).
+            _ = AndroidHost.Application;
             Intent = new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
         }
 

@@ -1,6 +1,7 @@
 // Stand-in of the company's server, which can't be had here: the app's web API and its sign-in, on
 // ASP.NET Core's own web server. Start: dotnet run -- --urls http://127.0.0.1:5080
-// Options: --Seed <file> (default seed.json beside the program), --TokenMinutes <n> (default 480).
+// Options: --Seed <file> (default seed.json beside the program), --TokenMinutes <n> (default 480),
+// --SigningKey <text> (the key of its access tokens, kept across runs; a default is built in).
 using System;
 using System.IO;
 using Microsoft.AspNetCore.Builder;
@@ -21,7 +22,7 @@ namespace Server.Stub
             var app = builder.Build();
 
             var store = Store.Load(builder.Configuration["Seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
-            var tokens = new Tokens(TimeSpan.FromMinutes(builder.Configuration.GetValue("TokenMinutes", 480)));
+            var tokens = new Tokens(TimeSpan.FromMinutes(builder.Configuration.GetValue("TokenMinutes", 480)), builder.Configuration["SigningKey"] ?? "acme-facilities-server-stand-in");
 
             // The app's data routes (connect/...) and the user profile need a bearer token this
             // server issued, still valid.

@@ -276,7 +276,8 @@ namespace Server.Stub
 
         /// <summary>
         /// A work order as the app reads it: child lists present, attachments and signature from
-        /// their stores, seven user-defined fields.
+        /// their stores (AttachmentCount counts the files that are not images, as its attachment
+        /// list shows), seven user-defined fields.
         /// </summary>
         public JObject WorkOrderOut(JObject wo)
         {
@@ -293,7 +294,7 @@ namespace Server.Stub
             }
             var atts = AttachmentsOf(Json.WorkOrderType, id);
             Json.Set(o, "Attachments", atts);
-            Json.Set(o, "AttachmentCount", atts.Count);
+            Json.Set(o, "AttachmentCount", atts.OfType<JObject>().Count(a => !IsImage(a)));
             Json.Set(o, "ImageCount", atts.OfType<JObject>().Count(IsImage));
             Json.Set(o, "Signature", SignaturesOf(Json.WorkOrderType, id).LastOrDefault());
             return o;
@@ -304,7 +305,7 @@ namespace Server.Stub
             var o = (JObject)detail.DeepClone();
             var atts = AttachmentsOf(type, Json.Long(o, "ID"));
             Json.Set(o, "Attachments", atts);
-            Json.Set(o, "AttachmentCount", atts.Count);
+            Json.Set(o, "AttachmentCount", atts.OfType<JObject>().Count(a => !IsImage(a)));
             Json.Set(o, "ImageCount", atts.OfType<JObject>().Count(IsImage));
             return o;
         }

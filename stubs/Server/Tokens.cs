@@ -1,9 +1,10 @@
-// Stand-in of the company's server: the access tokens of its sign-in, JWTs signed (HMAC) with a key
-// made at start, so only tokens this run issued pass.
+// Stand-in of the company's server: the access tokens of its sign-in, JWTs signed (HMAC) with the
+// server's key, kept across runs, so only tokens this server issued pass.
 using System;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.Security.Cryptography;
+using System.Text;
 using Microsoft.IdentityModel.Tokens;
 
 namespace Server.Stub
@@ -13,13 +14,14 @@ namespace Server.Stub
         private const string Issuer = "server-stub";
         private const string Audience = "facilitymanager";
 
-        private readonly SymmetricSecurityKey key = new SymmetricSecurityKey(RandomNumberGenerator.GetBytes(32));
+        private readonly SymmetricSecurityKey key;
 
         public TimeSpan Lifetime { get; }
 
-        public Tokens(TimeSpan lifetime)
+        public Tokens(TimeSpan lifetime, string signingKey)
         {
             Lifetime = lifetime;
+            key = new SymmetricSecurityKey(SHA256.HashData(Encoding.UTF8.GetBytes(signingKey)));
         }
 
         public string Issue(string email, string name)
@@ -32,7 +34,7 @@ namespace Server.Stub
         }
 
         /// <summary>
-        /// The e-mail of a bearer token this run issued and that has not expired; else null.
+        /// The e-mail of a bearer token this server issued and that has not expired; else null.
         /// </summary>
         public string Validate(string authorization)
         {

@@ -148,6 +148,23 @@ namespace FacilityManager.Tests.Jobs
         }
 
         [Fact]
+        public void PunchClock_StopsAfterAMinute_AndRecordsTheHoursOnTheServer()
+        {
+            using var server = ServerProcess.Start();
+            // Alice's role has the punch clock; her 1002 is in progress.
+            using var device = AttachmentTests.OpenWorkOrder(server, "alice@acme.example", "Continue");
+            Assert.DoesNotContain("Picker: Hours", device.Screen);
+            Assert.Contains("Label: Started:", Tap(device, "Button: Start"));
+            Assert.Contains("Button: Stop", Tap(device, "Button: Stop"));
+            System.Threading.Thread.Sleep(61000);
+            Assert.Contains("Button: Start", Tap(device, "Button: Stop"));
+            var labor = WorkOrder(server, 1002)["Labors"].Single(l => (long)l["ID"] != 10021);
+            Assert.Equal(101, (long)labor["EmployeeId"]);
+            Assert.True((double)labor["Quantity"] > 0);
+            Assert.NotNull((string)labor["ActualFinishDateTime"]);
+        }
+
+        [Fact]
         public void Material_IsAddedEditedAndDeleted()
         {
             using var server = ServerProcess.Start();
