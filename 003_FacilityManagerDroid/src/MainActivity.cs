@@ -61,6 +61,8 @@ namespace FacilityManager.Droid
       // Only the camera provider's own requests; it has nothing waiting for any other.
       if (requestCode == (int)ActivityRequestCodeEnum.CameraImage || requestCode == (int)ActivityRequestCodeEnum.GalleryImage)
         FMCameraProvider_Droid.OnResult(requestCode, resultCode, data);
+      else if (requestCode == (int)ActivityRequestCodeEnum.AttachmentRequestCode)
+        Xamarin.Forms.Application.Current.MainPage.Navigation.PopAsync();
     }
 
     public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)

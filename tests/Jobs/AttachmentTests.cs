@@ -62,8 +62,7 @@ namespace FacilityManager.Tests.Jobs
             PMTests.Tap(device, "Image: icon_download.png");
             PMTests.Tap(device, "Image: (StreamImageSource)");
             Assert.Contains("(image/png)", PMTests.Tap(device, "View"));
-            device.Do("back");
-            device.Do("back");
+            Assert.Contains("== Work Order ==", device.Do("back"));
             PMTests.Tap(device, "Image: (StreamImageSource)");
             Assert.Contains("hallway.png", PMTests.Tap(device, "Delete"));
             string screen = device.Do("answer yes");
