@@ -15,6 +15,8 @@
 //   sign N              draw a stroke (a zigzag) on the signature pad that item N is or lies in
 //   drag N x1,y1 x2,y2  put a finger down on item N at x1,y1, move it to x2,y2 and lift it (units from
 //                       the item's top left), through the Touch event of the item's native view
+//   network off|on      turn the phone's network off or on (on for a new app folder; kept in it, so a
+//                       later start finds the phone as it was left)
 //   quit                leave the app (it is paused, stopped and destroyed)
 using System;
 using System.Collections.Generic;
@@ -25,6 +27,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Host;
+using Plugin.Connectivity;
 using Plugin.Media;
 using SignaturePad.Forms;
 using Xamarin.Forms;
@@ -107,6 +110,7 @@ namespace AndroidDevice
             ClearMessages();
             // The phone's language, which Android gives the app as its culture.
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
+            ConnectivityImplementation.IsNetworkOn = !File.Exists(NetworkFile) || File.ReadAllText(NetworkFile) != "off";
             CrossMedia.DevicePhotoPicker = max =>
             {
                 var pick = new PhotoPick(max);
@@ -308,11 +312,14 @@ namespace AndroidDevice
                     case "drag":
                         WithItem(rest, (item, points) => Drag(item, points));
                         break;
+                    case "network":
+                        Network(rest);
+                        break;
                     case "quit":
                         Quit();
                         break;
                     default:
-                        Tell("Unknown command \"" + verb + "\". Commands: tap N, type N text, pick N value, back, answer reply, photo file, scan image, sign N, drag N x1,y1 x2,y2, quit.");
+                        Tell("Unknown command \"" + verb + "\". Commands: tap N, type N text, pick N value, back, answer reply, photo file, scan image, sign N, drag N x1,y1 x2,y2, network off|on, quit.");
                         return;
                 }
             }
@@ -821,6 +828,27 @@ namespace AndroidDevice
                         CollectNative(group.GetChildAt(i), buttons, ref edit);
                     return;
             }
+        }
+
+        #endregion
+
+        #region Network
+
+        /// <summary>
+        /// The phone's network state, kept beside the app's folders.
+        /// </summary>
+        private static string NetworkFile => Path.Combine(AndroidHost.AppDirectory, "network");
+
+        private void Network(string state)
+        {
+            bool? on = OnOff(state);
+            if (on == null)
+            {
+                Tell("Give on or off: network off|on");
+                return;
+            }
+            ConnectivityImplementation.IsNetworkOn = on.Value;
+            File.WriteAllText(NetworkFile, on.Value ? "on" : "off");
         }
 
         #endregion

@@ -28,7 +28,7 @@ namespace FacilityManager.Tests.Jobs
         }
 
         [Fact]
-        public void SignIn_ShowsTheEmployeesWorkload_AndASecondStartSignsInByItself()
+        public void SignIn_ShowsTheEmployeesWorkload_AndLaterStartsSignInByThemselves_OfflineToo()
         {
             using var server = ServerProcess.Start();
             string appDirectory;
@@ -49,7 +49,12 @@ namespace FacilityManager.Tests.Jobs
             {
                 string screen = device.WaitFor("== Workload ==");
                 Assert.Equal("1/2/2", Counts(screen, "Work Orders"));
+                device.Do("network off");
             }
+            // The phone stays offline, and the server is away: the saved session signs in.
+            server.Dispose();
+            using (var device = DeviceProcess.Start(server, appDirectory))
+                Assert.Equal("1/2/2", Counts(device.WaitFor("== Workload =="), "Work Orders"));
         }
 
         [Fact]

@@ -50,6 +50,24 @@ namespace FacilityManager.Tests.Jobs
         }
 
         [Fact]
+        public void WorkDoneOffline_StaysOnTheDevice_UntilSyncWorkSendsIt()
+        {
+            using var server = ServerProcess.Start();
+            using var device = LandingTests.Landing(server, "bob@acme.example");
+            device.Do("network off");
+            Start1003(device);
+            device.Do("pick " + device.Item("Picker: Hours") + " 1.5");
+            device.Do("tap " + device.Item("Button: Add"));
+            device.Do("back");
+            Assert.Contains("Label: 1 change on this device", device.Do("back"));
+            Assert.Equal("Scheduled", (string)WorkOrder(server, 1003)["Status"]);
+            device.Do("network on");
+            device.Do("tap " + device.Item("Tap area: Sync Work"));
+            Assert.Contains("Label: No changes on this device", device.WaitFor("No changes on this device"));
+            Assert.Equal(1.5, (double)WorkOrder(server, 1003)["Labors"].Single(l => (long)l["EmployeeId"] == 102)["Quantity"]);
+        }
+
+        [Fact]
         public void SyncLogs_ListWhatWasSent_OpenTheWork_AndCanBeDeleted()
         {
             using var server = ServerProcess.Start();
