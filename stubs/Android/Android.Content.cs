@@ -91,7 +91,15 @@ namespace Android.Content
             BaseContext = @base;
         }
 
-        public Context BaseContext { get; }
+        public Context BaseContext { get; private set; }
+
+        /// <summary>
+        /// The host attaches a service it creates to the application's context, as the system does.
+        /// </summary>
+        protected internal virtual void AttachBaseContext(Context @base)
+        {
+            BaseContext = @base;
+        }
     }
 
     [Flags]

@@ -1,7 +1,8 @@
 // Stand-in for the Android host: the system side of the stand-in, which nothing in 003/004 calls. The program
 // that plays the device (stubs/Device, the tests) sets here what Android would know (the app's folder, the
-// package, the permissions the user allows, device facts) and reads what the app asked of the system
-// (activities started, notifications, toasts, dialogs, exit).
+// package, the permissions the user allows, device facts), reads what the app asked of the system
+// (activities started, notifications, toasts, dialogs, exit), and does the system's part for the user's
+// doings (creates a service of the app, cancels a notification the user opened).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -223,6 +224,30 @@ namespace Android.Host
                 && uri.Path != null && uri.Path.StartsWith(AndroidX.Core.Content.FileProvider.RootPath + "/", StringComparison.Ordinal))
                 return uri.Path.Substring(AndroidX.Core.Content.FileProvider.RootPath.Length);
             return null;
+        }
+
+        #endregion
+
+        #region Services and notifications
+
+        /// <summary>
+        /// Creates a service of the app as the system does for an intent that names it: attached to
+        /// the application's context.
+        /// </summary>
+        public static Service CreateService(Type serviceType)
+        {
+            var service = (Service)Activator.CreateInstance(serviceType);
+            service.AttachBaseContext(Application);
+            return service;
+        }
+
+        /// <summary>
+        /// The notification leaves the list, as when the user opens one that cancels itself.
+        /// </summary>
+        public static void CancelNotification(int id)
+        {
+            lock (locker)
+                notifications.RemoveAll(n => n.Id == id);
         }
 
         #endregion

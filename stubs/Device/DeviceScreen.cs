@@ -4,7 +4,8 @@
 // has settled. The device program and the tests both drive the app through this class.
 //
 // Input (N is a number shown on the screen):
-//   tap N               tap a button, row, toolbar item, tab, tappable text or image, or focus a field
+//   tap N               tap a button, row, toolbar item, tab, tappable text or image, or a notification
+//                       (it opens what the app gave it), or focus a field
 //   type N <text>       type into an entry, editor, search bar or dialog edit box (then the keyboard's Done)
 //   pick N <value>      choose in a picker (index or item text), date picker (date), time picker (time),
 //                       switch or check box (on/off)
@@ -17,6 +18,9 @@
 //                       the item's top left), through the Touch event of the item's native view
 //   network off|on      turn the phone's network off or on (on for a new app folder; kept in it, so a
 //                       later start finds the phone as it was left)
+//   push <title>|<body> [key=value ...]
+//                       a push message with that notification and data reaches the app's messaging
+//                       service
 //   quit                leave the app (it is paused, stopped and destroyed)
 using System;
 using System.Collections.Generic;
@@ -27,6 +31,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Host;
+using Firebase.Messaging;
 using Plugin.Connectivity;
 using Plugin.Media;
 using SignaturePad.Forms;
@@ -45,6 +50,7 @@ namespace AndroidDevice
     public sealed class DeviceScreen
     {
         public const string LauncherActivityName = "FacilityManager.Droid.MainActivity";
+        private const string MessagingEvent = "com.google.firebase.MESSAGING_EVENT";
 
         private readonly DeviceLooper looper = FormsHost.MainThread;
         private readonly ScreenReader reader = new ScreenReader();
@@ -183,7 +189,7 @@ namespace AndroidDevice
                 IReadOnlyList<string> allToasts = AndroidHost.Toasts;
                 List<string> toasts = allToasts.Skip(Math.Min(toastsSeen, allToasts.Count)).ToList();
                 toastsSeen = allToasts.Count;
-                string screen = reader.Read(TopPage, CurrentOverlay(), toasts);
+                string screen = reader.Read(TopPage, CurrentOverlay(), AndroidHost.Notifications, toasts);
                 shownItems = reader.Items.ToList();
                 return screen;
             });
@@ -315,11 +321,14 @@ namespace AndroidDevice
                     case "network":
                         Network(rest);
                         break;
+                    case "push":
+                        Push(rest);
+                        break;
                     case "quit":
                         Quit();
                         break;
                     default:
-                        Tell("Unknown command \"" + verb + "\". Commands: tap N, type N text, pick N value, back, answer reply, photo file, scan image, sign N, drag N x1,y1 x2,y2, network off|on, quit.");
+                        Tell("Unknown command \"" + verb + "\". Commands: tap N, type N text, pick N value, back, answer reply, photo file, scan image, sign N, drag N x1,y1 x2,y2, network off|on, push title|body key=value, quit.");
                         return;
                 }
             }
@@ -405,6 +414,9 @@ namespace AndroidDevice
                     break;
                 case ScreenItemKind.CollectionRow:
                     TapCollectionItem(item.Element as ItemsView, item.Item);
+                    break;
+                case ScreenItemKind.Notification:
+                    OpenNotification(item.Notification);
                     break;
                 case ScreenItemKind.DialogButton:
                 case ScreenItemKind.NativeView:
@@ -832,7 +844,7 @@ namespace AndroidDevice
 
         #endregion
 
-        #region Network
+        #region Network and push
 
         /// <summary>
         /// The phone's network state, kept beside the app's folders.
@@ -849,6 +861,56 @@ namespace AndroidDevice
             }
             ConnectivityImplementation.IsNetworkOn = on.Value;
             File.WriteAllText(NetworkFile, on.Value ? "on" : "off");
+        }
+
+        /// <summary>
+        /// Delivers a push message as Firebase does: the app's messaging service (its service whose
+        /// intent filter has MESSAGING_EVENT) is created and gets the message on the main thread.
+        /// Words of the body with an = are the message's data.
+        /// </summary>
+        private void Push(string arguments)
+        {
+            int bar = arguments.IndexOf('|');
+            if (bar < 0)
+            {
+                Tell("Give the message: push <title>|<body> [key=value ...]");
+                return;
+            }
+            var body = new List<string>();
+            var data = new Dictionary<string, string>();
+            foreach (string word in arguments.Substring(bar + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int equals = word.IndexOf('=');
+                if (equals > 0)
+                    data[word.Substring(0, equals)] = word.Substring(equals + 1);
+                else
+                    body.Add(word);
+            }
+            var notification = new RemoteMessage.Notification { Title = arguments.Substring(0, bar).Trim(), Body = string.Join(" ", body) };
+            Type serviceType = Activity.GetType().Assembly.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ServiceAttribute>() != null
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(MessagingEvent)));
+            if (serviceType == null)
+            {
+                Tell("The app has no messaging service.");
+                return;
+            }
+            looper.Invoke(() => ((FirebaseMessagingService)AndroidHost.CreateService(serviceType)).OnMessageReceived(new RemoteMessage(data, notification)));
+        }
+
+        /// <summary>
+        /// The system sends the notification's pending intent and, when it cancels itself, takes
+        /// it away. The launcher activity runs single top: it comes back through OnNewIntent.
+        /// </summary>
+        private void OpenNotification(PostedNotification posted)
+        {
+            if (posted.Notification.AutoCancel)
+                AndroidHost.CancelNotification(posted.Id);
+            AIntent intent = posted.Notification.ContentIntent?.Intent;
+            if (intent == null)
+                return;
+            Activity.PerformPause();
+            Activity.PerformNewIntent(intent);
+            Activity.PerformResume();
         }
 
         #endregion

@@ -1,6 +1,7 @@
 // Part of the device stand-in (the Android host's part): one numbered thing on the screen that input can
 // name, and what it is.
 using Android.App;
+using Android.Host;
 using Xamarin.Forms;
 using AView = Android.Views.View;
 
@@ -16,7 +17,8 @@ namespace AndroidDevice
         ListRow,
         CollectionRow,
         DialogButton,
-        NativeView
+        NativeView,
+        Notification
     }
 
     internal sealed class ScreenItem
@@ -52,5 +54,7 @@ namespace AndroidDevice
         /// A native view of a dialog (a button, an edit box).
         /// </summary>
         public AView NativeView { get; set; }
+
+        public PostedNotification Notification { get; set; }
     }
 }

@@ -1,8 +1,8 @@
 // Part of the device stand-in (the Android host's part): reads the screen as text, on the main thread. The
 // top page (modal pages first, then the navigation page's current page, the flyout's detail or the open
 // flyout, the tab shown) gives the title, the toolbar items and the visible elements of its visual tree;
-// whatever covers it (another app, a photo picker, a dialog) is shown instead. Everything input can name is
-// numbered.
+// whatever covers it (another app, a photo picker, a dialog) is shown instead. The notifications posted
+// follow. Everything input can name is numbered.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -62,7 +62,7 @@ namespace AndroidDevice
             return chain;
         }
 
-        public string Read(Page top, DeviceOverlay overlay, IReadOnlyList<string> toasts)
+        public string Read(Page top, DeviceOverlay overlay, IReadOnlyList<PostedNotification> notifications, IReadOnlyList<string> toasts)
         {
             items.Clear();
             text = new StringBuilder();
@@ -93,6 +93,9 @@ namespace AndroidDevice
                 ReadElementChildren(leaf, 0, false);
             }
 
+            foreach (PostedNotification posted in notifications)
+                Add(new ScreenItem { Kind = ScreenItemKind.Notification, Notification = posted }, 0,
+                    "Notification: " + Clean(posted.Notification.ContentTitle) + " | " + Clean(posted.Notification.ContentText));
             if (FormsHost.IsBusy)
                 text.AppendLine("(busy)");
             foreach (string toast in toasts)

@@ -53,6 +53,17 @@ namespace FacilityManager.Tests.Jobs
         }
 
         [Fact]
+        public void APushMessage_ShowsANotification_AndTappingItBringsTheAppBack()
+        {
+            using var server = ServerProcess.Start();
+            using var device = Landing(server, "bob@acme.example");
+            Assert.Contains("Notification: Leak | Water in B101", device.Do("push Leak|Water in B101 WorkOrderId=1003"));
+            string screen = Tap(device, "Notification: Leak");
+            Assert.Contains("== Workload ==", screen);
+            Assert.DoesNotContain("Notification:", screen);
+        }
+
+        [Fact]
         public void ReviewMaterials_ShowsTheWeeksMaterials_FilteredByItemType()
         {
             using var server = ServerProcess.Start();
