@@ -4,8 +4,8 @@
 // has settled. The device program and the tests both drive the app through this class.
 //
 // Input (N is a number shown on the screen):
-//   tap N               tap a button, row, toolbar item, tab, tappable text or image, or a notification
-//                       (it opens what the app gave it), or focus a field
+//   tap N               tap a button, row, group header, toolbar item, tab, tappable text or image, or a
+//                       notification (it opens what the app gave it), or focus a field
 //   type N <text>       type into an entry, editor, search bar or dialog edit box (then the keyboard's Done)
 //   pick N <value>      choose in a picker (index or item text), date picker (date), time picker (time),
 //                       switch or check box (on/off)

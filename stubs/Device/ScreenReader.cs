@@ -278,7 +278,8 @@ namespace AndroidDevice
                 {
                     ITemplatedItemsList<Cell> group = templated.GetGroup(g);
                     string header = group.HeaderContent != null ? CellText(group.HeaderContent) : null;
-                    Note(depth, "-- " + Clean(header ?? "") + " --");
+                    // A tap goes to the header's view, which may take it (a group that folds).
+                    Add(new ScreenItem { Element = (group.HeaderContent as ViewCell)?.View }, depth, "Header: " + Clean(header ?? ""));
                     for (int i = 0; i < group.Count; i++)
                         ReadRow(list, group[i], g, i, depth);
                 }

@@ -47,6 +47,10 @@ namespace FacilityManager.Tests.Jobs
             Assert.Contains("Row: WO #1002 | Lights flicker in hallway | 1.5 | (Electrician)", screen);
             Assert.Contains("Row: WO #1006 | * | Replace ceiling tile | 0.5 | (Technician)", screen);
             Assert.Contains("Row: PM #3006 | * | RTU-1 | 2 | (Technician)", screen);
+            // A day's header folds that day only.
+            screen = Tap(device, "Total Hours: | 0.5 |");
+            Assert.DoesNotContain("Row: WO #1006", screen);
+            Assert.Contains("Row: PM #3006", screen);
             screen = Tap(device, "Label: WO #1002");
             Assert.Contains("== Work Order ==", screen);
             Assert.Contains("Label: Hallway lights on floor 2 flicker.", screen);
