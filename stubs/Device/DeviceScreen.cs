@@ -57,6 +57,7 @@ namespace AndroidDevice
         private readonly NetworkActivity network = NetworkActivity.Start();
         private readonly HashSet<StartedActivity> returnedFrom = new HashSet<StartedActivity>();
         private readonly List<string> messages = new List<string>();
+        private readonly List<View> layersShown = new List<View>();
         private List<ScreenItem> shownItems = new List<ScreenItem>();
         private volatile PhotoPick photoPick;
         private VisualElement focused;
@@ -124,6 +125,7 @@ namespace AndroidDevice
                 return pick.Source.Task;
             };
             AndroidHost.ExitRequested += (sender, status) => exitRequested = true;
+            FormsHost.LayerShown += (sender, layer) => layersShown.Add(layer);
 
             looper.Invoke(() =>
             {
@@ -189,6 +191,10 @@ namespace AndroidDevice
                 IReadOnlyList<string> allToasts = AndroidHost.Toasts;
                 List<string> toasts = allToasts.Skip(Math.Min(toastsSeen, allToasts.Count)).ToList();
                 toastsSeen = allToasts.Count;
+                // A view the page laid over its content and took off again since the last screen:
+                // the framework's toast.
+                toasts.AddRange(layersShown.Where(l => l.Parent == null).Select(ScreenReader.Summary));
+                layersShown.Clear();
                 string screen = reader.Read(TopPage, CurrentOverlay(), AndroidHost.Notifications, toasts);
                 shownItems = reader.Items.ToList();
                 return screen;

@@ -25,6 +25,9 @@ namespace FacilityManager.Tests.Jobs
 
             // Work orders of the last 30 days, canceled only: 1007, not the completed 1006.
             OpenClosed(device, "Work Orders", "View Closed Work Orders");
+            device.Do("type " + device.Item("(Work Order #)") + " 9999");
+            Assert.Contains("Toast: <U+F071> | Error | Work Order #9999 not found.", Tap(device, "Button: Search"));
+            device.Do("type " + device.Item("(Work Order #)"));
             device.Do("pick " + device.Item("Picker: Created") + " Last 30 days");
             device.Do("pick " + (device.Item("Include completed") + 1) + " off");
             string screen = Tap(device, "Button: Search");

@@ -1,6 +1,8 @@
 // Stand-in for the Xamarin.Forms Android platform: its system side, which nothing in the app calls. The
 // program that plays the device (stubs/Device, the tests) reads here what the platform shows besides pages
-// (the busy indicator) and reaches the main thread through which all input must go.
+// (the busy indicator, the views a page lays over its content) and reaches the main thread through which
+// all input must go.
+using System;
 using System.Threading;
 
 namespace Xamarin.Forms.Platform.Android
@@ -29,6 +31,12 @@ namespace Xamarin.Forms.Platform.Android
         public static FormsAppCompatActivity CurrentActivity { get; internal set; }
 
         /// <summary>
+        /// Raised on the main thread when a page on screen lays a view over its content: a later
+        /// child of the grid that is the page's content (the framework's toasts and slide menus).
+        /// </summary>
+        public static event EventHandler<View> LayerShown;
+
+        /// <summary>
         /// A page of the activity has IsBusy set: the platform shows its progress indicator.
         /// </summary>
         public static bool IsBusy => Volatile.Read(ref busyCount) > 0;
@@ -37,6 +45,11 @@ namespace Xamarin.Forms.Platform.Android
         {
             int count = Volatile.Read(ref busyCount);
             Volatile.Write(ref busyCount, System.Math.Max(0, enabled ? count + 1 : count - 1));
+        }
+
+        internal static void OnLayerShown(View layer)
+        {
+            LayerShown?.Invoke(null, layer);
         }
 
         internal static void ResetBusy()

@@ -1,8 +1,9 @@
 // Stand-in for the Xamarin.Forms Android platform: what the activity shows. It hosts the application's main
 // page and the modal pages (it is the application's navigation for modals, as the platform is), follows
 // the navigation inside navigation, flyout and tabbed pages, gives each page that comes on screen and its
-// elements their renderers (which makes them platform-enabled), lays the top page out on the screen, and
-// raises SendAppearing/SendDisappearing as pages come and go, as the platform does.
+// elements their renderers (which makes them platform-enabled), tells FormsHost of views laid over a page's
+// content, lays the top page out on the screen, and raises SendAppearing/SendDisappearing as pages come
+// and go, as the platform does.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -364,8 +365,11 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (!(e.Element is VisualElement element) || element is Page || sender != PageOf(element))
                 return;
-            if (rendered.Contains((Page)sender))
-                EnsureRenderer(element);
+            if (!rendered.Contains((Page)sender))
+                return;
+            EnsureRenderer(element);
+            if (sender is ContentPage page && page.Content is Grid layers && element.Parent == layers && layers.Children.IndexOf((View)element) > 0)
+                FormsHost.OnLayerShown((View)element);
         }
 
         private void OnDescendantRemoved(object sender, ElementEventArgs e)
