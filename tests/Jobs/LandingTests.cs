@@ -47,9 +47,24 @@ namespace FacilityManager.Tests.Jobs
             Assert.Contains("Row: WO #1002 | Lights flicker in hallway | 1.5 | (Electrician)", screen);
             Assert.Contains("Row: WO #1006 | * | Replace ceiling tile | 0.5 | (Technician)", screen);
             Assert.Contains("Row: PM #3006 | * | RTU-1 | 2 | (Technician)", screen);
+            // A day's header folds that day only.
+            screen = Tap(device, "Total Hours: | 0.5 |");
+            Assert.DoesNotContain("Row: WO #1006", screen);
+            Assert.Contains("Row: PM #3006", screen);
             screen = Tap(device, "Label: WO #1002");
             Assert.Contains("== Work Order ==", screen);
             Assert.Contains("Label: Hallway lights on floor 2 flicker.", screen);
+        }
+
+        [Fact]
+        public void APushMessage_ShowsANotification_AndTappingItBringsTheAppBack()
+        {
+            using var server = ServerProcess.Start();
+            using var device = Landing(server, "bob@acme.example");
+            Assert.Contains("Notification: Leak | Water in B101", device.Do("push Leak|Water in B101 WorkOrderId=1003"));
+            string screen = Tap(device, "Notification: Leak");
+            Assert.Contains("== Workload ==", screen);
+            Assert.DoesNotContain("Notification:", screen);
         }
 
         [Fact]
