@@ -48,9 +48,7 @@ namespace FacilityManager.Tests.Jobs
         public void AddNew_CreatesAnInspectionPerChosenBuilding_AssignedToMe()
         {
             using var server = ServerProcess.Start();
-            using var device = DeviceProcess.Start(server);
-            SignInTests.SignIn(device, "bob@acme.example");
-            device.WaitFor("== Workload ==");
+            using var device = LandingTests.Landing(server, "bob@acme.example");
             Tap(device, "Label: Inspections", 2);
             Tap(device, "Add New");
             Tap(device, "Tap area: Select Property");

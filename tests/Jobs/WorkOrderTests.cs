@@ -252,11 +252,7 @@ namespace FacilityManager.Tests.Jobs
         public void AssignTo_ATeamMember_GivesThemTheWorkOrder()
         {
             using var server = ServerProcess.Start();
-            using var device = DeviceProcess.Start(server);
-            SignInTests.SignIn(device, "alice@acme.example");
-            device.WaitFor("== Teams ==");
-            Tap(device, "North Team");
-            device.WaitFor("== Workload ==");
+            using var device = LandingTests.Landing(server, "alice@acme.example");
             Tap(device, "Button: View");
             Tap(device, "Tap area: Unassigned");
             Assert.Contains("Label: 1004", Tap(device, "Button: View"));
