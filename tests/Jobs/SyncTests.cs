@@ -60,6 +60,9 @@ namespace FacilityManager.Tests.Jobs
             device.Do("tap " + device.Item("Button: Add"));
             device.Do("back");
             Assert.Contains("Label: 1 change on this device", device.Do("back"));
+            // A sync tried offline finds no connection and offers Sync Work again.
+            Assert.Contains("No Connection", device.Do("tap " + device.Item("Tap area: Sync Work")));
+            Assert.Contains("Tap area: Sync Work | 1 change on this device", device.Do("answer OK"));
             Assert.Equal("Scheduled", (string)WorkOrder(server, 1003)["Status"]);
             device.Do("network on");
             device.Do("tap " + device.Item("Tap area: Sync Work"));

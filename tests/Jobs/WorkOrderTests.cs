@@ -151,17 +151,21 @@ namespace FacilityManager.Tests.Jobs
         public void PunchClock_StopsAfterAMinute_AndRecordsTheHoursOnTheServer()
         {
             using var server = ServerProcess.Start();
-            // Alice's role has the punch clock; her 1002 is in progress.
-            using var device = AttachmentTests.OpenWorkOrder(server, "alice@acme.example", "Continue");
+            // Alice's role has the punch clock; her 1001 holds an empty labor of hers, which the first stop fills.
+            using var device = AttachmentTests.OpenWorkOrder(server, "alice@acme.example", "Start");
             Assert.DoesNotContain("Picker: Hours", device.Screen);
             Assert.Contains("Label: Started:", Tap(device, "Button: Start"));
             Assert.Contains("Button: Stop", Tap(device, "Button: Stop"));
             System.Threading.Thread.Sleep(61000);
             Assert.Contains("Button: Start", Tap(device, "Button: Stop"));
-            var labor = WorkOrder(server, 1002)["Labors"].Single(l => (long)l["ID"] != 10021);
-            Assert.Equal(101, (long)labor["EmployeeId"]);
-            Assert.True((double)labor["Quantity"] > 0);
-            Assert.NotNull((string)labor["ActualFinishDateTime"]);
+            Tap(device, "Button: Start");
+            System.Threading.Thread.Sleep(61000);
+            string screen = Tap(device, "Button: Stop");
+            var labors = WorkOrder(server, 1001)["Labors"].ToList();
+            Assert.Equal(2, labors.Count);
+            Assert.All(labors, l => Assert.Equal(101, (long)l["EmployeeId"]));
+            Assert.All(labors, l => Assert.NotNull((string)l["ActualFinishDateTime"]));
+            Assert.Contains("Label: Labor Hours: " + labors.Sum(l => (double)l["Quantity"]), screen);
         }
 
         [Fact]

@@ -843,8 +843,8 @@ namespace FacilityManager.Pages
 
         /// <summary>
         /// Runs a full sync. When useNew is true, it uses the progress-reporting NewSync and
-        /// switches the header to its cancel state first. Otherwise it calls SyncTasks and resets
-        /// the header once that returns. On success the local sync queue is cleared. Whatever the
+        /// switches the header to its cancel state first; a sync that fails resets it. Otherwise it
+        /// calls SyncTasks and resets the header once that returns. On success the local sync queue is cleared. Whatever the
         /// outcome, every sync log is marked seen and the counts are redrawn.
         /// </summary>
         private async Task FullRefreshTasks(bool useNew)
@@ -882,6 +882,9 @@ namespace FacilityManager.Pages
                 {
                     if (!refreshTasksResponse.Success)
                     {
+                        // A sync that could not start (no connection) sends no SyncFinished, so the
+                        // header is reset here and a later tap can sync again.
+                        UpdateSyncHeaderText(true);
                         await DisplayAlert(Locale.err_err, refreshTasksResponse.ErrorMessage, Locale.ok);
                         return;
                     }

@@ -233,8 +233,9 @@ namespace FacilityManager.Pages
                 PunchClockButton.Clicked -= AddLabor;
                 PunchClockButton.Clicked += StartBtnClicked;
 
-                // The local labor is swapped for the saved copy returned by the server.
-                WO.Labors.Remove(NewLabor);
+                // The labor that was saved (the filled placeholder or the new one) is swapped for
+                // the saved copy returned by the server.
+                WO.Labors.Remove(laborToSave);
                 WO.Labors.Add(response.Item);
 
                 NewLabor = null;
