@@ -107,9 +107,19 @@ namespace Android.Host
         public static int PlayServicesStatus { get; set; }
 
         /// <summary>
-        /// The push registration token; null until the device sets one.
+        /// The push registration token of the install: made once, at random, and kept in the app's
+        /// folder, so a later start has the same one.
         /// </summary>
-        public static string FirebaseToken { get; set; }
+        public static string FirebaseToken
+        {
+            get
+            {
+                var file = Path.Combine(EnsureDirectory(AppDirectory), "push-token");
+                if (!File.Exists(file))
+                    File.WriteAllText(file, Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N"));
+                return File.ReadAllText(file);
+            }
+        }
 
         #endregion
 
@@ -303,7 +313,6 @@ namespace Android.Host
             HasEnrolledFingerprints = false;
             IsKeyguardSecure = false;
             PlayServicesStatus = 0;
-            FirebaseToken = null;
         }
 
         /// <summary>

@@ -8,7 +8,8 @@
 //                       notification (it opens what the app gave it), or focus a field
 //   type N <text>       type into an entry, editor, search bar or dialog edit box (then the keyboard's Done)
 //   pick N <value>      choose in a picker (index or item text), date picker (date), time picker (time),
-//                       switch or check box (on/off)
+//                       switch or check box (on/off); a date or time dialog that the picker's renderer
+//                       opens is set and its positive button pressed
 //   back                the back key: closes another app, the photo gallery or a dialog, else goes back
 //   answer <reply>      answer the dialog: yes, no, a button's text, or the text for its edit box
 //   photo <file> ...    give photos to the camera, gallery or photo picker that asks for them
@@ -631,8 +632,13 @@ namespace AndroidDevice
                         Tell("Give a date, e.g. 2024-05-31.");
                         return;
                     }
-                    Focus(datePicker);
-                    ((IElementController)datePicker).SetValueFromRenderer(DatePicker.DateProperty, date.Date);
+                    if (OpenPickerDialog(datePicker) is DatePickerDialog dateDialog)
+                    {
+                        dateDialog.DatePicker.UpdateDate(date.Year, date.Month - 1, date.Day);
+                        dateDialog.GetButton((int)Android.Content.DialogButtonType.Positive).PerformClick();
+                    }
+                    else
+                        ((IElementController)datePicker).SetValueFromRenderer(DatePicker.DateProperty, date.Date);
                     Unfocus();
                     return;
                 case TimePicker timePicker:
@@ -646,8 +652,13 @@ namespace AndroidDevice
                         }
                         time = moment.TimeOfDay;
                     }
-                    Focus(timePicker);
-                    ((IElementController)timePicker).SetValueFromRenderer(TimePicker.TimeProperty, time);
+                    if (OpenPickerDialog(timePicker) is TimePickerDialog timeDialog)
+                    {
+                        timeDialog.UpdateTime(time.Hours, time.Minutes);
+                        timeDialog.GetButton((int)Android.Content.DialogButtonType.Positive).PerformClick();
+                    }
+                    else
+                        ((IElementController)timePicker).SetValueFromRenderer(TimePicker.TimeProperty, time);
                     Unfocus();
                     return;
                 case Switch _:
@@ -672,6 +683,23 @@ namespace AndroidDevice
                     return;
             }
             Tell("That is nothing to pick in.");
+        }
+
+        /// <summary>
+        /// A finger on a date or time picker: the picker is focused and its native field tapped. Gives the
+        /// date or time dialog that its renderer opens, or null where the renderer opens none.
+        /// </summary>
+        private AlertDialog OpenPickerDialog(VisualElement picker)
+        {
+            Focus(picker);
+            if (!(PickerDialog() is AlertDialog) && Platform.GetRenderer(picker)?.View is Android.Views.ViewGroup field && field.ChildCount > 0)
+                field.GetChildAt(0).PerformClick();
+            return PickerDialog();
+        }
+
+        private static AlertDialog PickerDialog()
+        {
+            return AndroidHost.ShowingDialogs.LastOrDefault(d => d.IsShowing && (d is DatePickerDialog || d is TimePickerDialog)) as AlertDialog;
         }
 
         private static int PickerIndex(Picker picker, string value)

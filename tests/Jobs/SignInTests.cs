@@ -43,7 +43,7 @@ namespace FacilityManager.Tests.Jobs
                 Assert.Equal("1/1/1", Counts(screen, "Inspections"));
                 var data = server.Data();
                 Assert.Contains(data["mobileStatuses"], s => (long)s["PersonId"] == 102 && (int)s["Status"] == (int)MobileStatusEnum.Available);
-                Assert.Contains(data["firebaseTokens"], t => (string)t["MultitenantUserName"] == "bob@acme.example");
+                Assert.Contains(data["firebaseTokens"], t => (string)t["MultitenantUserName"] == "bob@acme.example" && !string.IsNullOrEmpty((string)t["Token"]));
             }
             using (var device = DeviceProcess.Start(server, appDirectory))
             {

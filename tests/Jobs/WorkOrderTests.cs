@@ -135,7 +135,7 @@ namespace FacilityManager.Tests.Jobs
         }
 
         [Fact]
-        public void AddHours_RecordsLaborOnTheServer()
+        public void AddHours_RecordsLaborOnTheServer_AndLaborLoggedChangesItsDate()
         {
             using var server = ServerProcess.Start();
             using var device = DeviceProcess.Start(server);
@@ -145,6 +145,13 @@ namespace FacilityManager.Tests.Jobs
             var labor = WorkOrder(server, 1003)["Labors"].Single(l => (long)l["EmployeeId"] == 102);
             Assert.Equal(1.5, (double)labor["Quantity"]);
             Assert.NotNull((string)labor["ActualFinishDateTime"]);
+
+            Assert.Contains("== Labor Logged ==", Tap(device, "View Labor"));
+            System.DateTime day = System.DateTime.Today.AddDays(-2);
+            device.Do("pick " + device.Item("DatePicker:") + " " + day.ToString("yyyy-MM-dd"));
+            Tap(device, "Button: Save");
+            labor = WorkOrder(server, 1003)["Labors"].Single(l => (long)l["EmployeeId"] == 102);
+            Assert.Equal(day, ((System.DateTime)labor["ActualFinishDateTime"]).Date);
         }
 
         [Fact]
