@@ -692,7 +692,7 @@ namespace AndroidDevice
         private AlertDialog OpenPickerDialog(VisualElement picker)
         {
             Focus(picker);
-            if (!(PickerDialog() is AlertDialog) && Platform.GetRenderer(picker)?.View is Android.Views.ViewGroup field && field.ChildCount > 0)
+            if (PickerDialog() == null && Platform.GetRenderer(picker)?.View is Android.Views.ViewGroup field && field.ChildCount > 0)
                 field.GetChildAt(0).PerformClick();
             return PickerDialog();
         }

@@ -844,8 +844,9 @@ namespace FacilityManager.Pages
         /// <summary>
         /// Runs a full sync. When useNew is true, it uses the progress-reporting NewSync and
         /// switches the header to its cancel state first; a sync that fails resets it. Otherwise it
-        /// calls SyncTasks and resets the header once that returns. On success the local sync queue is cleared. Whatever the
-        /// outcome, every sync log is marked seen and the counts are redrawn.
+        /// calls SyncTasks and resets the header once that returns. On success the local sync
+        /// queue is cleared. Whatever the outcome, every sync log is marked seen and the counts
+        /// are redrawn.
         /// </summary>
         private async Task FullRefreshTasks(bool useNew)
         {
