@@ -1034,8 +1034,10 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetWorkordersForList(assignedWOsToUpdate, Locale.load_download_assigned_wo);
                             if (updatedResponse.AuthenticationRequired)
                             {
-                                // The upload failures gathered earlier are not stored back on this
+                                // The upload failures gathered earlier are stored back before this
                                 // return.
+                                response.AuthenticationRequired = true;
+                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
                                 return response;
                             }
                             else if (!updatedResponse.Success)
@@ -1055,6 +1057,8 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetInspectionsForList(assignedInspsToUpdate, Locale.load_download_assigned_insp);
                             if (updatedResponse.AuthenticationRequired)
                             {
+                                response.AuthenticationRequired = true;
+                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
                                 return response;
                             }
                             else if (!updatedResponse.Success)
@@ -1074,6 +1078,8 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetPMsForList(assignedPmsToUpdate, Locale.load_download_assigned_pm);
                             if (updatedResponse.AuthenticationRequired)
                             {
+                                response.AuthenticationRequired = true;
+                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
                                 return response;
                             }
                             else if (!updatedResponse.Success)
@@ -1093,6 +1099,8 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetWorkordersForList(teamWOsToUpdate, Locale.load_download_team_wo);
                             if (updatedResponse.AuthenticationRequired)
                             {
+                                response.AuthenticationRequired = true;
+                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
                                 return response;
                             }
                             else if (!updatedResponse.Success)
@@ -1112,6 +1120,8 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetInspectionsForList(teamInspsToUpdate, Locale.load_download_team_insp);
                             if (updatedResponse.AuthenticationRequired)
                             {
+                                response.AuthenticationRequired = true;
+                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
                                 return response;
                             }
                             else if (!updatedResponse.Success)
@@ -1131,6 +1141,8 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetPMsForList(teamPmsToUpdate, Locale.load_download_team_pm);
                             if (updatedResponse.AuthenticationRequired)
                             {
+                                response.AuthenticationRequired = true;
+                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
                                 return response;
                             }
                             else if (!updatedResponse.Success)
@@ -1150,6 +1162,8 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetWorkordersForList(unassignedWOsToUpdate, Locale.load_download_unassigned_wo);
                             if (updatedResponse.AuthenticationRequired)
                             {
+                                response.AuthenticationRequired = true;
+                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
                                 return response;
                             }
                             else if (!updatedResponse.Success)
@@ -1169,6 +1183,8 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetInspectionsForList(unassignedInspsToUpdate, Locale.load_download_unassigned_insp);
                             if (updatedResponse.AuthenticationRequired)
                             {
+                                response.AuthenticationRequired = true;
+                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
                                 return response;
                             }
                             else if (!updatedResponse.Success)
@@ -1188,6 +1204,8 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetPMsForList(unassignedPmsToUpdate, Locale.load_download_unassigned_pm);
                             if (updatedResponse.AuthenticationRequired)
                             {
+                                response.AuthenticationRequired = true;
+                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
                                 return response;
                             }
                             else if (!updatedResponse.Success)
@@ -1207,6 +1225,8 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetWorkordersForList(linkedWOsToUpdate, Locale.load_download_linked_wo);
                             if (updatedResponse.AuthenticationRequired)
                             {
+                                response.AuthenticationRequired = true;
+                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
                                 return response;
                             }
                             else if (!updatedResponse.Success)
@@ -1435,6 +1455,30 @@ namespace FacilityManager.DAL
             response.Success = errorMessages.Length <= 0;
             response.ErrorMessage = errorMessages.ToString();
             return response;
+        }
+
+        /// <summary>
+        /// Stores the records that failed to post back in the local database so they are posted
+        /// again on the next sync.
+        /// </summary>
+        private void RestoreFailedPosts(List<WorkOrder> wos, List<PM> pms, List<Inspection> cis, List<Attachment> atts)
+        {
+            if (wos.Count > 0)
+            {
+                new WorkOrderDAL().InsertOrReplaceAll(wos);
+            }
+            if (pms.Count > 0)
+            {
+                new PMDAL().InsertOrReplaceAll(pms);
+            }
+            if (cis.Count > 0)
+            {
+                new InspectionDAL().InsertOrReplaceAll(cis);
+            }
+            if (atts.Count > 0)
+            {
+                new AttachmentDAL().InsertOrReplaceAll(atts);
+            }
         }
 
         /// <summary>
