@@ -616,11 +616,11 @@ namespace FacilityManager.DAL
 
                 foreach (long detailID in detailsWithDirtyAttachments)
                 {
-                    // This throws if the detail is missing. The catch then returns an empty list
-                    // and drops every dirty inspection.
+                    // Attachments may point at a detail that is no longer stored locally, so a
+                    // null result is skipped here.
                     InspectionDetail detail = GetInspectionDetail(detailID);
 
-                    if (!insps.ContainsKey(detail.CommInspectionId))
+                    if (detail != null && !insps.ContainsKey(detail.CommInspectionId))
                     {
                         insps[detail.CommInspectionId] = GetInspection(detail.CommInspectionId);
                     }
@@ -1345,6 +1345,15 @@ namespace FacilityManager.DAL
                             // the record is stored as unmodified.
                             insp.OriginalJSON = NewtonsoftUtil<Inspection>.SerializeObject(db);
 
+                            // The attachment lists built for the request carry no real data, so the
+                            // stored attachment rows are left as they are.
+                            if (insp.Details != null)
+                            {
+                                foreach (var det in insp.Details)
+                                {
+                                    det.Attachments = null;
+                                }
+                            }
                             SaveInspectionLocal(insp, false);
 
                             response = new DALResponse<Inspection>();
@@ -1730,7 +1739,7 @@ namespace FacilityManager.DAL
                     {
                         // Entries not flagged as Updated are not sent, but they are still saved
                         // below.
-                        if (!labor.Updated)
+                        if (!labor.Updated || batchResponse.AuthenticationRequired)
                         {
                             responseList.Add(labor);
                             continue;
@@ -1742,13 +1751,18 @@ namespace FacilityManager.DAL
                         if (laborResponse.StatusCode == HttpStatusCode.Unauthorized)
                         {
                             batchResponse.AuthenticationRequired = true;
-                            // On a 401, the loop stops. Only the entries handled so far are saved
-                            // locally.
-                            break;
+                            // On a 401, no more entries are sent. This one and the rest are saved
+                            // locally as they are.
+                            responseList.Add(labor);
                         }
                         else if (laborResponse.IsSuccess)
                         {
                             responseList.Add(laborResponse.Response);
+
+                            if (labor.ID < 0)
+                            {
+                                base.Delete<InspectionLabor>(labor.ID);
+                            }
                         }
                         else
                         {
@@ -1763,7 +1777,7 @@ namespace FacilityManager.DAL
                     {
                         batchResponse.ErrorMessage = string.Join("\n", responseErrors);
                     }
-                    else
+                    else if (!batchResponse.AuthenticationRequired)
                     {
                         batchResponse.Success = true;
                     }
@@ -1834,7 +1848,7 @@ namespace FacilityManager.DAL
                         // the server copy is saved under its new ID.
                         if (labor.ID < 0)
                         {
-                            Delete<InspectionLabor>(labor.ID);
+                            base.Delete<InspectionLabor>(labor.ID);
                         }
                     }
                     else
