@@ -644,10 +644,10 @@ namespace FacilityManager.DAL
 
                 foreach (var detId in dirtyDetWithImageIds)
                 {
-                    // No null check is made here, unlike the work-order loop below. An attachment
-                    // whose detail is missing throws, and the catch then returns an empty list.
+                    // As in the work-order loop below, an attachment whose detail is no longer
+                    // stored locally is skipped.
                     var det = GetPMDetail(detId);
-                    if (!dirtyPMs.ContainsKey(det.PMId))
+                    if (det != null && !dirtyPMs.ContainsKey(det.PMId))
                     {
                         dirtyPMs[det.PMId] = GetPM(det.PMId);
                     }
@@ -756,10 +756,11 @@ namespace FacilityManager.DAL
                     //Build list of PM Ids to delete
                     var pmIdsToDelete = (from pm in Table<PM>().Where(pm => !IdsToKeep.Contains(pm.ID)) select pm.ID).ToList();
 
-                    // Returning here exits the try without calling Commit, so the transaction
-                    // opened above is not closed on this path.
+                    // Nothing to delete, so the transaction opened above is committed before
+                    // returning.
                     if (pmIdsToDelete == null || pmIdsToDelete.Count == 0)
                     {
+                        Commit();
                         return;
                     }
                     
@@ -1180,6 +1181,15 @@ namespace FacilityManager.DAL
 
                             //Set OriginalJSON to current variation from server
                             pm.OriginalJSON = NewtonsoftUtil<PM>.SerializeObject(serverPM);
+                            // The attachment lists built for the request carry no real data, so the
+                            // stored attachment rows are left as they are.
+                            if (pm.Details != null)
+                            {
+                                foreach (var det in pm.Details)
+                                {
+                                    det.Attachments = null;
+                                }
+                            }
                             SavePMLocal(pm, false);
                             response = new DALResponse<PM>();
                             response.ErrorMessage = string.Format(Locale.changedOnServer + ":\n{0}", string.Join("\n", changedFields));
@@ -1513,7 +1523,7 @@ namespace FacilityManager.DAL
                     List<string> responseErrors = new List<string>();
                     foreach (PMLabor smLabor in labors)
                     {
-                        if (!smLabor.Updated)
+                        if (!smLabor.Updated || batchResponse.AuthenticationRequired)
                         {
                             responseList.Add(smLabor);
                         }
@@ -1523,11 +1533,15 @@ namespace FacilityManager.DAL
                             if (smLaborResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                             {
                                 batchResponse.AuthenticationRequired = true;
-                                break;
+                                responseList.Add(smLabor);
                             }
                             else if (smLaborResponse.IsSuccess)
                             {
                                 responseList.Add(smLaborResponse.Response);
+                                if (smLabor.ID < 0)
+                                {
+                                    base.Delete<PMLabor>(smLabor.ID);
+                                }
                             }
                             else
                             {
@@ -1542,7 +1556,7 @@ namespace FacilityManager.DAL
                     {
                         batchResponse.ErrorMessage = string.Join("\n", responseErrors);
                     }
-                    else
+                    else if (!batchResponse.AuthenticationRequired)
                     {
                         batchResponse.Success = true;
                     }
@@ -1613,7 +1627,7 @@ namespace FacilityManager.DAL
                         // ID is deleted to avoid a duplicate.
                         if (labor.ID < 0)
                         {
-                            Delete<PMLabor>(labor.ID);
+                            base.Delete<PMLabor>(labor.ID);
                         }
                     }
                     else
