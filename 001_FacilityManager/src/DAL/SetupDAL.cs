@@ -142,7 +142,7 @@ namespace FacilityManager.DAL
                         DeleteAll<MemoType>();
                         // The old Setup row is deleted before InsertOrReplace so that a server
                         // response with a different key does not leave two Setup rows behind.
-                        Delete(setup);
+                        DeleteAll<Setup>();
                         //Insert information from setup into all the associated tables
 
                         InsertOrReplace(setup);
