@@ -78,6 +78,7 @@ namespace FacilityManager.DAL
             }
             catch (Exception ex)
             {
+                response.Success = false;
                 response.ErrorMessage = ex.Message;
             }
             finally
