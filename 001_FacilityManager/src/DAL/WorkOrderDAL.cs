@@ -610,7 +610,7 @@ namespace FacilityManager.DAL
                 // Same condition as AssignedCount. An open punch that exists only on the device
                 // does not make the order "assigned".
                 wos = (from wo in wos
-                       where !wo.Status.Equals(STATUS_COMPLETED) && !wo.Status.Equals(STATUS_CANCELED) && wo.Labors.Any(l => l.EmployeeId == LID && !l.IsCompleted && (l.ActualStartDateTime == null || l.ActualFinishDateTime != null || l.ID >= 0))
+                       where !wo.Status.Equals(STATUS_COMPLETED) && !wo.Status.Equals(STATUS_CANCELED) && wo.Labors.Any(l => l.EmployeeId == LID && !l.IsCompleted && !l.IsDeleted && (l.ActualStartDateTime == null || l.ActualFinishDateTime != null || l.ID >= 0))
                        select wo).ToList<WorkOrder>();
             }
 
@@ -630,8 +630,8 @@ namespace FacilityManager.DAL
                        where 
                        !wo.Status.Equals(STATUS_COMPLETED) && 
                        !wo.Status.Equals(STATUS_CANCELED) && 
-                       !wo.Labors.Any(l => l.EmployeeId == LID && !l.IsCompleted && (l.ActualStartDateTime == null || l.ActualFinishDateTime != null || l.ID >= 0)) && 
-                       wo.Labors.Any(l => l.EmployeeId != LID)
+                       !wo.Labors.Any(l => l.EmployeeId == LID && !l.IsCompleted && !l.IsDeleted && (l.ActualStartDateTime == null || l.ActualFinishDateTime != null || l.ID >= 0)) && 
+                       wo.Labors.Any(l => l.EmployeeId != LID && !l.IsCompleted && !l.IsDeleted)
                        select wo).ToList<WorkOrder>();
             }
 
@@ -881,7 +881,7 @@ namespace FacilityManager.DAL
 
                     foreach (Labor l in labors)
                     {
-                        if (!l.Updated)
+                        if (!l.Updated || batchResponse.AuthenticationRequired)
                         {
                             responseList.Add(l);
                             continue;
@@ -892,13 +892,17 @@ namespace FacilityManager.DAL
                         if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                         {
                             batchResponse.AuthenticationRequired = true;
-                            // On 401 the loop stops. Labors after this point are not added to
-                            // responseList, so they are not saved locally below.
-                            break;
+                            // On 401 no more labors are sent. This one and the rest are kept in
+                            // responseList, so they are saved locally below as modified.
+                            responseList.Add(l);
                         }
                         else if (response.IsSuccess)
                         {
                             responseList.Add(response.Response);
+                            if (l.ID < 0)
+                            {
+                                base.Delete<Labor>(l.ID);
+                            }
                         }
                         else
                         {
@@ -914,7 +918,7 @@ namespace FacilityManager.DAL
                     {
                         batchResponse.ErrorMessage = string.Join("\n", responseErrors);
                     }
-                    else
+                    else if (!batchResponse.AuthenticationRequired)
                     {
                         batchResponse.Success = true;
                     }
@@ -1777,10 +1781,30 @@ namespace FacilityManager.DAL
                         return response;  
                     }
 
+                    List<Attachment> originalAttachments = wo.Attachments;
+                    List<Labor> originalLabors = wo.Labors != null ? new List<Labor>(wo.Labors) : null;
                     response = await PostWholeWorkOrder(wo);
                     // On failure the order is not saved again here. PostWholeWorkOrder has already
-                    // stored whatever applies to the conflict case.
-                    if (!response.Success) { return response; }
+                    // stored whatever applies to the conflict case. A 401 is handled like the
+                    // expired token above: the edits are kept.
+                    if (!response.Success)
+                    {
+                        if (response.AuthenticationRequired)
+                        {
+                            wo.Attachments = originalAttachments;
+                            wo.Labors = originalLabors;
+                            SaveWorkOrderLocal(wo, isModified);
+                            if (wo.ID <= 0 && wo.CommInspectionDetailSourceId != 0)
+                            {
+                                new InspectionDAL().InspDetailAddWorkOrderReference(wo.CommInspectionDetailSourceId, wo.ID);
+                            }
+                            if (wo.ID <= 0 && wo.PMDetailSourceId != 0)
+                            {
+                                new PMDAL().PMDetailAddWorkOrderReference(wo.PMDetailSourceId, wo.ID);
+                            }
+                        }
+                        return response;
+                    }
 
                     AttachmentDAL aDAL = new AttachmentDAL();
                     // Looked up under the server ID returned by the push, because a new order's
@@ -2084,6 +2108,9 @@ namespace FacilityManager.DAL
                         // The server copy becomes the new baseline. The local order is kept but
                         // marked not modified, so the next push does not retry the same conflict.
                         wo.OriginalJSON = NewtonsoftUtil<WorkOrder>.SerializeObject(serverCopy);
+                        // The attachment list built for the request carries no real data, so the
+                        // stored attachment rows are left as they are.
+                        wo.Attachments = null;
                         SaveWorkOrderLocal(wo, false);
 
                         response = new DALResponse<WorkOrder>
