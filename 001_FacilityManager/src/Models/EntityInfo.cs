@@ -12,17 +12,17 @@ namespace FacilityManager.Models
         public Address Address { get; set; }
 
         /// <summary>
-        /// Also compares the nested Address. A null Address on this side throws, and a null obj
-        /// throws too.
+        /// Also compares the nested Address. A null Address on either side is compared as null, and
+        /// a null obj returns false.
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (typeof(EntityInfo).IsAssignableFrom(obj.GetType()))
+            if (obj != null && typeof(EntityInfo).IsAssignableFrom(obj.GetType()))
             {
                 EntityInfo val = (EntityInfo)obj;
                 return this.Description == val.Description
                         && this.Code == val.Code
-                        && this.Address.Equals(val.Address);
+                        && object.Equals(this.Address, val.Address);
 
             }
             return false;
