@@ -373,6 +373,10 @@ namespace FacilityManager.Models
                 column.Field = x.ColumnName;
                 column.Type = x.ColumnType;
                 column.TableName = x.TableName;
+                column.Size = x.ColumnSize;
+                column.IsRequired = x.ColumnRequired;
+                column.List = x.ColumnListOptions;
+                column.Description = x.ColumnDescription;
                 column.Rows = new System.Collections.Generic.List<FacilityManager.Models.OneToManyRow>();
                 FacilityManager.Models.OneToManyRow y = new FacilityManager.Models.OneToManyRow();
                 y.Id = x.RowId;
