@@ -464,7 +464,8 @@ namespace FacilityManager.Pages
             // WorkingSet keeps every fetched contact as the source for text filtering, while
             // DisplaySet is the bound copy that filtering adds to and removes from.
             WorkingSet = contactResponse.Item;
-            DisplaySet = new ObservableCollection<Contact>(contactResponse.Item);
+            List<string> searchTerms = (SearchBar.Text ?? "").ToLower().Split(new char[] { ' ', ',', '\t', '\n' }).ToList<string>();
+            DisplaySet = new ObservableCollection<Contact>(contactResponse.Item.Where(c => c.Filter(searchTerms)));
             ContactList.ItemsSource = DisplaySet;
 
             ActivityIndicator.HideActivityIndicatorDialog();
@@ -502,6 +503,12 @@ namespace FacilityManager.Pages
                     if (!CrossConnectivity.Current.IsConnected)
                     {
                         await DisplayAlert("", err_connReq, ok);
+                        if (PrevSelectedProp != SelectedProp)
+                        {
+                            PropertyLookup.OnLookupAction -= MainSelectionChanged;
+                            PropertyLookup.SetSelectedItems(PrevSelectedProp == null ? new List<long> { 0 } : new List<long>() { PrevSelectedProp.Id });
+                            PropertyLookup.OnLookupAction += MainSelectionChanged;
+                        }
                         SelectedProp = PrevSelectedProp;
                         SelectedType = PrevSelectedType;
                         SelectedTenantVendorId = PrevSelectedTenantVendorId;
@@ -589,6 +596,12 @@ namespace FacilityManager.Pages
                     if (!CrossConnectivity.Current.IsConnected)
                     {
                         await DisplayAlert("", err_connReq, ok);
+                        if (PrevSelectedProp != SelectedProp)
+                        {
+                            PropertyLookup.OnLookupAction -= MainSelectionChanged;
+                            PropertyLookup.SetSelectedItems(PrevSelectedProp == null ? new List<long> { 0 } : new List<long>() { PrevSelectedProp.Id });
+                            PropertyLookup.OnLookupAction += MainSelectionChanged;
+                        }
                         SelectedProp = PrevSelectedProp;
                         SelectedType = PrevSelectedType;
                         SelectedTenantVendorId = PrevSelectedTenantVendorId;
@@ -694,11 +707,10 @@ namespace FacilityManager.Pages
             // yield empty terms, which are passed to Contact.Filter as they are.
             List<string> searchTerms = SearchBar.Text.ToLower().Split(new char[] { ' ', ',', '\t', '\n' }).ToList<string>();
 
-            // A shorter or same-length text can only let more contacts match, so matching contacts
-            // are added back. A longer text can only narrow the set, so non-matching ones are
-            // removed. For example, going from "jo" to "j" re-adds, and going from "jo" to "joh"
-            // removes.
-            if (oldValue.Length >= newValue.Length)
+            // Any edit can both widen and narrow the set, so matching contacts are added back and
+            // non-matching ones are removed. For example, going from "jo" to "j" re-adds, and
+            // going from "jo" to "joh" removes.
+            if (oldValue != newValue)
             {
 
                 foreach (Contact c in WorkingSet)
@@ -711,7 +723,7 @@ namespace FacilityManager.Pages
                     }
                 }
             }
-            else
+            if (oldValue != newValue)
             {
                 // The removals are collected into a separate list first, because removing from
                 // DisplaySet while enumerating it would throw.
