@@ -170,7 +170,7 @@ namespace FacilityManager.Pages
           // A search only runs when the property has changed. Pressing search again for the same
           // property does nothing; the refresh icon is the way to reload it. LastSearchedProp
           // starts at 0, so a property whose Id is 0 is never searched by this button.
-          if (SelectedProp.Id != LastSearchedProp)
+          if (SelectedProp.Id != LastSearchedProp && !IsLoading)
           {
             LastSearchedProp = SelectedProp.Id;
             // Items cached on the device are used first, and the server is only asked when the
@@ -467,9 +467,8 @@ namespace FacilityManager.Pages
       }
       else if(result.Success)
       {
-        // A successful but empty result keeps the list that was already shown, so the old
-        // property's equipment can stay on screen.
-        if (result.Item.Count() > 0)
+        // A successful result replaces the list that was already shown, even when it is empty.
+        if (result.Item != null)
         {
           // sort and update
           AllEquipments = result.Item.OrderBy(eq => eq.Name).ToList();
