@@ -628,12 +628,12 @@ namespace FacilityManager.Pages {
             // before their lengths are compared.
             string oldText = e.OldTextValue != null ? e.OldTextValue : "";
             string newText = e.NewTextValue != null ? e.NewTextValue : "";
-            // A shorter or same-length search can only bring hidden items back, so only the trash
-            // can is rechecked; a longer one can only hide more, so only VMs is rechecked.
-            // Equal-length replacements, for example "pump" to "fan", go through the trash can
-            // path and can leave non-matching items visible.
+            // A shorter or same-length search may be a different term, so all hidden items are
+            // restored and the whole list is filtered again; a longer one can only hide more, so
+            // only VMs is rechecked.
             if (oldText.Length >= newText.Length) {
-                ApplyFilter(checkTrashcan: true);
+                RestoreSearchTrash();
+                ApplyFilter();
             } else {
                 ApplyFilter();
             }
