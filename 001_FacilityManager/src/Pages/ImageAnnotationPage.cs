@@ -48,6 +48,7 @@ namespace FacilityManager.Pages
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
