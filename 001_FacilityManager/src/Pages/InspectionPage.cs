@@ -2116,7 +2116,7 @@ namespace FacilityManager.Pages
 
                     // The in-memory row is swapped for the saved copy, so later edits and totals
                     // use what the DAL returned.
-                    Inspection.Labors.Remove(NewLabor);
+                    Inspection.Labors.Remove(localLabor);
                     Inspection.Labors.Add(laborResponse.Item);
 
                     NewLabor = null;
