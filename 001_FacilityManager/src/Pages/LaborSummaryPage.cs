@@ -534,15 +534,15 @@ namespace FacilityManager.Pages
             workingList.AddRange(PMDAL.GetLaborsWithDescriptionsForDateRange(Tasks.PlannedMaintenance, SelectedFromDate, SelectedToDate));
             workingList.AddRange(CIDAL.GetLaborsWithDescriptionsForDateRange(Tasks.CommInspections, SelectedFromDate, SelectedToDate));
 
+            // The last loaded range is recorded only on success, so the update handlers filter
+            // against the range that is actually on screen.
+            LastLoadedDates.start = SelectedFromDate;
+            LastLoadedDates.end = SelectedToDate;
             WorkingSet = new ObservableCollection<ListGrouping<ILaborVM>>(GroupByDay(workingList));
 
             LaborList.ItemsSource = WorkingSet;
 
             activityIndicator.HideActivityIndicatorDialog();
-            // The last loaded range is recorded only on success, so the update handlers filter
-            // against the range that is actually on screen.
-            LastLoadedDates.start = SelectedFromDate;
-            LastLoadedDates.end = SelectedToDate;
             CollapseButton.IsVisible = true;
             ExpandButton.IsVisible = true;
         }
@@ -569,7 +569,7 @@ namespace FacilityManager.Pages
 
             // Every day in the range gets a group, even one with no entries. For example, 1 to 7
             // gives seven groups.
-            for (var date = SelectedFromDate; date.Date <= SelectedToDate; date = date.AddDays(1))
+            for (var date = LastLoadedDates.start.Value; date.Date <= LastLoadedDates.end.Value; date = date.AddDays(1))
             {
                 ListGrouping<ILaborVM> group = new ListGrouping<ILaborVM>(date.ToString("dddd", System.Globalization.CultureInfo.CurrentCulture), "",
                                                                           date.ToString("d", System.Globalization.CultureInfo.CurrentCulture),
