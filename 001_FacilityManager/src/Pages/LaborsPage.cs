@@ -158,7 +158,7 @@ namespace FacilityManager.Pages {
             // Entries with no finish time sort ahead of all finished ones, so open entries show at
             // the top and the rest run from earliest to latest finish.
             DisplayLabors.Sort((l, r) => {
-                if (l.LaborFinishDateTime == null) return -1;
+                if (l.LaborFinishDateTime == null) return r.LaborFinishDateTime == null ? 0 : -1;
                 if (r.LaborFinishDateTime == null) return 1;
                 return l.LaborFinishDateTime.Value.CompareTo(r.LaborFinishDateTime.Value);
             });
