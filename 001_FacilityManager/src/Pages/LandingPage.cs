@@ -1107,8 +1107,8 @@ namespace FacilityManager.Pages
         {
             MessagingCenter.Unsubscribe<ServerDifferenceTask>(this, "LogUpdate");
             TasksDAL.CancelSync(); //Might have already done this by going to an entity...don't think it hurts anything though
-            DelayedSyncTaskSource.Cancel();
-            DelayedSyncTaskSource.Dispose();
+            DelayedSyncTaskSource?.Cancel();
+            DelayedSyncTaskSource?.Dispose();
             base.OnDisappearing();
         }
 
