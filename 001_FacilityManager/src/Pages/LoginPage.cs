@@ -474,19 +474,22 @@ namespace FacilityManager.Pages
                                     string action = await DisplayActionSheet(Locale.selectDB, null, null, selectedRole.Databases.Select(db => db.Name).ToArray());
                                     // The chosen name is looked up again rather than taken from
                                     // the loop, because profiles were saved just above; if the
-                                    // sheet is dismissed the action is null and the earlier
-                                    // default profile stays in place.
+                                    // sheet is dismissed the action is null and the method
+                                    // ends with no message.
                                     ConnectionProfile selectedProfile = GetConnectionProfile(TALRAREL.Mobile.BaseApp.talrarelSession.TenantName, action);
                                     if (selectedProfile != null)
                                     {
                                         profileDAL.SetDefaultProfile(selectedProfile);
                                     }
+                                    else
+                                    {
+                                        return;
+                                    }
                                 }
 
                                 // GetDefaultProfile must return a profile here, since the next
-                                // line reads DatabaseName from it; with several databases and a
-                                // dismissed sheet this relies on a default left from an earlier
-                                // login.
+                                // line reads DatabaseName from it; it was set just above from
+                                // the chosen database.
                                 TALRAREL.Mobile.BaseApp.talrarelSession.CurrentProfile = profileDAL.GetDefaultProfile();
                                 FacilityManager.Utils.FMSession.DatabaseName = TALRAREL.Mobile.BaseApp.talrarelSession.CurrentProfile.DatabaseName;
                                 Application.Current.Properties[DATABASE_NAME_PREF] = FacilityManager.Utils.FMSession.DatabaseName;
@@ -786,11 +789,14 @@ namespace FacilityManager.Pages
                                         {
                                             profileDAL.SetDefaultProfile(selectedProfile);
                                         }
+                                        else
+                                        {
+                                            return;
+                                        }
                                     }
 
                                     // Same as the interactive path: a dismissed database sheet
-                                    // leaves whatever default was set before, and the next line
-                                    // needs a non-null profile.
+                                    // ends the method, so the next line has the chosen profile.
                                     TALRAREL.Mobile.BaseApp.talrarelSession.CurrentProfile = profileDAL.GetDefaultProfile();
                                     FacilityManager.Utils.FMSession.DatabaseName = TALRAREL.Mobile.BaseApp.talrarelSession.CurrentProfile.DatabaseName;
                                     Application.Current.Properties[DATABASE_NAME_PREF] = FacilityManager.Utils.FMSession.DatabaseName;
