@@ -43,11 +43,13 @@ namespace FacilityManager.Pages
         List<IFMLookup> VMs = new List<IFMLookup>();
         List<IFMLookup> VMTrashCan = new List<IFMLookup>();
         List<IFMLookup> OrigSelected = new List<IFMLookup>();
+        bool IsClosing = false;
 
         public EventHandler<LookupEventArgs> OnLookupAction;
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            IsClosing = false;
 
             // Snapshots the selection each time the page appears, so Cancel can restore it.
             OrigSelected = new List<IFMLookup>();
@@ -224,13 +226,14 @@ namespace FacilityManager.Pages
             var oldText = e.OldTextValue != null ? e.OldTextValue : "";
             var newText = e.NewTextValue != null ? e.NewTextValue : "";
 
-            // Deleting characters can only widen the matches, so only VMTrashCan is rechecked;
-            // adding characters can only narrow them, so only the visible VMs are checked. For
-            // example, "pump" to "pum" rechecks hidden items, and "pum" to "pump" rechecks shown
-            // ones.
+            // When the text does not grow, it may have been replaced, so both VMTrashCan and the
+            // visible VMs are rechecked; adding characters can only narrow the matches, so only
+            // the visible VMs are checked. For example, "pump" to "pum" rechecks both lists, and
+            // "pum" to "pump" rechecks shown ones.
             if (oldText.Length >= newText.Length)
             {
                 ApplyFilter(true);
+                ApplyFilter();
             }
             else
             {
@@ -240,13 +243,20 @@ namespace FacilityManager.Pages
 
         private async void OKBtnClicked(object sender, EventArgs e)
         {
-            // Reports VMs as it stands. Items hidden by the filter are in VMTrashCan and are not
-            // part of this list.
+            if (IsClosing)
+                return;
+            IsClosing = true;
+            // Emptying the search brings items hidden by the filter back from VMTrashCan into
+            // VMs before the list is reported.
+            SearchEntry.Text = "";
             OnLookupAction?.Invoke(this, new LookupEventArgs(VMs, false));
             await Navigation.PopModalAsync();
         }
         private async void CancelBtnClicked(object sender, EventArgs e)
         {
+            if (IsClosing)
+                return;
+            IsClosing = true;
             // Clears every choice made on this page, then reselects only the snapshot taken in
             // OnAppearing.
             Clear();
