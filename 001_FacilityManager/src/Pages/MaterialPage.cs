@@ -469,7 +469,20 @@ namespace FacilityManager.Pages
                 }
                 else
                 {
-                    await DAL.SaveMaterial(Material, false);
+                    var response = await DAL.SaveMaterial(Material, false);
+                    if (response.AuthenticationRequired)
+                    {
+                        Material.IsDeleted = false;
+                        await DisplayAlert(Locale.tokenExpired, Locale.loginRedirect, Locale.ok);
+                        await Navigation.PopToRootAsync();
+                        return;
+                    }
+                    if (response.Item == null)
+                    {
+                        Material.IsDeleted = false;
+                        await DisplayAlert(Locale.err_err, response.ErrorMessage, Locale.ok);
+                        return;
+                    }
                 }
                 // Listeners receive the material with IsDeleted set, so they can drop it from
                 // their list.
