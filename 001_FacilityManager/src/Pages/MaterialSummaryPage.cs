@@ -215,8 +215,9 @@ namespace FacilityManager.Pages
                 && Application.Current.Properties["MaterialSummarySelectedItemType"] != null)
             {
                 SelectedItem = (ItemType)Application.Current.Properties["MaterialSummarySelectedItemType"];
-                // First throws if the saved ID is no longer in the visible item types.
-                ItemTypePicker.SelectedItem = items.First(it => it.ID == SelectedItem.ID);
+                // If the saved ID is no longer in the visible item types, nothing is selected.
+                ItemTypePicker.SelectedItem = items.FirstOrDefault(it => it.ID == SelectedItem.ID);
+                SelectedItem = ItemTypePicker.SelectedItem as ItemType;
             }
             
             // On iOS the selection is committed only when the picker closes, so the list is
@@ -236,8 +237,7 @@ namespace FacilityManager.Pages
                     List<ListGrouping<Material>> freshList = new List<ListGrouping<Material>>(GroupByDay(FilterBySelectedItemType(flatList)));
                     // Copies each day's expanded state by index before clearing, so the rebuilt
                     // groups keep it. This relies on the fresh list having the same number of days
-                    // as the old one, which holds only while the picker dates still match the last
-                    // search.
+                    // as the old one, which holds because both are built from the last loaded range.
                     List<bool> expandedAttribute = DisplaySet.Select(l => l.Expanded).ToList();
                     DisplaySet.Clear();
                     for (int i = 0; i < freshList.Count; i++)
@@ -528,10 +528,11 @@ namespace FacilityManager.Pages
             activityIndicator.ShowActivityIndicatorDialog(LocalizationResources.Locale.load_loading);
 
             DALResponse<List<WorkOrder>> result = await DAL.GetWOsWithMaterialsForDateRange(SelectedFromDate, SelectedToDate);
-            // When the session has expired, the loading dialog is left up before navigating to the
+            // When the session has expired, the loading dialog is hidden before navigating to the
             // root.
             if (result.AuthenticationRequired)
             {
+                activityIndicator.HideActivityIndicatorDialog();
                 await DisplayAlert(LocalizationResources.Locale.tokenExpired,
                                    LocalizationResources.Locale.loginRedirect,
                                    LocalizationResources.Locale.ok);
@@ -553,16 +554,17 @@ namespace FacilityManager.Pages
             
             IEnumerable<Material> flatList = WorkOrderSet.SelectMany(wo => wo.Materials);
             
+            // The range is recorded only after a successful load. GroupByDay builds its days from
+            // it, and HandleWOUpdated uses it, not the current picker dates, to decide which
+            // changed materials belong here.
+            LastLoadedDates.fromDate = SelectedFromDate;
+            LastLoadedDates.toDate = SelectedToDate;
+            
             WorkingSet = GroupByDay(flatList);
             DisplaySet = new ObservableCollection<ListGrouping<Material>>(GroupByDay(FilterBySelectedItemType(flatList)));
             MaterialList.ItemsSource = DisplaySet;
             
             activityIndicator.HideActivityIndicatorDialog();
-            
-            // The range is recorded only after a successful load. HandleWOUpdated uses it, not the
-            // current picker dates, to decide which changed materials belong here.
-            LastLoadedDates.fromDate = SelectedFromDate;
-            LastLoadedDates.toDate = SelectedToDate;
             
             CollapseButton.IsVisible = true;
             ExpandButton.IsVisible = true;
@@ -593,10 +595,10 @@ namespace FacilityManager.Pages
                 flatList.OrderBy(m => m.WorkOrderId)
                     .GroupBy(m => m.CreatedDateUTC.ToLocalTime().Date);
             
-            // Builds one group for every calendar day from the From date to the To date,
+            // Builds one group for every calendar day from the loaded From date to the loaded To date,
             // inclusive, even when a day has no materials. For example, with From on the 1st and
             // To on the 7th there are always seven groups. Empty days still show as headers.
-            for (DateTime currentDate = SelectedFromDate; currentDate.Date <= SelectedToDate; currentDate = currentDate.AddDays(1))
+            for (DateTime currentDate = LastLoadedDates.fromDate.Value; currentDate.Date <= LastLoadedDates.toDate.Value; currentDate = currentDate.AddDays(1))
             {
                 ListGrouping<Material> day = new ListGrouping<Material>(currentDate.ToString("dddd", CultureInfo.CurrentCulture), "",
                     currentDate.ToString("d", CultureInfo.CurrentCulture), true, false);
@@ -615,7 +617,7 @@ namespace FacilityManager.Pages
                 list.Add(day);
             }
 
-            // The list is never empty here, because the date watcher keeps To on or after From.
+            // The list is never empty here, because a search runs only with To on or after From.
             // Only the first day hides its separator.
             list[0].ShowSeparator = false;
             // The "0.##" format drops trailing zeros and rounds to two decimals. For example, 12.5
@@ -678,8 +680,8 @@ namespace FacilityManager.Pages
                     flatList.Add(updated);
                 }
             }
-            // Expanded states are captured before regrouping and reapplied by day index. This
-            // assumes the picker dates still give the same number of days as DisplaySet.
+            // Expanded states are captured before regrouping and reapplied by day index. The last
+            // loaded range gives the same number of days as DisplaySet.
             List<bool> expandedAttribute = DisplaySet.Select(l => l.Expanded).ToList();
             WorkingSet = GroupByDay(flatList);
             List<ListGrouping<Material>> freshList = new List<ListGrouping<Material>>(GroupByDay(FilterBySelectedItemType(flatList)));
