@@ -1011,9 +1011,9 @@ namespace FacilityManager.Pages
             // category.
             if (!string.IsNullOrWhiteSpace(WO.Category))
             {
-                var cat = categories.Where(c => WO.Category.Equals(c.Value)).First();
+                var cat = categories.Where(c => WO.Category.Equals(c.Value)).FirstOrDefault();
                 
-                List<string>subs = cat.Subcategories;
+                List<string>subs = cat == null ? new List<string>() : cat.Subcategories;
                 Subcategories = new List<Subcategory>();
                 foreach (string sub in subs)
                 {
@@ -1023,7 +1023,7 @@ namespace FacilityManager.Pages
 
             if (!string.IsNullOrWhiteSpace(WO.Subcategory)) 
             {
-                WO.Subcategory = Subcategories.Where(s => WO.Subcategory.Equals(s.Value)).First().Value; 
+                WO.Subcategory = Subcategories.Where(s => WO.Subcategory.Equals(s.Value)).Select(s => s.Value).FirstOrDefault() ?? WO.Subcategory; 
             }
 
             var briefDescInput = new FMEntry
