@@ -497,7 +497,7 @@ namespace FacilityManager.Pages
                 if (ReferenceEquals(x, y)) return true;
                 if (x == null || y == null) return false;
                 return x.TemplateRecurrenceId == y.TemplateRecurrenceId
-                    && x.TemplateRecurrenceName.Equals(y.TemplateRecurrenceName)
+                    && string.Equals(x.TemplateRecurrenceName, y.TemplateRecurrenceName)
                     && x.TemplateRecurrenceRule.Equals(y.TemplateRecurrenceRule);
             }
 
@@ -1590,7 +1590,7 @@ namespace FacilityManager.Pages
 
                     // The entry from the server replaces the local one, so later totals use the
                     // saved values.
-                    PM.Labors.Remove(NewLabor);
+                    PM.Labors.Remove(labor);
                     PM.Labors.Add(resp.Item);
                     NewLabor = null;
                     RunningClockStack.IsVisible = false;
