@@ -82,8 +82,8 @@ namespace FacilityManager.Pages
 				},
 				ColumnDefinitions =
 					{
+						new ColumnDefinition { Width = GridLength.Auto },
 						new ColumnDefinition { Width = GridLength.Star },
-						new ColumnDefinition { Width = new GridLength(5, GridUnitType.Absolute) },
 					},
 
 				ColumnSpacing = 10,
@@ -188,6 +188,7 @@ namespace FacilityManager.Pages
 				Margin = new Thickness(0d),
 				Content = FormGrid
 			};
+			SetDefaultFields();
 		}
 
         /// <summary>
@@ -197,7 +198,14 @@ namespace FacilityManager.Pages
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            To.Text = Vendor.Email;
+            if (To == null)
+                return;
+            SetDefaultFields();
+        }
+
+        private void SetDefaultFields()
+        {
+            To.Text = Vendor?.Email;
             ReplyToManual.Text = FMSession.UserEmail;
             // For ID 1234 and description "Roof leak", the subject is the localized prefix
             // followed by "1234 - Roof leak". With a blank description, the " - " suffix is left
