@@ -37,6 +37,7 @@ namespace FacilityManager.Pages
             }
         }
         bool OnlyNewLogs;
+        List<SyncLog> shownLogs;
         public SyncLogPage(LogTypeEnum logType, bool onlyNew)
         {
             Title = Locale.syncLogs;
@@ -114,6 +115,7 @@ namespace FacilityManager.Pages
 
             //get the logs from the DB.
             List<SyncLog> logs = slDAL.GetLogs(LogType, OnlyNewLogs);
+            shownLogs = logs;
 
             //bind them to the view model.
             this.mListView.ItemsSource = SyncLogVM.GetSyncLogVMs(logs);
@@ -146,8 +148,10 @@ namespace FacilityManager.Pages
             //clear logs view so user knows we are updating
             this.mListView.ItemsSource = new List<SyncLog>();
 
-            // Deletes whatever the query returns now, not the rows that were on screen, so logs
-            // arriving since the last refresh are removed as well.
+            // Deletes whatever the query returns now, so logs arriving since the last refresh are
+            // removed as well; in "only new" mode the shown rows are already marked seen, so they
+            // are deleted separately.
+            if (OnlyNewLogs && shownLogs != null) { slDAL.DeleteLogs(shownLogs); }
             slDAL.DeleteLogs(slDAL.GetLogs(LogType, OnlyNewLogs));
 
 
