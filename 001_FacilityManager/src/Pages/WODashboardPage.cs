@@ -164,7 +164,8 @@ namespace FacilityManager.Pages
 			}
 			catch (Exception ex)
 			{
-				await this.Navigation.PushAsync(new WOPage(vm.Id));
+				ActivityIndicator.HideActivityIndicatorDialog();
+				await this.DisplayAlert(Locale.err_err, ex.Message, Locale.ok);
 			}
 			finally
 			{
