@@ -282,8 +282,10 @@ namespace FacilityManager.Pages
                 Command = new Command(() => {
                     vendorBodyFrame.Content = contactStack;
                     cancelIcon.IsVisible = false;
-                    // Cancel drops the view back to contact details but keeps newVendorId as it
-                    // is. A later save without a fresh pick can still store that earlier choice.
+                    // Cancel drops the view back to contact details and resets the pending choice
+                    // to the stored vendor, so a later save without a fresh pick stores nothing new.
+                    newVendorId = WO.VendorId;
+                    newVendorName = WO.VendorName;
                     editIcon.IsVisible = true;
                 })
             });
