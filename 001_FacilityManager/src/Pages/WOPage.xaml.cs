@@ -514,6 +514,7 @@ namespace FacilityManager.Pages {
                 }
 
             } catch (Exception ex) {
+                ActivityIndicator.HideActivityIndicatorDialog();
                 await DisplayAlert (Locale.err_err, ex.Message, Locale.ok);
             } finally {
                 if (reader != null) { reader.Close (); }
