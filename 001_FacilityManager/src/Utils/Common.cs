@@ -207,9 +207,9 @@ namespace FacilityManager.Utils
 			}
 
 			PhoneNumberUtil phoneUtil = PhoneNumberUtil.GetInstance();
-			// The region is the part after the first "-" in the UI culture name, so "en-US" gives
-			// "US"; a culture name with no "-" throws here, outside the try.
-			string culture = CultureInfo.CurrentUICulture.Name.Split('-')[1];
+			// The region is the last two-letter part of the UI culture name, so "en-US" gives
+			// "US"; a culture name with no region gives null.
+			string culture = GetRegionFromCulture();
 			try
 			{
 				PhoneNumber num2 = phoneUtil.Parse(num, culture);
@@ -271,6 +271,13 @@ namespace FacilityManager.Utils
 			}
 		}
 
+		private static string GetRegionFromCulture()
+		{
+			string[] parts = CultureInfo.CurrentUICulture.Name.Split('-');
+			string last = parts[parts.Length - 1];
+			return parts.Length > 1 && last.Length == 2 ? last : null;
+		}
+
 		public static string FormatPhoneNumber(string num)
 		{
 			if (string.IsNullOrWhiteSpace(num))
@@ -283,7 +290,7 @@ namespace FacilityManager.Utils
 			if (num2.IsInitialized)
 			{
 				PhoneNumberUtil phoneUtil = PhoneNumberUtil.GetInstance();
-				string culture = CultureInfo.CurrentUICulture.Name.Split('-')[1];
+				string culture = GetRegionFromCulture();
 				// Numbers that are not valid for the user's own region are shown in international
 				// form with the country code; others are shown in national form.
 				if (!phoneUtil.IsValidNumberForRegion(num2, culture))
