@@ -176,7 +176,7 @@ namespace FacilityManager.ViewModels
 
 				// Only the current employee's labor lines that are not completed count toward
 				// started and assigned-to-me.
-				var myLabors = wo.Labors?.Where(l => l.EmployeeId == FMSession.Employee.ID && !l.IsCompleted);
+				var myLabors = wo.Labors?.Where(l => !l.IsDeleted && l.EmployeeId == FMSession.Employee.ID && !l.IsCompleted);
 				// Started means the status text is exactly "In Progress", or one of the employee's
 				// open labor lines has a quantity above zero or a start time with no finish time.
 				item.HasStarted = item.Status.Equals(STATUS_IN_PROGRESS) || (myLabors != null && myLabors.Any(l => l.Quantity > 0 || (l.ActualStartDateTime.HasValue && !l.ActualFinishDateTime.HasValue)));
