@@ -261,8 +261,11 @@ namespace FacilityManager.Views
             // Updated only after the comparison above, which relies on the previous column.
             SortingBy = column;
 
-            // One caret instance is shared, so adding it to another stack moves it there and at
-            // most one column ever shows it.
+            // One caret instance is shared, so it is removed from every stack before being added
+            // to the tapped column, and at most one column ever shows it.
+            NameStack.Children.Remove(SortCaret);
+            MiddleStack.Children.Remove(SortCaret);
+            DescriptionStack.Children.Remove(SortCaret);
             if (column == 0)
             {
                 NameStack.Children.Add(SortCaret);
