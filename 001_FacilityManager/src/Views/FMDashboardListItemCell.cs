@@ -682,6 +682,7 @@ namespace FacilityManager.Views
             VM = BindingContext as WorkloadItemVM;
             if (VM != null)
             {
+                OriginStack.IsVisible = false;
                 if (VM.PointerType == PointerTypeEnum.WorkOrder)
                 {
                     OnBindingContextChangedWO();
