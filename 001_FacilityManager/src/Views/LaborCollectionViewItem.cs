@@ -261,9 +261,8 @@ namespace FacilityManager.Views {
         }
 
         if (Labor.LaborFinishDateTime.HasValue) {
-          // Formats then reparses in the current culture to drop the time part; this depends on
-          // the "d" output parsing back under the same culture.
-          DatePicker.Date = Convert.ToDateTime(Labor.LaborFinishDateTime.GetValueOrDefault().ToString("d", CultureInfo.CurrentUICulture));
+          // Drops the time part; the picker takes the date alone.
+          DatePicker.Date = Labor.LaborFinishDateTime.GetValueOrDefault().Date;
         }
       } else {
         if (Labor.LaborStartDateTime.HasValue) {
