@@ -83,17 +83,28 @@ namespace FacilityManager.Views
 
 		private void InitContent()
 		{
+			Span woIdSpan = new Span();
 			WOLabel = new talrarelLabel
 			{
-				FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
-				Text = IconSet.ClipboardList.GetDescription().ToString(),
+				FormattedText = new FormattedString
+				{
+					Spans =
+					{
+						new Span
+						{
+							FontFamily = FontAwesomeUtil.GetFAPlatformFontFamily(),
+							Text = IconSet.ClipboardList.GetDescription().ToString()
+						},
+						woIdSpan
+					}
+				},
 				TextColor = Color.FromHex("#3498db"),
 				HorizontalOptions = LayoutOptions.StartAndExpand,
                 Margin = new Thickness(1)
 			};
 
 			// set bindings
-			WOLabel.SetBinding(Label.TextProperty, nameof(Labor.WorkId), stringFormat: "{0}");
+			woIdSpan.SetBinding(Span.TextProperty, nameof(Labor.WorkId), stringFormat: " {0}");
 
 			// wo description
 			DescriptionLabel = new talrarelLabel
