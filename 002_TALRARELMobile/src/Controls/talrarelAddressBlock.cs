@@ -610,10 +610,9 @@ namespace TALRAREL.Mobile.Controls
                 }
                 if (data.ContainsKey(nameof(CountryId)))
                 {
-                    // int.Parse throws on an empty or non-numeric value. Only the stored id
-                    // changes here: the CountryId setter is bypassed, so the country picker
-                    // selection is left as it is.
-                    countryId = int.Parse(data[nameof(CountryId)]);
+                    // int.Parse throws on an empty or non-numeric value. The CountryId setter
+                    // selects the matching country, which loads its states and address format.
+                    CountryId = int.Parse(data[nameof(CountryId)]);
                 }
                 // State is applied last, against whatever state list the current country selection
                 // has loaded.
