@@ -52,13 +52,22 @@ namespace TALRAREL.Mobile.Controls
                     //CASE 1: no audio file, record has not occurred. Allow a record
                     //CASE 2: audio file, allow for playback
                     if (string.IsNullOrWhiteSpace(audioRecorder.AudioFile))
+                    {
                         iMode = 0;
-                    else
-                        iMode = 3;
 
-                    // Null event args redraw the tile for the new mode without starting a
-                    // recording or playback, because those calls require a non-null e.
-                    IconTileAudio_TileClicked(this, null);
+                        // Null event args redraw the tile for the new mode without starting a
+                        // recording or playback, because those calls require a non-null e.
+                        IconTileAudio_TileClicked(this, null);
+                    }
+                    else
+                    {
+                        iMode = 3;
+                        IconTileAudio.TileIcon = IconSet.md_Play_Arrow;
+                        IconTileAudio.Text =
+                        ((new DateTime()).ToString("mm:ss")) +
+                        '/' +
+                        ((new DateTime()).AddSeconds(audioRecorder.Duration)).ToString("mm:ss");
+                    }
                 }
             }
         }
