@@ -509,10 +509,7 @@ namespace TALRAREL.Mobile.Controls
                         layoutActionStack.BackgroundColor = talrarelStyle.Roll.DefaultValues.ActionAreaDisabledBackgroundColor.GetColor();
                     }
 
-                    if (AutoHideActionArea)
-                    {
-                        layoutActionStack.IsVisible = false;
-                    }
+                    layoutActionStack.IsVisible = !AutoHideActionArea;
                 }
                 else
                 {
@@ -521,10 +518,7 @@ namespace TALRAREL.Mobile.Controls
                         layoutActionStack.BackgroundColor = talrarelStyle.Roll.DefaultValues.ActionAreaBackgroundColor.GetColor();
                     }
 
-                    if (AutoHideActionArea)
-                    {
-                        layoutActionStack.IsVisible = true;
-                    }
+                    layoutActionStack.IsVisible = true;
                 }
             }
             else
