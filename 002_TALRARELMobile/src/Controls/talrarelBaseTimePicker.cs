@@ -138,7 +138,7 @@ namespace TALRAREL.Mobile.Controls
                 NullableTime = Time;
                 // InputValue is the time rendered with the picker's Format, for example "14:30"
                 // for a format of "HH:mm".
-                InputValue = Time.ToString(Format);
+                InputValue = DateTime.Today.Add(Time).ToString(Format);
             }
             // Listeners get the raw text pair after NullableTime and InputValue are already
             // updated.
