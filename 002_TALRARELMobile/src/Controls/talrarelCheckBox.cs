@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using Xamarin.Forms;
 
@@ -392,10 +393,10 @@ namespace TALRAREL.Mobile.Controls
                         if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.CheckBoxValues.IconChecked))
                             IconChecked = Util.GetEnum<IconSet>(Theme.talrarelStyle.CheckBox.CheckBoxValues.IconChecked);
 
-                        // Double.Parse uses the current culture and throws on text it cannot
+                        // Double.Parse uses the invariant culture and throws on text it cannot
                         // parse, so a malformed theme Size would fail construction.
                         if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.CheckBoxValues.Size))
-                            Size = Double.Parse(Theme.talrarelStyle.CheckBox.CheckBoxValues.Size);
+                            Size = Double.Parse(Theme.talrarelStyle.CheckBox.CheckBoxValues.Size, CultureInfo.InvariantCulture);
 
                         if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.CheckBoxValues.ColorChecked))
                             ColorChecked = Theme.GetColor(Theme.talrarelStyle.CheckBox.CheckBoxValues.ColorChecked);
@@ -412,7 +413,7 @@ namespace TALRAREL.Mobile.Controls
                             IconChecked = Util.GetEnum<IconSet>(Theme.talrarelStyle.CheckBox.RadioButtonValues.IconChecked);
 
                         if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.RadioButtonValues.Size))
-                            Size = Double.Parse(Theme.talrarelStyle.CheckBox.RadioButtonValues.Size);
+                            Size = Double.Parse(Theme.talrarelStyle.CheckBox.RadioButtonValues.Size, CultureInfo.InvariantCulture);
 
                         if (!String.IsNullOrWhiteSpace(Theme.talrarelStyle.CheckBox.RadioButtonValues.ColorChecked))
                             ColorChecked = Theme.GetColor(Theme.talrarelStyle.CheckBox.RadioButtonValues.ColorChecked);
