@@ -204,7 +204,7 @@ namespace TALRAREL.Mobile.Controls
         /// </summary>
         public new bool IsBorderLess
         {
-            get => datePicker.IsBorderLess;
+            get => datePicker.IsBorderLess && !boxViewInputBorder.IsVisible;
             set
             {
                 if (value)  // Set to BorderLess
