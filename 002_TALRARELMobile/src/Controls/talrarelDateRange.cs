@@ -274,11 +274,14 @@ namespace TALRAREL.Mobile.Controls
                 errorMessages.Add("From date cannot be greater than To date.");
             }
 
-            // inputValue is written here only for an invalid range; a valid range leaves it
-            // unchanged.
+            // inputValue is marked for an invalid range; a valid range clears that mark.
             if (!isValid)
             {
                 inputValue = "~INVALID~";
+            }
+            else
+            {
+                inputValue = string.Empty;
             }
         }
         #endregion
