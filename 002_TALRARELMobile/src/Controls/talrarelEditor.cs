@@ -335,9 +335,9 @@ namespace TALRAREL.Mobile.Controls
             set
             {
                 borderType = value;
-                // Setting the property to its own current value re-applies the border rules for
+                // Re-applying the current borderless state re-applies the border rules for
                 // the new type.
-                IsBorderLess = IsBorderLess;
+                IsBorderLess = editor.IsBorderLess && !boxViewInputBorder.IsVisible;
             }
             get
             {
@@ -498,7 +498,7 @@ namespace TALRAREL.Mobile.Controls
 
             // For example, with MaxLength 100, text of 101 characters fails the check and 100
             // passes.
-            if (MaxLength > 0 && inputValue.Length > MaxLength)
+            if (MaxLength > 0 && inputValue != null && inputValue.Length > MaxLength)
             {
                 // The marker replaces the value, so readers of inputValue do not see text over the
                 // limit.
