@@ -347,7 +347,7 @@ namespace TALRAREL.Mobile.Controls
 
                 }
             }
-            get { return entry.IsBorderLess; }
+            get { return entry.IsBorderLess && !boxViewInputBorder.IsVisible; }
         }
         public Utils.BorderTypes BorderType
         {
@@ -573,7 +573,7 @@ namespace TALRAREL.Mobile.Controls
                     break;
             }
             if (MaxLength > 0)
-                if (inputValue.Length > MaxLength)
+                if (inputValue != null && inputValue.Length > MaxLength)
                 {
                     IsValid = false;
                     errorMessages.Add(this.Caption + " cannot have more than " + MaxLength.ToString() + " characters.");
