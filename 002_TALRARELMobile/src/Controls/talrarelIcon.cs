@@ -254,6 +254,13 @@ namespace TALRAREL.Mobile.Controls
             if (newValue != null && control != null)
             {
                 control.Text = (string)newValue;
+                var icon = (talrarelIcon)bindable;
+                if (!string.IsNullOrEmpty((string)newValue) && !icon.layoutMain.Children.Contains(control))
+                {
+                    icon.layoutMain.Children.Add(control,
+                    Constraint.RelativeToParent((parent) => { return icon.labelIcon.Width * 2 / 3; }),
+                    Constraint.RelativeToParent((parent) => { return 0; }));
+                }
             }
         }
 
@@ -269,7 +276,7 @@ namespace TALRAREL.Mobile.Controls
                 SetValue(BadgeTextProperty, value);
                 // The badge is placed two thirds across the icon label at the top, and it is only
                 // added when there is some text; clearing the text leaves the badge in place.
-                if (!string.IsNullOrEmpty(value))
+                if (!string.IsNullOrEmpty(value) && !layoutMain.Children.Contains(badgeControl))
                 {
                     layoutMain.Children.Add(badgeControl,
                     Constraint.RelativeToParent((parent) => { return labelIcon.Width * 2 / 3; }),
@@ -655,6 +662,7 @@ namespace TALRAREL.Mobile.Controls
             if (newValue != null && control != null)
             {
                 Xamarin.Forms.Color newColor = (Xamarin.Forms.Color)newValue;
+                control.iconColor = newColor;
                 if (control.bIsLayeredIcon && control.Layers.Count > 0)
                 {
                     for (int i = 0; i < control.Layers.Count; i++)
@@ -926,6 +934,7 @@ namespace TALRAREL.Mobile.Controls
             // The frame shows either the single label or the layer grid; clearing it first
             // detaches the old content before the other view is set.
             frameIcon.Content = null;
+            layoutMain.Children.Remove(gridLayer);
             frameIcon.Content = gridLayer;
             string iconString = icon.ToString();
             int last_index = iconString.LastIndexOf("_");
