@@ -513,7 +513,7 @@ namespace TALRAREL.Mobile.Controls
                     foreach (var item in value)
                     {
                         var listItem = new ListViewItem(item);
-                        listItem.PropertyChanged += (s, e) => { OnPropertyChanged(this, e); };
+                        listItem.PropertyChanged += ItemPropertyChanged;
                         items.Add(listItem);
                     }
 
@@ -641,12 +641,12 @@ namespace TALRAREL.Mobile.Controls
                         }
                     }
 
-                    // Items are re-added one by one after Clear, so each row gets another
-                    // PropertyChanged handler on every assignment; one IsChecked change then
-                    // reaches OnPropertyChanged once per handler attached.
+                    // Items are re-added one by one after Clear; the handler is detached before
+                    // it is attached, so each row keeps a single PropertyChanged handler.
                     foreach (var item in temp)
                     {
-                        item.PropertyChanged += (s, e) => { OnPropertyChanged(this, e); };
+                        item.PropertyChanged -= ItemPropertyChanged;
+                        item.PropertyChanged += ItemPropertyChanged;
                         itemSource.Add(item);
                     }
                     // Raised as an IsChecked change so OnPropertyChanged rebuilds selectedItems
@@ -657,6 +657,11 @@ namespace TALRAREL.Mobile.Controls
         }
 
 
+
+        private void ItemPropertyChanged(object s, PropertyChangedEventArgs e)
+        {
+            OnPropertyChanged(this, e);
+        }
 
         #region Sorting Features
 
@@ -729,7 +734,7 @@ namespace TALRAREL.Mobile.Controls
         /// </summary>
         void SortListView(string sortBy)
         {
-            if (searchBar.Text.Length > 0)
+            if (!string.IsNullOrEmpty(searchBar.Text))
             {
                 searchBar.Text = "";
             }
@@ -813,7 +818,7 @@ namespace TALRAREL.Mobile.Controls
 
         /// <summary>
         /// Case-insensitive substring match on header or detail, against the unsorted itemSource,
-        /// so a filtered view loses the current sort order. A null header or detail throws here.
+        /// so a filtered view loses the current sort order. A null header or detail never matches.
         /// </summary>
         void SearchListView(string filter)
         {
@@ -825,8 +830,8 @@ namespace TALRAREL.Mobile.Controls
             else
             {
                 filter = filter.ToLower();
-                listView.ItemsSource = itemSource.Where(x => x.LookupHeader.ToLower().Contains(filter) ||
-                                                                x.LookupDetail.ToLower().Contains(filter)
+                listView.ItemsSource = itemSource.Where(x => (x.LookupHeader ?? "").ToLower().Contains(filter) ||
+                                                                (x.LookupDetail ?? "").ToLower().Contains(filter)
                                                                 );
             }
             listView.EndRefresh();
