@@ -286,13 +286,13 @@ namespace TALRAREL.Mobile.Controls
         {
             get
             {
-                // Options are compared by string form. Any value other than Start or Center reads
+                // Options are compared by value. Any value other than Start or Center reads
                 // back as End, including the StartAndExpand set at construction.
-                if (labelLookupValue.HorizontalOptions.ToString() == LayoutOptions.Start.ToString())
+                if (labelLookupValue.HorizontalOptions.Equals(LayoutOptions.Start))
                 {
                     return TextAlignment.Start;
                 }
-                else if (labelLookupValue.HorizontalOptions.ToString() == LayoutOptions.Center.ToString())
+                else if (labelLookupValue.HorizontalOptions.Equals(LayoutOptions.Center))
                 {
                     return TextAlignment.Center;
                 }
@@ -322,11 +322,11 @@ namespace TALRAREL.Mobile.Controls
         {
             get
             {
-                if (labelLookupValue.VerticalOptions.ToString() == LayoutOptions.Start.ToString())
+                if (labelLookupValue.VerticalOptions.Equals(LayoutOptions.Start))
                 {
                     return TextAlignment.Start;
                 }
-                else if (labelLookupValue.VerticalOptions.ToString() == LayoutOptions.Center.ToString())
+                else if (labelLookupValue.VerticalOptions.Equals(LayoutOptions.Center))
                 {
                     return TextAlignment.Center;
                 }
