@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Xamarin.Forms;
 using TALRAREL.Mobile.Utils;
 using static TALRAREL.Mobile.Utils.Theme;
@@ -23,8 +24,8 @@ namespace TALRAREL.Mobile.Controls
         string fontFamily;
 
         /// <summary>
-        /// Once set to false nothing in this class sets it back to true, so after one out-of-range
-        /// or out-of-order pair inputValue stays "~INVALID~" even after the values are corrected.
+        /// Recomputed on every change from both sides and their order; while false inputValue
+        /// holds "~INVALID~".
         /// </summary>
         bool isValid = true;
         List<string> fromErrorMsgList = new List<string>();
@@ -158,8 +159,8 @@ namespace TALRAREL.Mobile.Controls
                 return;
             }
 
-            // Text that does not parse leaves firstValid false and keeps any earlier range
-            // message, which CompareNumbers still reports.
+            // Text that does not parse leaves firstValid false and, unless it is empty, records
+            // a parse message, which CompareNumbers reports.
             firstValid = double.TryParse(e.NewValue, out firstValue);
             if (firstValid)
             {
@@ -175,6 +176,12 @@ namespace TALRAREL.Mobile.Controls
                 {
                     entryFrom.TextColor = Color.Default;
                 }
+            }
+            else
+            {
+                fromErrorMsgList.Clear();
+                if (!string.IsNullOrWhiteSpace(e.NewValue))
+                    fromErrorMsgList.Add("First value is not a valid number");
             }
 
             // Runs on every change, so the order check sees the latest value of both entries.
@@ -205,6 +212,12 @@ namespace TALRAREL.Mobile.Controls
                     entryTo.TextColor = Color.Default;
                 }
             }
+            else
+            {
+                toErrorMsgList.Clear();
+                if (!string.IsNullOrWhiteSpace(e.NewValue))
+                    toErrorMsgList.Add("Second value is not a valid number");
+            }
 
             CompareNumbers();
         }
@@ -214,6 +227,7 @@ namespace TALRAREL.Mobile.Controls
             // The error list is rebuilt from scratch each time: saved range messages for invalid
             // sides, plus the order message.
             errorMessages.Clear();
+            isValid = firstValid && secondValid;
 
             if (!firstValid)
             {
@@ -257,7 +271,7 @@ namespace TALRAREL.Mobile.Controls
                     entryTo.TextColor = Theme.GetColor(talrarelStyle.Input.DefaultValues.TextColor);
 
                     // Equal values are allowed; 3 and 3 give "3,3".
-                    inputValue = string.Format("{0},{1}", firstValue, secondValue);
+                    inputValue = string.Format(CultureInfo.InvariantCulture, "{0},{1}", firstValue, secondValue);
                 }
             }
 
