@@ -427,10 +427,7 @@ namespace TALRAREL.Mobile.Controls
                     {
                         ActionStack.BackgroundColor = GetColor(Theme.talrarelStyle.Roll.DefaultValues.ActionAreaBackgroundColor);
                     }
-                    if (AutoHideActionArea)
-                    {
-                        ActionStack.IsVisible = true;
-                    }
+                    ActionStack.IsVisible = true;
                 }
             }
             else { ActionStack.IsVisible = false; }
@@ -462,7 +459,10 @@ namespace TALRAREL.Mobile.Controls
             }
             // The index is checked again after the await because the list could change during the
             // 250 ms animation.
-            await Photos[PhotoIndex].Photo.ScaleTo(0.1, 250, Xamarin.Forms.Easing.Linear);
+            PhotoRollItem item = Photos[PhotoIndex];
+            await item.Photo.ScaleTo(0.1, 250, Xamarin.Forms.Easing.Linear);
+            PhotoIndex = Photos.IndexOf(item);
+            if (PhotoIndex < 0) { return; }
             // A limit of zero never used placeholders, so none are re-added after removal.
             RemovePhotoWOAnimation(PhotoIndex);
             if (MaxPhotos > 0)
@@ -470,9 +470,8 @@ namespace TALRAREL.Mobile.Controls
                 DisplayPlaceholder();
             }
 
-            // pre is a shared field that the last click handler overwrote. Callers calling
-            // RemovePhoto directly receive whatever pre last held, which may be null.
-            PhotoIconClicked?.Invoke(this, pre);
+            // The event carries the index this call removed.
+            PhotoIconClicked?.Invoke(this, new PhotoRollEventArgs { photoIndex = PhotoIndex });
         }
 
         internal void RemovePhotoWOAnimation(int PhotoIndex)
