@@ -356,7 +356,7 @@ namespace TALRAREL.Mobile.Controls
         /// <value><c>true</c> if this instance is border less; otherwise, <c>false</c>.</value>
         public bool IsBorderLess
         {
-            get => this.picker.IsBorderLess;
+            get => this.picker.IsBorderLess && !this.boxViewInputBorder.IsVisible;
             set
             {
                 // Three cases: borderless hides every border; BorderType None keeps the picker's
