@@ -109,6 +109,7 @@ namespace TALRAREL.Mobile.Controls
 			args.oValue = inputValue;
 			inputValue = switchControl.IsToggled.ToString();
 			args.nValue = inputValue;
+			SetValue(IsToggledProperty, switchControl.IsToggled);
 			RaiseEvent(this, args, talrarelBaseInputEvents.ValueChanged);
 
 			// The sender here is the inner switch, not this control.
