@@ -213,11 +213,13 @@ namespace TALRAREL.Mobile.Controls
         /// Gets or sets a value indicating whether this instance is border less.
         /// </summary>
         /// <value><c>true</c> if this instance is border less; otherwise, <c>false</c>.</value>
+        bool isBorderLess;
         public bool IsBorderLess
         {
-            get { return timepicker.IsBorderLess; }
+            get { return isBorderLess; }
             set
             {
+                isBorderLess = value;
                 // Borderless mode hides the drawn underline box; otherwise BorderType decides
                 // whether the box is shown.
                 if (value == true)
