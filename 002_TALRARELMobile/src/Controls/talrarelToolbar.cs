@@ -142,11 +142,11 @@ namespace TALRAREL.Mobile.Controls
             set
             {
                 iconsize = value;
-                // Each child is cast to talrarelIconTile, so a toolbar holding a button link
-                // throws here; the same holds for the other icon setters.
+                // Only icon tile children are updated; button links are skipped here and in the
+                // other icon setters.
                 foreach (View view in this.Children)
                 {
-                    ((talrarelIconTile)view).IconSize = iconsize;
+                    if (view is talrarelIconTile tile) tile.IconSize = iconsize;
                 }
                 // The toolbar is at least as tall as one icon, for example 25 by default.
                 this.MinimumHeightRequest = iconsize;
@@ -164,7 +164,7 @@ namespace TALRAREL.Mobile.Controls
                 iconbackgroundcolor = value;
                 foreach (View view in this.Children)
                 {
-                    ((talrarelIconTile)view).BackgroundColor = iconbackgroundcolor;
+                    if (view is talrarelIconTile tile) tile.BackgroundColor = iconbackgroundcolor;
                 }
             }
         }
@@ -180,7 +180,7 @@ namespace TALRAREL.Mobile.Controls
                 iconcolor = value;
                 foreach (View view in this.Children)
                 {
-                    ((talrarelIconTile)view).IconColor = iconcolor;
+                    if (view is talrarelIconTile tile) tile.IconColor = iconcolor;
                 }
             }
         }
@@ -196,7 +196,7 @@ namespace TALRAREL.Mobile.Controls
                 iconshape = value;
                 foreach (View view in this.Children)
                 {
-                    ((talrarelIconTile)view).TileShape = iconshape;
+                    if (view is talrarelIconTile tile) tile.TileShape = iconshape;
                 }
             }
         }
@@ -356,12 +356,12 @@ namespace TALRAREL.Mobile.Controls
         /// <param name="linkName">Name of the link.</param>
         public void RemoveLink(string linkName)
         {
-            // Every child is cast to talrarelIconTile; a button child throws. Matching ignores
+            // Only icon tile children are matched; button children are skipped. Matching ignores
             // case and removes only the first hit, and breaking right after removal avoids
             // changing the list while iterating it.
-            foreach (talrarelIconTile link in this.Children)
+            foreach (View child in this.Children)
             {
-                if (link.Tag.ToLower() == linkName.ToLower())
+                if (child is talrarelIconTile link && link.Tag.ToLower() == linkName.ToLower())
                 {
                     this.Children.Remove(link);
                     break;
