@@ -170,7 +170,7 @@ namespace TALRAREL.Mobile.Utils
         fa_BellSlash,
         [Description(Text = '\uF1F6')]
         fa_BellSlashO,
-        [Description(Text = '\uF1F6')]
+        [Description(Text = '\uF206')]
         fa_Bicycle,
         [Description(Text = '\uF1E5')]
         fa_Binoculars,
