@@ -20,7 +20,7 @@ namespace TALRAREL.Mobile.Utils
         static Task taskBackground;
         static CancellationTokenSource tokenSource;
         static TimeSpan timeSpanInterval;
-        bool isTaskRunning;
+        volatile bool isTaskRunning;
         bool isPauseRequested;
         public enum SystemModels
         {
@@ -71,13 +71,18 @@ namespace TALRAREL.Mobile.Utils
 
             // The busy flag stops the timer from starting a new run while one is still in
             // progress.
-            isTaskRunning = false;
-            taskBackground = Task.Run(() => {
-                isTaskRunning = true;
-                RunImmediately();
-                if (talrarelConfigurations.UseAssistant)
-                    RunAI();
-                isTaskRunning = false;
+            isTaskRunning = true;
+            taskBackground = Task.Run(async () => {
+                try
+                {
+                    RunImmediately();
+                    if (talrarelConfigurations.UseAssistant)
+                        await RunAIAsync();
+                }
+                finally
+                {
+                    isTaskRunning = false;
+                }
             }, cancellationToken);
 
             // The timer stops for good once cancelled; pausing only skips ticks while the timer
@@ -87,13 +92,19 @@ namespace TALRAREL.Mobile.Utils
                     return false;
                 if (!isTaskRunning && !isPauseRequested)
                 {
-                    taskBackground = Task.Run(() =>
+                    isTaskRunning = true;
+                    taskBackground = Task.Run(async () =>
                     {
-                        isTaskRunning = true;
-                        RunOnEveryTimeInterval();
-                        if (talrarelConfigurations.UseAssistant)
-                            RunAI();
-                        isTaskRunning = false;
+                        try
+                        {
+                            RunOnEveryTimeInterval();
+                            if (talrarelConfigurations.UseAssistant)
+                                await RunAIAsync();
+                        }
+                        finally
+                        {
+                            isTaskRunning = false;
+                        }
                     }, cancellationToken);
                 }
                 return true;
@@ -122,9 +133,21 @@ namespace TALRAREL.Mobile.Utils
         /// </summary>
         private async void RunAI()
         {
-            talrarelAssistantDAL dalAIIndex = new talrarelAssistantDAL();
-            await dalAIIndex.GetAIData();
-            dalAIIndex.Crawl();
+            await RunAIAsync();
+        }
+
+        private async Task RunAIAsync()
+        {
+            try
+            {
+                talrarelAssistantDAL dalAIIndex = new talrarelAssistantDAL();
+                await dalAIIndex.GetAIData();
+                dalAIIndex.Crawl();
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
         }
     }
 }
