@@ -29,7 +29,7 @@ namespace TALRAREL.Mobile.Utils
                 {
                     Url = new Uri(URL)
                 }.SendWebRequestAsync(new Dictionary<string, string>(), "", "", ContentDataType.JSON);
-                if (oWebResponse.IsSuccess)
+                if (oWebResponse.IsSuccess && oWebResponse.Response.ErrorCode == ErrorCodeEnum.OK)
                 {
                     isSuccess = true;
                     errorMessage = "";
