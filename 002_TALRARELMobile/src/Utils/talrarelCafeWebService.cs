@@ -91,9 +91,12 @@ namespace TALRAREL.Mobile.Utils
                     if (typeof(T) == typeof(object))
                     {
                         object oWebResponse = await responseMessage.Content.ReadAsByteArrayAsync();
-                        webResponse.IsSuccess = true;
+                        webResponse.IsSuccess = responseMessage.IsSuccessStatusCode;
                         webResponse.RawResponse = oWebResponse.ToString();
-                        webResponse.Response = (T)oWebResponse;
+                        if (webResponse.IsSuccess)
+                            webResponse.Response = (T)oWebResponse;
+                        else
+                            webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
                         return webResponse;
                     }
                     else
