@@ -42,8 +42,9 @@ namespace TALRAREL.Mobile.Utils
                 if (value > 0)
                 {
                     talrarelDatabaseLogDAL dalDatabaseLog = new talrarelDatabaseLogDAL();
-                    // Only ERROR entries are passed to the delete.
-                    dalDatabaseLog.DeleteLogs(value, talrarelLogType.ERROR);
+                    // Every log type is passed to the delete.
+                    foreach (talrarelLogType logType in Enum.GetValues(typeof(talrarelLogType)))
+                        dalDatabaseLog.DeleteLogs(value, logType);
                 }
             }
         }
