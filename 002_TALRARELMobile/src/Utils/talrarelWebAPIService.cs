@@ -109,8 +109,8 @@ namespace TALRAREL.Mobile.Utils
       {
         try
         {
-          // connectionProfile is only loaded on this path. When Url was set by the caller, the
-          // Basic-auth branch below reads database headers from an empty ConnectionProfile.
+          // connectionProfile is loaded here to resolve Url. The Basic-auth branch below loads it
+          // again, so its database headers are filled on every call.
           connectionProfile = dalConnectionProfile.GetDefaultProfile();
           if (connectionProfile != null)
           {
@@ -186,6 +186,7 @@ namespace TALRAREL.Mobile.Utils
             // example, user "a" with password "b" gives bytes 61 3A 62, which become "YTpi".
             byte[] byteArray = Encoding.GetEncoding("iso-8859-1").GetBytes(talrarelSession.UserName + ":" + talrarelSession.UserPassword);
             clientHttp.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(byteArray));
+            connectionProfile = dalConnectionProfile.GetDefaultProfile() ?? connectionProfile;
             clientHttp.DefaultRequestHeaders.Add("Database", connectionProfile.DatabaseName);
             clientHttp.DefaultRequestHeaders.Add("Server", connectionProfile.DatabaseServer);
             clientHttp.DefaultRequestHeaders.Add("CredentialName", connectionProfile.CredentialName);
@@ -651,7 +652,7 @@ namespace TALRAREL.Mobile.Utils
       {
         #region Request Headers
         // Header rules match the dictionary overload. Basic auth takes its database headers from
-        // connectionProfile, which is filled only when Url was resolved above.
+        // connectionProfile, which is loaded from the default profile on every call.
         if (Url.AbsoluteUri.Contains("MobileService"))
         {
           if (talrarelSession.IsCaldanexOneLogin)
@@ -662,6 +663,7 @@ namespace TALRAREL.Mobile.Utils
           {
             byte[] byteArray = Encoding.GetEncoding("iso-8859-1").GetBytes(talrarelSession.UserName + ":" + talrarelSession.UserPassword);
             clientHttp.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(byteArray));
+            connectionProfile = dalConnectionProfile.GetDefaultProfile() ?? connectionProfile;
             clientHttp.DefaultRequestHeaders.Add("Database", connectionProfile.DatabaseName);
             clientHttp.DefaultRequestHeaders.Add("Server", connectionProfile.DatabaseServer);
             clientHttp.DefaultRequestHeaders.Add("CredentialName", connectionProfile.CredentialName);
