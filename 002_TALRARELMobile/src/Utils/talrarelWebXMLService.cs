@@ -27,12 +27,12 @@ namespace TALRAREL.Mobile.Utils
                 {
                     // Url is rewritten in place, so calling this twice on the same instance
                     // appends the parameters again. The first pair yields "?&key=value", and
-                    // values are appended without escaping.
+                    // values are escaped before being appended.
                     Url = Url.Trim() + "?";
                 }
                 foreach (KeyValuePair<string, string> item in Params)
                 {
-                    Url = Url + "&" + item.Key + "=" + item.Value;
+                    Url = Url + "&" + item.Key + "=" + Uri.EscapeDataString(item.Value ?? string.Empty);
                 }
 
                 var httpClient = new HttpClient();
