@@ -208,6 +208,8 @@ namespace TALRAREL.Mobile.Views
                 // content is still shrinking.
                 Content.ScaleTo(1, 250, Easing.Linear);               
                 translatedX = translatedY = 0;                                
+                xOffset = yOffset = 0;
+                Content.TranslationX = Content.TranslationY = 0;
                 currentScale = 1;
                 if (StartAnchorX != 0)
                 {
@@ -323,11 +325,10 @@ namespace TALRAREL.Mobile.Views
                     case GestureStatus.Running:
                         if (EnableVerticalSwipe)
                         {
-                            // Vertically the translation from the previous update is applied
-                            // before the new total is stored, so the view runs one update behind
-                            // the finger.
-                            Content.TranslationY = translatedY;
+                            // Vertically the new total is stored and then applied, so the view
+                            // follows the finger.
                             translatedY = e.TotalY;
+                            Content.TranslationY = translatedY;
                         }
                         if (EnableHorizontalSwipe)
                         {
