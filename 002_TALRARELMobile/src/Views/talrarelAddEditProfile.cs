@@ -878,7 +878,7 @@ namespace TALRAREL.Mobile.Views
             this.entryDatabaseName.IsRequired = !this.IsAdvancedSecurity;
             this.entryDatabaseName.IsVisible = !this.IsAdvancedSecurity;
 
-            this.entryDatabaseServer.IsRequired = !this.IsAdvancedSecurity;
+            this.entryDatabaseServer.IsRequired = !this.IsAdvancedSecurity && !(this.connectionProfile != null && this.connectionProfile.IsCaldanexOne);
             this.entryDatabaseServer.IsVisible = !this.IsAdvancedSecurity;
 
             this.entryCredentialName.IsRequired = this.IsAdvancedSecurity;
