@@ -203,7 +203,8 @@ namespace TALRAREL.Mobile.Views
             {
                 PageIcon.IconClicked += (sender2, e2) =>
                 {
-                    if (ParentMasterDetail != null)
+                    // Once laid out, the handler attached in OnSizeAllocated takes over.
+                    if (!navigationLoaded && ParentMasterDetail != null)
                         ParentMasterDetail.IsPresented = !ParentMasterDetail.IsPresented;
                 };
             }
@@ -577,6 +578,7 @@ namespace TALRAREL.Mobile.Views
                     }
 
                     RemoveLayer(popupGrid);
+                    activePopups.Remove(popupGrid);
                     // Clearing actionAlert lets DisplayActionAlert open another alert after this
                     // one is tapped away.
                     actionAlert = null;
@@ -1050,6 +1052,7 @@ namespace TALRAREL.Mobile.Views
             await ((Grid)lookupview).Children[1].TranslateTo(ScreenSizeHelper.ScreenWidth, 0, 250);
 
             RemoveLayer(lookupview);
+            activePopups.Remove(lookupview);
         }
 
         /// <summary>
