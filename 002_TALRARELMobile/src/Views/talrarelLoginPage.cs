@@ -861,6 +861,13 @@ namespace TALRAREL.Mobile.Views
             {
                 this.HideMenu();
                 talrarelDatabaseLogging.SaveLog(ex.Message);
+                this.ShowLoading = false;
+                Util.PreventDoubleClick((View)this.buttonLogin, 0);
+                this.iconConfig.IsEnabled = true;
+                this.OnAuthenticationFailure?.Invoke((object)this, new AuthEventArgs()
+                {
+                    ErrorMessage = ex.Message
+                });
             }
         }
 
@@ -920,7 +927,8 @@ namespace TALRAREL.Mobile.Views
                 else
                 {
                     this.DisplayToast("No profiles found.");
-                    ((VisualElement)this.oneViewer).IsEnabled = false;
+                    if (this.oneViewer != null)
+                        ((VisualElement)this.oneViewer).IsEnabled = false;
                     this.iconConfig.IsEnabled = true;
                     await Task.Delay(TimeSpan.FromSeconds((double)talrarelConfigurations.ToastDuration));
                     this.OnAppearing();
@@ -1207,7 +1215,10 @@ namespace TALRAREL.Mobile.Views
             this.setupFingerprint = (talrarelFingerprintSetup)null;
             if (this.OnAuthenticationSuccess == null)
                 return;
-            this.OnAuthenticationSuccess((object)this, new EventArgs());
+            if (this.bForcePasswordChange)
+                this.ShowChangePasswordPopup();
+            else
+                this.OnAuthenticationSuccess((object)this, new EventArgs());
         }
 
         private void SetupFingerprint_Cancel(object sender, EventArgs e)
@@ -1220,7 +1231,10 @@ namespace TALRAREL.Mobile.Views
             this.setupFingerprint = (talrarelFingerprintSetup)null;
             if (this.OnAuthenticationSuccess == null)
                 return;
-            this.OnAuthenticationSuccess((object)this, new EventArgs());
+            if (this.bForcePasswordChange)
+                this.ShowChangePasswordPopup();
+            else
+                this.OnAuthenticationSuccess((object)this, new EventArgs());
         }
 
         protected override void OnSizeAllocated(double width, double height)
