@@ -767,6 +767,13 @@ namespace TALRAREL.Mobile.Views
             {
                 HideMenu();
                 talrarelDatabaseLogging.SaveLog(ex.Message);
+                talrarelSession.UserName = null;
+                talrarelSession.UserEmail = null;
+                talrarelSession.UserPassword = null;
+                talrarelSession.IsLoginValid = false;
+                talrarelSession.CurrentProfile = null;
+                ShowLoading = false;
+                Util.PreventDoubleClick(buttonLogin);
             }
         }
         internal static void ClearSession()
