@@ -93,9 +93,8 @@ namespace TALRAREL.Mobile.Views
 						if (isSent && checkboxDeleteLogs.IsChecked)
 						{
 							talrarelDatabaseLogDAL dal = new talrarelDatabaseLogDAL();
-							// Deletion is fixed to ERROR logs, whichever type the picker currently
-							// shows.
-							dal.DeleteLogs(talrarelDatabaseLogging.talrarelLogType.ERROR);
+							// Deletion follows the type the picker currently shows.
+							dal.DeleteLogs((talrarelDatabaseLogging.talrarelLogType)Enum.Parse(typeof(talrarelDatabaseLogging.talrarelLogType), pickerLogType.Items[pickerLogType.SelectedIndex]));
 							Navigation.PopAsync(true);
 						}
 						else if (!isSent)
