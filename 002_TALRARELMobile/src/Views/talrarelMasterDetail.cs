@@ -234,7 +234,7 @@ namespace TALRAREL.Mobile.Views
             // reports its own buttonName.
             bottombuttonsbar.OnToolbarLinkClicked += (o, e) =>
             {
-                if (OnBottomBarButtonClicked != null)
+                if (OnBottomBarButtonClicked != null && e.LinkName == buttonName)
                     OnBottomBarButtonClicked(this, new ToolbarItemClickedEventArgs() { Page = null, LinkName = buttonName });
             };
         }
