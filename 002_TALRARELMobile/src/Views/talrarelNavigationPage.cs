@@ -54,7 +54,7 @@ namespace TALRAREL.Mobile.Views
             // type name as its title.
             if (String.IsNullOrWhiteSpace(this.Title))
                 this.Title = this.GetType().Name;
-            NavigationPage.SetHasNavigationBar(this, hasNavigationBar);
+            SetHasNavigationBar(page, hasNavigationBar);
         }
 
         /// <summary>
