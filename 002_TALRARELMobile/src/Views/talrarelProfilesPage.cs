@@ -630,9 +630,9 @@ namespace TALRAREL.Mobile.Views
 
         private void EditIconClicked(ConnectionProfile connProfile)
         {
-            // A non-default profile is marked non-default before it is handed to the editor. This
-            // throws if no default profile exists.
-            if (dalConnectionProfile.GetDefaultProfile().ID != connProfile.ID)
+            // A non-default profile is marked non-default before it is handed to the editor. When
+            // no default profile exists, the profile is also marked non-default.
+            if (dalConnectionProfile.GetDefaultProfile()?.ID != connProfile.ID)
             {
                 connProfile.IsDefault = false;
             }
