@@ -249,6 +249,12 @@ namespace TALRAREL.Mobile.Views
                 {
                     switchFingerprint.IsToggled = userSetting.SettingValue.ToLower() == "true" ? true : false;
                 }
+                else
+                {
+                    switchFingerprint.Toggled -= SwitchFingerprint_Toggled;
+                    switchFingerprint.IsToggled = false;
+                    switchFingerprint.Toggled += SwitchFingerprint_Toggled;
+                }
 
             });
         }
