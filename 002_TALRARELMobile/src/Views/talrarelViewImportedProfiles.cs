@@ -937,6 +937,7 @@ namespace TALRAREL.Mobile.Views
             {
                 if (item != profile)
                 {
+                    item.IsDefault = false;
                     dalConnectionProfile.Save(item);
                 }
             }
