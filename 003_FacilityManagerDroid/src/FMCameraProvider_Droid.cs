@@ -210,6 +210,11 @@ namespace FacilityManager.Droid
         // Decoded again from the file so the stamp sits on the rotated image; it must be mutable
         // for the Canvas.
         bmpOriginal = BitmapFactory.DecodeFile(filePath, new BitmapFactory.Options { InMutable = true, InJustDecodeBounds = false });
+        if (bmpOriginal == null)
+        {
+          taskCompletionSource.TrySetException(new Exception("Unexpected error"));
+          return;
+        }
         Canvas canvas = new Canvas(bmpOriginal);
 
         Paint mPaint = new Paint();
