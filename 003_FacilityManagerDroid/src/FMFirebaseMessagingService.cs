@@ -28,8 +28,8 @@ namespace FacilityManager.Droid
           intent.PutExtra(key, data[key]);
         }
 
-        // Request code 0 is the same every time, and OneShot makes the intent usable only once.
-        var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+        // The request code follows the notification ID, and OneShot makes the intent usable only once.
+        var pendingIntent = PendingIntent.GetActivity(this, notificationID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
         var builder = new NotificationCompat.Builder(this, "fm_notifications")
             .SetSmallIcon(Resource.Drawable.icon)
