@@ -89,7 +89,7 @@ namespace FacilityManager.Droid
       if (requestCode != PERMISSION_REQUEST_CODE) return;
       if (tcs == null) return;
 
-      var sent = true;
+      var sent = grantResults.Length > 0;
 
       for (int i = 0; i < permissions.Length; i++)
       {
@@ -100,7 +100,7 @@ namespace FacilityManager.Droid
           sent = false;
       }
 
-      // True only when every permission in the result was granted; an empty result counts as true.
+      // True only when every permission in the result was granted; an empty result counts as false.
       tcs.TrySetResult(sent);
     }
 
