@@ -40,6 +40,11 @@ namespace Android.App
 
         public Window Window => window ??= new Window(this);
 
+        /// <summary>
+        /// The host keeps no focus across the window, so no view has it.
+        /// </summary>
+        public View CurrentFocus => null;
+
         public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
 
         public bool IsFinishing { get; private set; }

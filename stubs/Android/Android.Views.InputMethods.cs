@@ -40,9 +40,10 @@ namespace Android.Views.InputMethods
             return wasShown;
         }
 
-        public void ShowSoftInputFromInputMethod(IBinder token, ShowFlags flags)
+        public bool ShowSoftInput(View view, ShowFlags flags)
         {
             IsSoftInputShown = true;
+            return true;
         }
     }
 }

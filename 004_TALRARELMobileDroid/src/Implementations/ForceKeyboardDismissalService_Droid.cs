@@ -15,8 +15,8 @@ namespace TALRAREL.Mobile.Droid.Implementations
             InputMethodManager manager = InputMethodManager.FromContext(talrarelCurrentActivity.Current.Activity.ApplicationContext);
 
 
-            // ImplicitOnly hides the keyboard only if it was not opened explicitly by the user.
-            manager.HideSoftInputFromWindow(talrarelCurrentActivity.Current.Activity.Window.DecorView.WindowToken, HideSoftInputFlags.ImplicitOnly);
+            // None hides the keyboard even if it was opened explicitly by the user.
+            manager.HideSoftInputFromWindow(talrarelCurrentActivity.Current.Activity.Window.DecorView.WindowToken, HideSoftInputFlags.None);
 
             // AdjustNothing keeps the layout from resizing or panning while the keyboard stays
             // hidden.
@@ -28,7 +28,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             InputMethodManager manager = InputMethodManager.FromContext(talrarelCurrentActivity.Current.Activity.ApplicationContext);
 
 
-            manager.ShowSoftInputFromInputMethod(talrarelCurrentActivity.Current.Activity.Window.DecorView.WindowToken, ShowFlags.Implicit);
+            manager.ShowSoftInput(talrarelCurrentActivity.Current.Activity.CurrentFocus ?? talrarelCurrentActivity.Current.Activity.Window.DecorView, ShowFlags.Implicit);
 
             // AdjustPan lets the window pan so the focused field stays visible above the keyboard.
             talrarelCurrentActivity.Current.Activity.Window.SetSoftInputMode(SoftInput.AdjustPan);
