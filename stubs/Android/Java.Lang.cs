@@ -67,6 +67,10 @@ namespace Java.Lang
         }
     }
 
+    public class RuntimeException : Throwable
+    {
+    }
+
     public static class JavaSystem
     {
         /// <summary>

@@ -149,7 +149,14 @@ namespace TALRAREL.Mobile.Droid.Implementations
             {
                 if (mediaRecorder != null)
                 {
-                    mediaRecorder.Stop();
+                    try
+                    {
+                        mediaRecorder.Stop();
+                    }
+                    catch (Java.Lang.RuntimeException ex)
+                    {
+                        talrarelDatabaseLogging.SaveLog("talrarelAudioRecorder.Droid: StopRecording, " + ex.Message, talrarelDatabaseLogging.talrarelLogType.ERROR);
+                    }
                     mediaRecorder.Reset();
                     mediaRecorder.Release();
                     mediaRecorder = null;
@@ -239,7 +246,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
 
         void ActivityAudio_PermissionResult(object sender, PermissionResultEventArgs e)
         {
-            IsMicrophoneAvailable = e.GrantResults[0] == Permission.Granted ? true : false;
+            IsMicrophoneAvailable = ContextCompat.CheckSelfPermission(talrarelCurrentActivity.Current.Activity, Manifest.Permission.RecordAudio) == Permission.Granted;
         }
 
         void CheckPermission()
