@@ -132,8 +132,13 @@ namespace TALRAREL.Mobile.Droid.Implementations
                 {
 
                     string id = AndroidProvider.DocumentsContract.GetDocumentId(uri);
+                    if (id.StartsWith("raw:", StringComparison.Ordinal))
+                        return id.Substring(4);
+                    long numericId;
+                    if (!long.TryParse(id, out numericId))
+                        return GetDataColumn(context, uri, null, null);
                     AndroidNet.Uri contentUri = AndroidContent.ContentUris.WithAppendedId(
-                        AndroidNet.Uri.Parse("content://downloads/public_downloads"), long.Parse(id));
+                        AndroidNet.Uri.Parse("content://downloads/public_downloads"), numericId);
 
                     return GetDataColumn(context, contentUri, null, null);
                 }
