@@ -120,8 +120,9 @@ namespace TALRAREL.Mobile.Droid.Implementations
 
         private void ActivityVoice_PermissionResult(object sender, PermissionResultEventArgs e)
         {
-            // Only the first grant result is read.
-            isMicrophoneAvailable = e.GrantResults[0] == Android.Content.PM.Permission.Granted ? true : false;
+            // The microphone permission is read from the system, whichever request completed.
+            isMicrophoneAvailable = ContextCompat.CheckSelfPermission(activityVoice,
+                Manifest.Permission.RecordAudio) == Android.Content.PM.Permission.Granted;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsMicrophoneAvailable)));
         }
 
