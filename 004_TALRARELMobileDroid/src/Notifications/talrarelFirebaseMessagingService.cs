@@ -84,7 +84,7 @@ namespace TALRAREL.Mobile.Droid.Notifications
                     intent.PutExtra(sData, data[sData]);
                 }
 
-                PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+                PendingIntent pendingIntent = PendingIntent.GetActivity(this, iNotificationID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
                 string sChannelID = "default";
                 string sChannelName = "default";
@@ -120,7 +120,10 @@ namespace TALRAREL.Mobile.Droid.Notifications
                     notificationBuilder.SetVibrate(new long[] { 1000, 1000, 1000 });
                 }
 
-                if (string.IsNullOrWhiteSpace(icon))
+                int iIconID = string.IsNullOrWhiteSpace(icon) ? 0 : Resources.GetIdentifier(icon, "drawable", PackageName);
+                if (iIconID > 0)
+                    notificationBuilder.SetSmallIcon(iIconID);
+                else
                 {
                     if (Resource.Drawable.notificationicon > 0)
                     {
