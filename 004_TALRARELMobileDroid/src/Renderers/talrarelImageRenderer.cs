@@ -150,7 +150,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                         if (((talrarelImage)Element).CornerRadius > 0)
                         {
                             float cornerRadius = ((talrarelImage)Element).CornerRadius;
-                            path.AddRoundRect(new RectF(0, 0, System.Math.Min(Width, Height), System.Math.Min(Width, Height)), cornerRadius, cornerRadius, Path.Direction.Ccw);
+                            path.AddRoundRect(new RectF(0, 0, Width, Height), cornerRadius, cornerRadius, Path.Direction.Ccw);
                         }
                         else
                         {
