@@ -90,7 +90,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
             {
                 SetHorizontalTextAlignment(element);
             }
-            if (e.PropertyName == "NullableTime")
+            if (e.PropertyName == "NullableTime" || e.PropertyName == "Time")
             {
                 SetNullableText(element);
             }
@@ -253,10 +253,8 @@ namespace TALRAREL.Mobile.Droid.Renderers
                 }
                 else
                 {
-                    // A cached selectedTime wins over element.Time, so the text comes from the
-                    // time computed most recently, not necessarily the current Time value.
-                    if (string.IsNullOrEmpty(selectedTime))
-                        GetSelectedTime(element.Time.Hours, element.Time.Minutes);
+                    // The text is always computed from the element's current Time value.
+                    GetSelectedTime(element.Time.Hours, element.Time.Minutes);
                     Control.Text = selectedTime;
                 }
             }
