@@ -44,10 +44,11 @@ namespace TALRAREL.Mobile.Droid.Renderers
                     }
                     else if (!element.Uri.StartsWith("http"))
                     {
+                        this.Control.Settings.AllowFileAccess = true;
                         this.Control.Settings.BuiltInZoomControls = true;
                         this.Control.Settings.LoadWithOverviewMode = true;
                         this.Control.Settings.UseWideViewPort = true;
-                        this.Control.LoadUrl(string.Format("file:///{0}", System.Net.WebUtility.UrlEncode(element.Uri)));
+                        this.Control.LoadUrl(APIDroid.Net.Uri.FromFile(new Java.IO.File(element.Uri)).ToString());
                     }
                 }
 
