@@ -341,7 +341,7 @@ namespace TALRAREL.Mobile.Droid.Utils
 
                 string strQuery = NewtonsoftUtil<Dictionary<string, string>>.SerializeObject(MaskSecrets(query));
                 string strFragment = NewtonsoftUtil<Dictionary<string, string>>.SerializeObject(MaskSecrets(fragment));
-                var strLog = $"URL: {url}; Query: {strQuery}; Fragment: {strFragment}\n";
+                var strLog = $"URL: {url.GetLeftPart(UriPartial.Path)}; Query: {strQuery}; Fragment: {strFragment}\n";
 
                 talrarelConfigurations.CaldanexOneLogs.Add(strLog);
 
@@ -489,9 +489,9 @@ namespace TALRAREL.Mobile.Droid.Utils
 
                 alertDialog.Dismiss();
 
-                // The password is saved for this host and realm. The next challenge for them will
-                // prefill the name and show the failure message.
-                WebViewDatabase.GetInstance(activity).SetHttpAuthUsernamePassword(sHost, sRealm, editTextUserName.Text, editTextPassword.Text);
+                // The name is saved for this host and realm, and the password only when remember me
+                // is ticked. The next challenge for them will prefill the name and show the failure message.
+                WebViewDatabase.GetInstance(activity).SetHttpAuthUsernamePassword(sHost, sRealm, editTextUserName.Text, checkBoxRememberMe.Checked ? editTextPassword.Text : "");
                 httpAuthHandler.Proceed(editTextUserName.Text, editTextPassword.Text);
             }
 
