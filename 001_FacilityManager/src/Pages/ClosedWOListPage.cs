@@ -742,13 +742,13 @@ namespace FacilityManager.Pages
             // throw.
             var oldVal = e.OldTextValue == null ? "" : e.OldTextValue;
             var newVal = e.NewTextValue == null ? "" : e.NewTextValue;
-            // When the text gets shorter or stays the same length, the filter can only become
-            // looser, so only the hidden rows are checked again. When the text gets longer, it can
-            // only become stricter, so only the shown rows are checked. A paste that replaces the
-            // text with text of the same length goes down the loosening path.
+            // When the text gets shorter or stays the same length, it may be a different term, so
+            // all hidden rows are restored and the whole list is filtered again. When the text
+            // gets longer, it can only become stricter, so only the shown rows are checked.
             if (oldVal.Length >= newVal.Length)
             {
-                ApplyFilter(checkTrashcan: true);
+                RestoreSearchTrash();
+                ApplyFilter();
             }
             else
             {
