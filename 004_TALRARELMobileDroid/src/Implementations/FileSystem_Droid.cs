@@ -240,7 +240,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
                 }
 
                 // OneShot: the notification's intent can be used only once.
-                PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 0, openFileIntent, PendingIntentFlags.OneShot);
+                PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 0, openFileIntent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
                 // Creating the channel on every call is harmless; an existing channel keeps its
                 // current settings.
