@@ -343,9 +343,12 @@ namespace TALRAREL.Mobile.Utils
           {
             object byteArray = await responseMessage.Content.ReadAsByteArrayAsync();
 
-            webResponse.IsSuccess = true;
+            webResponse.IsSuccess = responseMessage.IsSuccessStatusCode;
             webResponse.RawResponse = byteArray.ToString();
-            webResponse.Response = (T)byteArray;
+            if (webResponse.IsSuccess)
+              webResponse.Response = (T)byteArray;
+            else
+              webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
             return webResponse;
           }
 
@@ -808,9 +811,12 @@ namespace TALRAREL.Mobile.Utils
           {
             object byteArray = await responseMessage.Content.ReadAsByteArrayAsync();
 
-            webResponse.IsSuccess = true;
+            webResponse.IsSuccess = responseMessage.IsSuccessStatusCode;
             webResponse.RawResponse = byteArray.ToString();
-            webResponse.Response = (T)byteArray;
+            if (webResponse.IsSuccess)
+              webResponse.Response = (T)byteArray;
+            else
+              webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
             return webResponse;
           }
 
