@@ -34,6 +34,15 @@ namespace FacilityManager.Tests.Jobs
         {
             using var server = ServerProcess.Start();
             using var device = AttachmentTests.OpenWorkOrder(server, "bob@acme.example", "Start");
+            // A vendor picked and then cancelled is not saved.
+            PMTests.Tap(device, "Label: Vendor", 1);
+            PMTests.Tap(device, "Tap area: Vendor");
+            PMTests.Tap(device, "Rapid Plumbing Co.");
+            PMTests.Tap(device, "Label: Vendor", 1);
+            PMTests.Tap(device, "Label: Vendor", 1);
+            Assert.Contains("Label: No vendor", PMTests.Tap(device, "Label: Save"));
+            Assert.Equal(0, (long)server.Data()["workOrders"].First(w => (long)w["ID"] == 1003)["VendorId"]);
+
             PMTests.Tap(device, "Label: Vendor", 1);
             PMTests.Tap(device, "Tap area: Vendor");
             PMTests.Tap(device, "Rapid Plumbing Co.");

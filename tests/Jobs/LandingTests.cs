@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -80,6 +82,10 @@ namespace FacilityManager.Tests.Jobs
             screen = device.Do("pick " + device.Item("Select Item Type") + " Air filter");
             Assert.Matches(@"Label: Total Quantity\n\[\d+\] Label: 0\n", screen);
             Assert.DoesNotContain("Row: WO #1002", screen);
+            // A From date picked without a new search leaves the searched week in place.
+            device.Do("pick " + device.Item("DatePicker:") + " " + DateTime.Today.AddDays(-14).ToString("M/d/yyyy", CultureInfo.InvariantCulture));
+            screen = device.Do("pick " + device.Item("Select Item Type") + " LED bulb");
+            Assert.Matches(@"Label: Total Quantity\n\[\d+\] Label: 4\n", screen);
         }
 
         [Fact]

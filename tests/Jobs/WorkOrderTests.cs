@@ -74,6 +74,10 @@ namespace FacilityManager.Tests.Jobs
             screen = device.Do("type " + device.Item("(Search)") + " drain");
             Assert.Contains("| 1005 |", screen);
             Assert.DoesNotContain("| 1004 |", screen);
+            // Another word of the same length searches afresh.
+            screen = device.Do("type " + device.Item("(Search)") + " blind");
+            Assert.Contains("| 1004 |", screen);
+            Assert.DoesNotContain("| 1005 |", screen);
         }
 
         [Fact]
