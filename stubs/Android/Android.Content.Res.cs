@@ -1,5 +1,5 @@
 // Stand-in for the Android host (Mono.Android), namespace Android.Content.Res: the device's display metrics
-// and the one framework dimension 004 asks for, and the app's assets read from the folder "assets" under
+// and the one framework dimension TALRAREL.Mobile.Droid asks for, and the app's assets read from the folder "assets" under
 // AndroidHost.AppDirectory.
 using System;
 using System.Collections.Generic;

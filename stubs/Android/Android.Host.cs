@@ -1,4 +1,4 @@
-// Stand-in for the Android host: the system side of the stand-in, which nothing in 003/004 calls. The program
+// Stand-in for the Android host: the system side of the stand-in, which nothing in the Android projects calls. The program
 // that plays the device (stubs/Device, the tests) sets here what Android would know (the app's folder, the
 // package, the permissions the user allows, device facts), reads what the app asked of the system
 // (activities started, notifications, toasts, dialogs, exit), and does the system's part for the user's

@@ -1,5 +1,5 @@
 // Stand-in for the Android host (Mono.Android), namespace Android.OS: device facts (from AndroidHost), the
-// storage folders under the app's folder, Bundle (a key/value map), and the few OS objects 003/004 touch.
+// storage folders under the app's folder, Bundle (a key/value map), and the few OS objects the Android projects touch.
 using System;
 using System.Collections.Generic;
 using System.Linq;

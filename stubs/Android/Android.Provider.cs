@@ -65,7 +65,7 @@ namespace Android.Provider
     }
 
     /// <summary>
-    /// Imported with "using static" by 003; nothing of it is used.
+    /// Imported with "using static" by FacilityManager.Droid; nothing of it is used.
     /// </summary>
     public class CallLog : Java.Lang.Object
     {

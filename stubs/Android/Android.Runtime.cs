@@ -1,4 +1,4 @@
-// Stand-in for the Android host (Mono.Android), namespace Android.Runtime: the binding attributes 003/004
+// Stand-in for the Android host (Mono.Android), namespace Android.Runtime: the binding attributes the Android projects
 // carry, the resource id refresh the designers call, and the object that wraps a Java array.
 using System;
 using System.Reflection;

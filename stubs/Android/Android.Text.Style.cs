@@ -1,4 +1,4 @@
-// Stand-in for the Android host (Mono.Android), namespace Android.Text.Style: the span bases that 004's
+// Stand-in for the Android host (Mono.Android), namespace Android.Text.Style: the span bases that TALRAREL.Mobile.Droid's
 // typeface span derives from, and the bold/italic and underline spans; they mark text, nothing is drawn.
 namespace Android.Text.Style
 {

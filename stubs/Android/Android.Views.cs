@@ -1,7 +1,7 @@
 // Stand-in for the Android host (Mono.Android), namespace Android.Views: the view tree (views keep their
 // properties, parent and children; Layout sets their frame and calls OnSizeChanged/OnLayout; Draw calls
 // OnDraw and draws the children), windows with a decor view that holds the content frame, and the event,
-// menu and flag types 003/004 use, and touches given to a view's Touch listeners.
+// menu and flag types the Android projects use, and touches given to a view's Touch listeners.
 using System;
 using System.Collections.Generic;
 using Android.Content;

@@ -1,4 +1,4 @@
-// Stand-in for the Android host (Mono.Android), namespace Android.Widget: the widgets 003/004 create or get as
+// Stand-in for the Android host (Mono.Android), namespace Android.Widget: the widgets the Android projects create or get as
 // renderer controls; they keep their text, colours, sizes and state. Toasts go to AndroidHost.Toasts.
 using System;
 using Android.Content;

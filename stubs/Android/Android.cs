@@ -1,5 +1,5 @@
 // Stand-in for the Android host (Mono.Android), namespace Android: the manifest permission names and the
-// framework resource ids that 003/004 use.
+// framework resource ids that the Android projects use.
 namespace Android
 {
     public sealed class Manifest

@@ -1,4 +1,4 @@
-// Stand-in for the Android host (Mono.Android), namespace Java.Interop: imported by 004 but nothing of it is
+// Stand-in for the Android host (Mono.Android), namespace Java.Interop: imported by TALRAREL.Mobile.Droid but nothing of it is
 // used, so it holds only the export attribute.
 using System;
 

@@ -1,5 +1,5 @@
 // Stand-in for the Android host (Mono.Android), namespace Java.Lang: the root object of every Android type,
-// character sequences, class handles, Throwable and the two system calls 003/004 make.
+// character sequences, class handles, Throwable and the two system calls the Android projects make.
 using System;
 using Android.Host;
 

@@ -9,7 +9,7 @@ namespace FacilityManager.Tests.Support
     /// <summary>
     /// For the tests that call the app's and framework's classes in this process: Xamarin.Forms started
     /// on the Android stand-in, as the launcher activity does, so the [assembly: Dependency] classes of
-    /// 003 and 004 serve DependencyService, in an app folder of this test run.
+    /// the Android projects serve DependencyService, in an app folder of this test run.
     /// </summary>
     public static class Platform
     {
@@ -25,7 +25,7 @@ namespace FacilityManager.Tests.Support
                     return;
                 AppDirectory = Directory.CreateTempSubdirectory("fm-tests-").FullName;
                 Environment.SetEnvironmentVariable("FM_APP_DIR", AppDirectory);
-                // The test assembly names no type of 003/004, so nothing loads them for DependencyService.
+                // The test assembly names no type of the Android projects, so nothing loads them for DependencyService.
                 System.Reflection.Assembly.Load("FacilityManager.Droid");
                 System.Reflection.Assembly.Load("TALRAREL.Mobile.Droid");
                 var activity = new Android.App.Activity();

@@ -1,4 +1,4 @@
-// Stand-in for the Xamarin.Forms Android platform: members 003/004 need that the rest of this folder lacks.
+// Stand-in for the Xamarin.Forms Android platform: members the Android projects need that the rest of this folder lacks.
 // The renderer of an Editor: an EditText holding its text.
 using Android.Content;
 using Android.Widget;

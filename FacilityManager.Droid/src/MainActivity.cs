@@ -30,7 +30,7 @@ namespace FacilityManager.Droid
     {
       base.OnCreate(savedInstanceState);
 
-      // 003's services find the activity through Plugin.CurrentActivity, 004's through
+      // FacilityManager.Droid's services find the activity through Plugin.CurrentActivity, TALRAREL.Mobile.Droid's through
       // talrarelCurrentActivity (set up by the base class).
       CrossCurrentActivity.Current.Init(this, savedInstanceState);
       Xamarin.Essentials.Platform.Init(this, savedInstanceState);
