@@ -206,7 +206,7 @@ namespace FacilityManager.Droid
         }
         // Device local time in the current culture's format, e.g. "[1/2/2024 3:04:05 PM]".
         DateTime time = DateTime.Now;
-        string txtToSensor = location + "[" + time.ToShortDateString() + " " + time.ToLongTimeString() + "]";
+        string stampText = location + "[" + time.ToShortDateString() + " " + time.ToLongTimeString() + "]";
         // Decoded again from the file so the stamp sits on the rotated image; it must be mutable
         // for the Canvas.
         bmpOriginal = BitmapFactory.DecodeFile(filePath, new BitmapFactory.Options { InMutable = true, InJustDecodeBounds = false });
@@ -231,7 +231,7 @@ namespace FacilityManager.Droid
         txtPaint.TextSize = 20;
         txtPaint.TextAlign = Android.Graphics.Paint.Align.Left;
         Android.Graphics.Rect textRect = new Android.Graphics.Rect();
-        txtPaint.GetTextBounds(txtToSensor, 0, txtToSensor.Length, textRect);
+        txtPaint.GetTextBounds(stampText, 0, stampText.Length, textRect);
 
         Paint cornerPaint = new Paint();
         cornerPaint.Color = new Color(255, 255, 255);
@@ -242,7 +242,7 @@ namespace FacilityManager.Droid
         RectF rect = new RectF(textRect.Height() - 2, bmpOriginal.Height - 2 * textRect.Height(), textRect.Height() + textRect.Right + 2, bmpOriginal.Height - textRect.Height() + 4);
 
         canvas.DrawRoundRect(rect, 4, 4, cornerPaint);
-        canvas.DrawText(txtToSensor, textRect.Height(), bmpOriginal.Height - textRect.Height(), txtPaint);
+        canvas.DrawText(stampText, textRect.Height(), bmpOriginal.Height - textRect.Height(), txtPaint);
 
         using (MemoryStream stream = new MemoryStream())
         {
@@ -317,8 +317,8 @@ namespace FacilityManager.Droid
     private static string GetActualPathFromFile(Android.Net.Uri uri)
     {
       bool isKitKat = (int)Android.OS.Build.VERSION.SdkInt >= 19;
-      var cont = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
-      if (isKitKat && Android.Provider.DocumentsContract.IsDocumentUri(cont, uri))
+      var activity = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
+      if (isKitKat && Android.Provider.DocumentsContract.IsDocumentUri(activity, uri))
       {
 
         if (IsExternalStorageDocument(uri))
@@ -340,7 +340,7 @@ namespace FacilityManager.Droid
           // The document ID has to be numeric here, or long.Parse throws.
           var contentUri = Android.Content.ContentUris.WithAppendedId(Android.Net.Uri.Parse("content://downloads/public_downloads"), long.Parse(id));
 
-          return GetDataColumn(cont, contentUri, null, null);
+          return GetDataColumn(activity, contentUri, null, null);
         }
         else if (IsMediaDocument(uri))
         {
@@ -360,7 +360,7 @@ namespace FacilityManager.Droid
           var selection = "_id=?";
           var selectionArgs = new string[] { split[1] };
 
-          return GetDataColumn(cont, contentUri, selection, selectionArgs);
+          return GetDataColumn(activity, contentUri, selection, selectionArgs);
         }
       }
       else if ("content".Equals(uri.Scheme, StringComparison.OrdinalIgnoreCase))
@@ -369,7 +369,7 @@ namespace FacilityManager.Droid
         if (IsGooglePhotosUri(uri))
           return uri.LastPathSegment;
 
-        return GetDataColumn(cont, uri, null, null);
+        return GetDataColumn(activity, uri, null, null);
       }
       // File
       else if ("file".Equals(uri.Scheme, StringComparison.OrdinalIgnoreCase))

@@ -89,7 +89,7 @@ namespace FacilityManager.Droid
       if (requestCode != PERMISSION_REQUEST_CODE) return;
       if (tcs == null) return;
 
-      var sent = grantResults.Length > 0;
+      var allGranted = grantResults.Length > 0;
 
       for (int i = 0; i < permissions.Length; i++)
       {
@@ -97,11 +97,11 @@ namespace FacilityManager.Droid
           return;
 
         if (grantResults[i] != Permission.Granted)
-          sent = false;
+          allGranted = false;
       }
 
       // True only when every permission in the result was granted; an empty result counts as false.
-      tcs.TrySetResult(sent);
+      tcs.TrySetResult(allGranted);
     }
 
     /// <summary>

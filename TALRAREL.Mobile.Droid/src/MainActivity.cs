@@ -48,7 +48,7 @@ namespace TALRAREL.Mobile.Droid
     /// Request code reserved for the web view file chooser. Any other request code is treated as
     /// not belonging to the chooser.
     /// </summary>
-    internal static int WEBVIEWFILECHOOSER_RESULTCODE = 1;
+    internal static int WEBVIEWFILECHOOSER_REQUESTCODE = 1;
     internal IValueCallback iValueCallBack;
 
     protected override void OnCreate(Bundle savedInstanceState)
@@ -72,7 +72,7 @@ namespace TALRAREL.Mobile.Droid
       // handling below.
       ActivityResult(this, new ActivityResultEventArgs { RequestCode = requestCode, ResultCode = resultCode, Data = data });
 
-      if (requestCode == WEBVIEWFILECHOOSER_RESULTCODE)
+      if (requestCode == WEBVIEWFILECHOOSER_REQUESTCODE)
       {
         // Without a prepared image path or a waiting callback there is nothing to answer, so the
         // result is dropped.

@@ -510,8 +510,8 @@ namespace FacilityManager.DAL
         public void DeleteOrKeepPMTemplateDocsOnPMDelete(long pmID)
         {
             PMDAL dal = new PMDAL();
-            var pmResponse = dal.GetPM(pmID);
-            var pmTempDetailIDs = pmResponse.Details.Where(d => d.PMTemplateDetailId > 0).Select(d => d.PMTemplateDetailId).GroupBy(did => did).Select(grp => grp.First());
+            var pm = dal.GetPM(pmID);
+            var pmTempDetailIDs = pm.Details.Where(d => d.PMTemplateDetailId > 0).Select(d => d.PMTemplateDetailId).GroupBy(did => did).Select(grp => grp.First());
             if (pmTempDetailIDs != null)
             {
                 foreach (long pmTemplateDetailID in pmTempDetailIDs)

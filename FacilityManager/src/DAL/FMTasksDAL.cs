@@ -779,10 +779,10 @@ namespace FacilityManager.DAL
                 IsSyncing = true;
 
                 //GCConf Pull
-                SetupDAL setup = new SetupDAL();
-                if (!setup.SetupExists())
+                SetupDAL setupDAL = new SetupDAL();
+                if (!setupDAL.SetupExists())
                 {
-                    var setupResponse = await setup.PullSetup();
+                    var setupResponse = await setupDAL.PullSetup();
                     if (setupResponse.AuthenticationRequired)
                     {
                         response.AuthenticationRequired = true;
@@ -919,11 +919,11 @@ namespace FacilityManager.DAL
 
                 MessagingCenter.Send(this, SYNC_PROGRESS_UPDATE, new SyncProgressUpdate { Progress = -1, Message = Locale.load_check });
                 //Update LastServerPing
-                Setup syncingSetup = setup.GetSetupBase();
+                Setup syncingSetup = setupDAL.GetSetupBase();
                 // The ping time is stored before the ping request, so it is recorded even if the
                 // request then fails.
                 syncingSetup.LastServerPing = DateTime.Now;
-                setup.InsertOrReplace(syncingSetup);
+                setupDAL.InsertOrReplace(syncingSetup);
 
                 //Before compiling local via webservice, the sync api should give you a list of all tasks by tasktype, id, and metaUpdate
                 //That list should be compared to the local list of tasks that do not already have a dirtyflag

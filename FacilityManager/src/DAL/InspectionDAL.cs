@@ -137,10 +137,10 @@ namespace FacilityManager.DAL
                     // Negative IDs mark rows created only on the device. They are read before the
                     // wipe so that they can be restored after it.
                     changedInspectionDetails = Table<InspectionDetail>().Where(det => det.ID < 0).ToList();
-                    List<long> affectedPMIds = changedInspectionDetails.Select(det => det.CommInspectionId).ToList();
+                    List<long> affectedInspectionIds = changedInspectionDetails.Select(det => det.CommInspectionId).ToList();
                     // Only inspections that own an unposted detail are kept. An inspection with
                     // only local labor or signatures is not restored here.
-                    changedInspections = Table<Inspection>().Where(pm => affectedPMIds.Contains(pm.ID)).ToList();
+                    changedInspections = Table<Inspection>().Where(insp => affectedInspectionIds.Contains(insp.ID)).ToList();
                     changedInspectionSignatures = Table<Signature>().Where(sig => sig.RecordId < 0 && sig.Type == PointerTypeEnum.CommInspection).ToList();
                     changedInspectionLabors = Table<InspectionLabor>().Where(l => l.ID < 0).ToList();
                 }
@@ -160,15 +160,15 @@ namespace FacilityManager.DAL
                 {
                     // Restoring through Save here, instead of through SaveInspectionLocal, avoids
                     // opening a second transaction inside the one held here.
-                    foreach (var Inspection in changedInspections)
+                    foreach (var insp in changedInspections)
                     {
-                        Save(Inspection, true);
+                        Save(insp, true);
                     }
 
-                    foreach (var pmdetail in changedInspectionDetails)
+                    foreach (var detail in changedInspectionDetails)
                     {
                         // Restored details are saved with modified set to false.
-                        SaveInspectionDetailLocal(pmdetail, false);
+                        SaveInspectionDetailLocal(detail, false);
                     }
 
                     sDAL.InsertOrReplaceAll(changedInspectionSignatures);
@@ -328,26 +328,26 @@ namespace FacilityManager.DAL
 
                 // Every item is cast to Inspection. Any other model type in the list throws, and
                 // that failure is caught below.
-                foreach (Inspection pm in insps)
+                foreach (Inspection insp in insps)
                 {
-                    if (pm.Documents != null)
+                    if (insp.Documents != null)
                     {
-                        foreach (Attachment doc in pm.Documents)
+                        foreach (Attachment doc in insp.Documents)
                         {
                             aDAL.SaveDocument(doc);
                         }
                     }
 
-                    if (pm.Signatures != null && pm.Signatures.Count > 0)
+                    if (insp.Signatures != null && insp.Signatures.Count > 0)
                     {
-                        base.InsertOrReplaceAll(pm.Signatures);
+                        base.InsertOrReplaceAll(insp.Signatures);
                     }
 
-                    if (pm.Details != null)
+                    if (insp.Details != null)
                     {
-                        base.InsertOrReplaceAll(pm.Details);
+                        base.InsertOrReplaceAll(insp.Details);
 
-                        foreach (var detail in pm.Details)
+                        foreach (var detail in insp.Details)
                         {
                             if (detail.AsusrddfId > 0 && detail.OneToManyData != null)
                             {
@@ -372,16 +372,16 @@ namespace FacilityManager.DAL
                         }
                     }
 
-                    if (pm.Labors != null)
+                    if (insp.Labors != null)
                     {
-                        base.InsertOrReplaceAll(pm.Labors);
+                        base.InsertOrReplaceAll(insp.Labors);
                     }
 
-                    if (pm.SignatureSetup != null)
+                    if (insp.SignatureSetup != null)
                     {
                         // The signature setup list is stored as JSON, because the table keeps it
                         // only in SignatureSetupJSON.
-                        pm.SignatureSetupJSON = JsonConvert.SerializeObject(pm.SignatureSetup);
+                        insp.SignatureSetupJSON = JsonConvert.SerializeObject(insp.SignatureSetup);
                     }
                 }
 
@@ -766,17 +766,17 @@ namespace FacilityManager.DAL
                     }
                     else if (postResponse.IsSuccess)
                     {
-                        List<Inspection> changedPMs = new List<Inspection>();
+                        List<Inspection> changedInsps = new List<Inspection>();
 
-                        foreach (Inspection pm in postResponse.Response)
+                        foreach (Inspection insp in postResponse.Response)
                         {
-                            changedPMs.Add(pm);
+                            changedInsps.Add(insp);
                             // The server copy is snapshotted into OriginalJSON.
                             // PostWholeInspection later compares against it to report conflicts.
-                            pm.OriginalJSON = NewtonsoftUtil<Inspection>.SerializeObject(pm);
+                            insp.OriginalJSON = NewtonsoftUtil<Inspection>.SerializeObject(insp);
                         }
 
-                        InsertOrReplaceAll(changedPMs);
+                        InsertOrReplaceAll(changedInsps);
 
                         response.Item = postResponse.Response;
                         response.Success = true;
@@ -1669,9 +1669,9 @@ namespace FacilityManager.DAL
 
                     // This throws if Details is null. The null is caught, rolled back and
                     // rethrown.
-                    foreach (InspectionDetail InspectionDetail in inspection.Details)
+                    foreach (InspectionDetail detail in inspection.Details)
                     {
-                        SaveInspectionDetailLocal(InspectionDetail, modified);
+                        SaveInspectionDetailLocal(detail, modified);
                     }
 
                     if (inspection.Labors != null && inspection.Labors.Count > 0)
@@ -1930,7 +1930,7 @@ namespace FacilityManager.DAL
 
             // Local dirty labors get their description and property from their inspection, so they
             // match the fields of the server labors.
-            IEnumerable<ILaborVM> localInspectionLabors = Table<Inspection>().Where(pm => dirtyInspIds.Contains(pm.ID)).GroupJoin(dirtyLabors,
+            IEnumerable<ILaborVM> localInspectionLabors = Table<Inspection>().Where(insp => dirtyInspIds.Contains(insp.ID)).GroupJoin(dirtyLabors,
                 sInsp => sInsp.ID,
                 mL => mL.CommInspectionId,
                 (sInsp, mL) =>
@@ -2176,7 +2176,7 @@ namespace FacilityManager.DAL
 
         public Dictionary<long, long> GetAllInspectionIds()
         {
-            var ids = Table<Inspection>().Select(wo => new Tuple<long, long>(wo.ID, wo.MaxRowVersion));
+            var ids = Table<Inspection>().Select(insp => new Tuple<long, long>(insp.ID, insp.MaxRowVersion));
             Dictionary<long, long> dict = new Dictionary<long, long>();
             foreach (var id in ids)
             {

@@ -1711,31 +1711,31 @@ namespace FacilityManager.DAL
         {
             var dirtyPMLabors = GetDirtyPMLabors();
             var dirtyPMIds = dirtyPMLabors.Select(l => l.PMId);
-            var localPMs = 
-                Table<PM>().Where(pm => dirtyPMIds.Contains(pm.ID)).GroupJoin(dirtyPMLabors, rPM => rPM.ID, rL => rL.PMId, (rPM, rL) =>
+            var localLabors = 
+                Table<PM>().Where(pm => dirtyPMIds.Contains(pm.ID)).GroupJoin(dirtyPMLabors, pm => pm.ID, labor => labor.PMId, (pm, pmLabors) =>
                 {
-                    var local = rL.Select(l =>
+                    var local = pmLabors.Select(l =>
                     {
-                        l.WorkDescription = rPM.EquipmentName;
-                        l.PropId = rPM.PropertyId;
+                        l.WorkDescription = pm.EquipmentName;
+                        l.PropId = pm.PropertyId;
                         return l;
                     });
-                    rPM.Labors = local.ToList();
-                    return rPM;
+                    pm.Labors = local.ToList();
+                    return pm;
                 }).SelectMany(pm => pm.Labors);
 
-            IEnumerable<ILaborVM> outVals = localPMs;
+            IEnumerable<ILaborVM> outVals = localLabors;
 
             if (serverPMs != null && serverPMs.Count() > 0)
             {
-                var remotePMs = serverPMs.SelectMany(pm => pm.Labors.Select(l =>
+                var serverLabors = serverPMs.SelectMany(pm => pm.Labors.Select(l =>
                 {
                     l.WorkDescription = pm.EquipmentName;
                     l.PropId = pm.PropertyId;
                     return l;
                 }));
 
-                outVals = outVals.Union(remotePMs, new LaborComparer());
+                outVals = outVals.Union(serverLabors, new LaborComparer());
             }
 
 
@@ -1966,7 +1966,7 @@ namespace FacilityManager.DAL
         /// </summary>
         public Dictionary<long, long> GetAllPMIds()
         {
-            var query = Table<PM>().Select(wo => new Tuple<long, long>(wo.ID, wo.MaxRowVersion));
+            var query = Table<PM>().Select(pm => new Tuple<long, long>(pm.ID, pm.MaxRowVersion));
             var outVal = new Dictionary<long, long>();
             foreach (var t in query)
             {

@@ -72,24 +72,24 @@ namespace FacilityManager.DAL
                 // signatures stay local until a later call.
                 if (CrossConnectivity.Current.IsConnected && sig.RecordId > 0)
                 {
-                    var possIdWebResponse = await new UploadSignatureService().SendWebRequestAsync(sig);
-                    response.Success = possIdWebResponse.IsSuccess;
-                    if (possIdWebResponse.StatusCode == HttpStatusCode.Unauthorized)
+                    var uploadResponse = await new UploadSignatureService().SendWebRequestAsync(sig);
+                    response.Success = uploadResponse.IsSuccess;
+                    if (uploadResponse.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         // On 401 the original signature stays as Item and is still saved, so a
                         // later upload can retry once the user logs in again.
                         response.AuthenticationRequired = true;
                     }
-                    else if (possIdWebResponse.IsSuccess)
+                    else if (uploadResponse.IsSuccess)
                     {
                         // The server copy replaces the local one. Its image data is copied back
                         // from the local signature so the stored row keeps it.
-                        response.Item = possIdWebResponse.Response;
+                        response.Item = uploadResponse.Response;
                         response.Item.SignatureData = sig.SignatureData;
                     }
                     else
                     {
-                        response.ErrorMessage = possIdWebResponse.ErrorMessage;
+                        response.ErrorMessage = uploadResponse.ErrorMessage;
                     }
                 }
                 if (response.Item != null)

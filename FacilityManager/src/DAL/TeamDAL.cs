@@ -154,22 +154,22 @@ namespace FacilityManager.DAL
                 if (CrossConnectivity.Current.IsConnected)
                 {
                     EmployeeTeamsService downloader = new EmployeeTeamsService(FMSession.Employee.ID);
-                    var response2 = await downloader.SendWebRequestAsync();
-                    if (response2.StatusCode == HttpStatusCode.Unauthorized)
+                    var teamsResponse = await downloader.SendWebRequestAsync();
+                    if (teamsResponse.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         response.AuthenticationRequired = true;
                     }
-                    else if (response2.IsSuccess)
+                    else if (teamsResponse.IsSuccess)
                     {
                         // Local teams are replaced only after a successful download. On 401, on
                         // other errors, or when offline, the local data stays and is still
                         // returned.
                         DeleteAll<Team>();
-                        InsertOrReplaceAll(response2.Response);
+                        InsertOrReplaceAll(teamsResponse.Response);
                     }
                     else
                     {
-                        response.ErrorMessage = response2.ErrorMessage;
+                        response.ErrorMessage = teamsResponse.ErrorMessage;
                     }
                 }
                 else

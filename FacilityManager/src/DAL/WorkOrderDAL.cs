@@ -758,8 +758,8 @@ namespace FacilityManager.DAL
                     { "categories", categoriesFilter },
                     { "tenantIds", tenantId }
                 };
-                WOListService testService = new WOListService(getAllFields) { DoGet = true };
-                talrarelWebResponse<List<WorkOrder>> allDataResponse = await testService.SendWebRequestAsync();                
+                WOListService listService = new WOListService(getAllFields) { DoGet = true };
+                talrarelWebResponse<List<WorkOrder>> allDataResponse = await listService.SendWebRequestAsync();                
                 response.Success = allDataResponse.IsSuccess;
                 if (allDataResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 {
@@ -1414,9 +1414,9 @@ namespace FacilityManager.DAL
         public bool HasAcceptedProposal(long woId)
 		{
             List<VendorProposal> vps = GetVendorProposals(woId);
-            foreach (VendorProposal prop in vps)
+            foreach (VendorProposal proposal in vps)
             {
-                if (prop.Status == VendorProposalStatusEnum.Accepted)
+                if (proposal.Status == VendorProposalStatusEnum.Accepted)
                 {
                     return true;
                 }
@@ -2360,11 +2360,11 @@ namespace FacilityManager.DAL
         /// </summary>
         private void UpdateReferencesToWorkOrder(long oldId, long newId)
         {
-            PMDAL sDal = new PMDAL();
-            sDal.UpdatePMDetailWorkOrderReference(oldId, newId);
+            PMDAL pmDAL = new PMDAL();
+            pmDAL.UpdatePMDetailWorkOrderReference(oldId, newId);
 
-            InspectionDAL insDAL = new InspectionDAL();
-            insDAL.UpdateInspDetailWorkOrderReference(oldId, newId);
+            InspectionDAL inspDAL = new InspectionDAL();
+            inspDAL.UpdateInspDetailWorkOrderReference(oldId, newId);
         }
 
 		/// <summary>

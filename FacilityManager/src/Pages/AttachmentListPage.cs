@@ -46,9 +46,9 @@ namespace FacilityManager.Pages
             Padding = 0;
             // A work order has no template attachments, so only its own filtered attachments are
             // listed.
-            IEnumerable<Attachment> as2 = DAL.GetAttachments(PointerTypeEnum.WorkOrder, workOrderID).ToList();
+            IEnumerable<Attachment> allAttachments = DAL.GetAttachments(PointerTypeEnum.WorkOrder, workOrderID).ToList();
 
-            List<Attachment> atts = as2.Where(x => DataFormat.GetAttachmentTypeFromFilename(x.FileName) == AttachmentTypeEnum.File).ToList();
+            List<Attachment> atts = allAttachments.Where(x => DataFormat.GetAttachmentTypeFromFilename(x.FileName) == AttachmentTypeEnum.File).ToList();
             MyCollection = new ObservableCollection<Attachment>(atts);
 
             lv = new ListView
@@ -68,9 +68,9 @@ namespace FacilityManager.Pages
         {
             On<iOS>().SetUseSafeArea(true);
             Padding = 0;
-            IEnumerable<Attachment> as2 = DAL.GetAttachments(PointerTypeEnum.CommInspectionDetail, detail.ID);
+            IEnumerable<Attachment> allAttachments = DAL.GetAttachments(PointerTypeEnum.CommInspectionDetail, detail.ID);
 
-            List<Attachment> atts = as2.Where(x => DataFormat.GetAttachmentTypeFromFilename(x.FileName) == AttachmentTypeEnum.File).ToList();
+            List<Attachment> atts = allAttachments.Where(x => DataFormat.GetAttachmentTypeFromFilename(x.FileName) == AttachmentTypeEnum.File).ToList();
 
 
             // Template attachments are taken as returned and are not filtered by attachment type.
@@ -99,9 +99,9 @@ namespace FacilityManager.Pages
         {
             On<iOS>().SetUseSafeArea(true);
             Padding = 0;
-            IEnumerable<Attachment> as2 = DAL.GetAttachments(PointerTypeEnum.PMDetail, detail.ID);
+            IEnumerable<Attachment> allAttachments = DAL.GetAttachments(PointerTypeEnum.PMDetail, detail.ID);
 
-            List<Attachment> atts = as2.Where(x => DataFormat.GetAttachmentTypeFromFilename(x.FileName) == AttachmentTypeEnum.File).ToList();
+            List<Attachment> atts = allAttachments.Where(x => DataFormat.GetAttachmentTypeFromFilename(x.FileName) == AttachmentTypeEnum.File).ToList();
 
 
             // Template attachments are taken as returned and are not filtered by attachment type.
@@ -129,20 +129,20 @@ namespace FacilityManager.Pages
         {
             On<iOS>().SetUseSafeArea(true);
             Padding = 0;
-            IEnumerable<Attachment> as2 = DAL.GetAttachments(PointerTypeEnum.Equipment, eq.ID);
+            IEnumerable<Attachment> allAttachments = DAL.GetAttachments(PointerTypeEnum.Equipment, eq.ID);
 
-            List<Attachment> atts = as2.Where(x => DataFormat.GetAttachmentTypeFromFilename(x.FileName) == AttachmentTypeEnum.File).ToList();
+            List<Attachment> atts = allAttachments.Where(x => DataFormat.GetAttachmentTypeFromFilename(x.FileName) == AttachmentTypeEnum.File).ToList();
 
 
             // Template attachments are looked up with the equipment pointer type and the template
             // id. They are then filtered like the item's own attachments.
-            IEnumerable<Attachment> as2Templ = DAL.GetAttachments(PointerTypeEnum.Equipment, eq.EquipmentTemplateId);
+            IEnumerable<Attachment> allTemplateAttachments = DAL.GetAttachments(PointerTypeEnum.Equipment, eq.EquipmentTemplateId);
 
-            List<Attachment> Templatts = as2Templ.Where(x => DataFormat.GetAttachmentTypeFromFilename(x.FileName) == AttachmentTypeEnum.File).ToList();
+            List<Attachment> tmplAtts = allTemplateAttachments.Where(x => DataFormat.GetAttachmentTypeFromFilename(x.FileName) == AttachmentTypeEnum.File).ToList();
             // Template attachments appear first and the equipment's own attachments follow.
-            Templatts.AddRange(atts);
+            tmplAtts.AddRange(atts);
 
-            MyCollection = new ObservableCollection<Attachment>(Templatts);
+            MyCollection = new ObservableCollection<Attachment>(tmplAtts);
 
             lv = new ListView
             {

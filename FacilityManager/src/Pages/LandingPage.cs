@@ -1253,10 +1253,10 @@ namespace FacilityManager.Pages
                         else if(!string.IsNullOrEmpty(scannedEq.ParentEquipmentName))
                         {
                             EquipmentDAL eqDAL = new EquipmentDAL();
-                            Equipment nameChanged = eqDAL.GetEquipmentByName(scannedEq.ParentEquipmentName);
-                            if(nameChanged != null)
+                            Equipment parentEquipment = eqDAL.GetEquipmentByName(scannedEq.ParentEquipmentName);
+                            if(parentEquipment != null)
                             {
-                                await Navigation.PushAsync(new EquipmentPage(nameChanged));
+                                await Navigation.PushAsync(new EquipmentPage(parentEquipment));
                                 return;
                             }
                             else

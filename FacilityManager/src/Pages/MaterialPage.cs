@@ -345,13 +345,13 @@ namespace FacilityManager.Pages
         {
             var pass = true;
             var sb = new StringBuilder();
-            var c = "";
+            var separator = "";
 
             // Quantity must be present and parse as a double. Any messages the entry itself
             // produced are appended after the required-field reason.
             if (string.IsNullOrEmpty(QuantityEntry.Value) || !double.TryParse(QuantityEntry.Value, out double quantity))
             {
-                sb.Append(c + Locale.err_rsn_qtyReq);
+                sb.Append(separator + Locale.err_rsn_qtyReq);
                 if (QuantityEntry.ErrorMessages.Count > 0)
                 {
                     foreach (var m in QuantityEntry.ErrorMessages)
@@ -361,7 +361,7 @@ namespace FacilityManager.Pages
                 }
                 // After the first failure the separator becomes ", ", so reasons read "A, B" with
                 // no leading comma.
-                c = ", ";
+                separator = ", ";
                 pass = false;
             }
 
@@ -369,8 +369,8 @@ namespace FacilityManager.Pages
             // in, but the user can clear it afterwards.
             if (string.IsNullOrEmpty(DescriptionEntry.Value))
             {
-                sb.Append(c + Locale.err_rsn_itemDescReq);
-                c = ", ";
+                sb.Append(separator + Locale.err_rsn_itemDescReq);
+                separator = ", ";
                 pass = false;
             }
 
@@ -379,7 +379,7 @@ namespace FacilityManager.Pages
             // because it is the last check.
             if (UnitPriceEntry.ErrorMessages.Count > 0)
             {
-                sb.Append(c + Locale.price);
+                sb.Append(separator + Locale.price);
                 foreach (var m in UnitPriceEntry.ErrorMessages)
                 {
                     sb.Append(" " + m);

@@ -76,19 +76,19 @@ namespace FacilityManager.Pages
 
             // When a signature already exists for this record and type, the page is view-only and
             // OK just goes back.
-            var sigBack = SigDAL.GetSignature(type, recordId, signatureType);
-            if (sigBack != null)
+            var existingSignature = SigDAL.GetSignature(type, recordId, signatureType);
+            if (existingSignature != null)
             {
                 SignerEntry = new Entry()
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
-                    Text = sigBack.SignerName != null ? sigBack.SignerName : "",
+                    Text = existingSignature.SignerName != null ? existingSignature.SignerName : "",
                     IsEnabled = false
                 };
                 layoutGrid.Children.Add(SignerEntry);
                 var signature = new Image()
                 {
-                    Source = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(sigBack.SignatureData))),
+                    Source = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(existingSignature.SignatureData))),
                     Aspect = Aspect.AspectFit,
                 };
 

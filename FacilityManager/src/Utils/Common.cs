@@ -209,41 +209,41 @@ namespace FacilityManager.Utils
 			PhoneNumberUtil phoneUtil = PhoneNumberUtil.GetInstance();
 			// The region is the last two-letter part of the UI culture name, so "en-US" gives
 			// "US"; a culture name with no region gives null.
-			string culture = GetRegionFromCulture();
+			string region = GetRegionFromCulture();
 			try
 			{
-				PhoneNumber num2 = phoneUtil.Parse(num, culture);
+				PhoneNumber phoneNumber = phoneUtil.Parse(num, region);
 				// Numbers that already contain an "x" keep their extension as given; otherwise the
 				// digits beyond the usual national length for the country are split off as an
 				// extension.
 				if (num.IndexOf('x') < 0)
 				{
-					switch (((PhoneCountryCode)num2.CountryCode))
+					switch (((PhoneCountryCode)phoneNumber.CountryCode))
 					{
 						case PhoneCountryCode.DE:
-							if (num2.NationalNumber.ToString().Length > 7)
+							if (phoneNumber.NationalNumber.ToString().Length > 7)
 							{
 								// For a German number with 9 national digits, the first 7 stay the
 								// number and the last 2 become the extension, giving "+49" + 7
 								// digits + "x" + 2 digits.
-								num2 = phoneUtil.Parse(string.Format("+{0}{1}x{2}", num2.CountryCode, num2.NationalNumber.ToString().Substring(0, 7), num2.NationalNumber.ToString().Substring(7)), culture);
+								phoneNumber = phoneUtil.Parse(string.Format("+{0}{1}x{2}", phoneNumber.CountryCode, phoneNumber.NationalNumber.ToString().Substring(0, 7), phoneNumber.NationalNumber.ToString().Substring(7)), region);
 							}
 							break;
 						case PhoneCountryCode.AE:
 						case PhoneCountryCode.HK:
 						case PhoneCountryCode.QA:
-							if (num2.NationalNumber.ToString().Length > 8)
+							if (phoneNumber.NationalNumber.ToString().Length > 8)
 							{
-								num2 = phoneUtil.Parse(string.Format("+{0}{1}x{2}", num2.CountryCode, num2.NationalNumber.ToString().Substring(0, 8), num2.NationalNumber.ToString().Substring(8)), culture);
+								phoneNumber = phoneUtil.Parse(string.Format("+{0}{1}x{2}", phoneNumber.CountryCode, phoneNumber.NationalNumber.ToString().Substring(0, 8), phoneNumber.NationalNumber.ToString().Substring(8)), region);
 							}
 							break;
 						case PhoneCountryCode.NL:
 						case PhoneCountryCode.FR:
 						case PhoneCountryCode.ES:
 						case PhoneCountryCode.PT:
-							if (num2.NationalNumber.ToString().Length > 9)
+							if (phoneNumber.NationalNumber.ToString().Length > 9)
 							{
-								num2 = phoneUtil.Parse(string.Format("+{0}{1}x{2}", num2.CountryCode, num2.NationalNumber.ToString().Substring(0, 9), num2.NationalNumber.ToString().Substring(9)), culture);
+								phoneNumber = phoneUtil.Parse(string.Format("+{0}{1}x{2}", phoneNumber.CountryCode, phoneNumber.NationalNumber.ToString().Substring(0, 9), phoneNumber.NationalNumber.ToString().Substring(9)), region);
 							}
 							break;
 						case PhoneCountryCode.AU:
@@ -254,14 +254,14 @@ namespace FacilityManager.Utils
 						// Countries not listed use a 10-digit national length, the same as the
 						// named ones in this group.
 						default:
-							if (num2.NationalNumber.ToString().Length > 10)
+							if (phoneNumber.NationalNumber.ToString().Length > 10)
 							{
-								num2 = phoneUtil.Parse(string.Format("+{0}{1}x{2}", num2.CountryCode, num2.NationalNumber.ToString().Substring(0, 10), num2.NationalNumber.ToString().Substring(10)), culture);
+								phoneNumber = phoneUtil.Parse(string.Format("+{0}{1}x{2}", phoneNumber.CountryCode, phoneNumber.NationalNumber.ToString().Substring(0, 10), phoneNumber.NationalNumber.ToString().Substring(10)), region);
 							}
 							break;
 					}
 				}
-				return num2;
+				return phoneNumber;
 			}
 			catch (Exception)
 			{
@@ -285,19 +285,19 @@ namespace FacilityManager.Utils
 				return num;
 			}
 
-			PhoneNumber num2 = GetPhoneNumber(num);
+			PhoneNumber phoneNumber = GetPhoneNumber(num);
 			// A number that failed to parse is returned as the caller's original text.
-			if (num2.IsInitialized)
+			if (phoneNumber.IsInitialized)
 			{
 				PhoneNumberUtil phoneUtil = PhoneNumberUtil.GetInstance();
-				string culture = GetRegionFromCulture();
+				string region = GetRegionFromCulture();
 				// Numbers that are not valid for the user's own region are shown in international
 				// form with the country code; others are shown in national form.
-				if (!phoneUtil.IsValidNumberForRegion(num2, culture))
+				if (!phoneUtil.IsValidNumberForRegion(phoneNumber, region))
 				{
-					return phoneUtil.Format(num2, PhoneNumberFormat.INTERNATIONAL);
+					return phoneUtil.Format(phoneNumber, PhoneNumberFormat.INTERNATIONAL);
 				}
-				return phoneUtil.Format(num2, PhoneNumberFormat.NATIONAL);
+				return phoneUtil.Format(phoneNumber, PhoneNumberFormat.NATIONAL);
 			}
 			return num;
 		}

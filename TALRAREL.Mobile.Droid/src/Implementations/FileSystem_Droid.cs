@@ -68,10 +68,10 @@ namespace TALRAREL.Mobile.Droid.Implementations
             string text = null;
             try
             {
-                var filecontent = Path.Combine(dir, filename);
+                var filePath = Path.Combine(dir, filename);
                 // The false argument turns off byte-order-mark encoding detection. Returns null on
                 // any failure, including a missing file.
-                using (var streamReader = new StreamReader(filecontent, false))
+                using (var streamReader = new StreamReader(filePath, false))
                 {
                     text = streamReader.ReadToEnd();
                 }
@@ -153,29 +153,29 @@ namespace TALRAREL.Mobile.Droid.Implementations
 
             try
             {
-                string DirectoryPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+                string directoryPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
 
-                bool MakeDirectory = System.IO.Directory.Exists(DirectoryPath);
-                if (!MakeDirectory)
+                bool directoryExists = System.IO.Directory.Exists(directoryPath);
+                if (!directoryExists)
                 {
-                    System.IO.Directory.CreateDirectory(DirectoryPath);
+                    System.IO.Directory.CreateDirectory(directoryPath);
 
-                    MakeDirectory = System.IO.Directory.Exists(DirectoryPath);
+                    directoryExists = System.IO.Directory.Exists(directoryPath);
                 }
 
-                if (MakeDirectory)
+                if (directoryExists)
                 {
-                    var fileSave = System.IO.Path.Combine(DirectoryPath, Name);
+                    var filePath = System.IO.Path.Combine(directoryPath, Name);
 
                     // Removing any earlier copy first means a write that fails leaves no old file
                     // behind, so the existence check below reflects this write only.
-                    DeleteFile(fileSave);
+                    DeleteFile(filePath);
 
-                    System.IO.File.WriteAllBytes(fileSave, bytes);
+                    System.IO.File.WriteAllBytes(filePath, bytes);
 
-                    if (System.IO.File.Exists(fileSave))
+                    if (System.IO.File.Exists(filePath))
                     {
-                        return fileSave;
+                        return filePath;
                     }
                     else
                     {

@@ -149,7 +149,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                 picker.NullableTime = new TimeSpan(oe.HourOfDay, oe.Minute, 0);
                 picker.Time = new TimeSpan(oe.HourOfDay, oe.Minute, 0);
                 picker.InputValue = picker.Time.ToString();
-                GetSelectedTime(oe.HourOfDay, oe.Minute);
+                FormatSelectedTime(oe.HourOfDay, oe.Minute);
                 Control.Text = selectedTime;
                 sNewTime = Control.Text;
                 picker.AssignValue(sOldTime, sNewTime);
@@ -159,7 +159,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                 dialogTimePicker.DismissEvent += Dialog_DismissEvent;
             }, picker.Time.Hours, picker.Time.Minutes, false);
         }
-        void ch(object sender, EventArgs e1)
+        void OnDismissRequested(object sender, EventArgs e)
         {
             OnDismiss();
         }
@@ -173,7 +173,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
             Element.Unfocus();
         }
 
-        private void GetSelectedTime(int hours, int mins)
+        private void FormatSelectedTime(int hours, int mins)
         {
             // Turns a 24-hour clock value into "h:mm AM/PM" text. For example, 0:05 gives "12:05
             // AM", 12:30 gives "12:30 PM" and 13:07 gives "1:07 PM".
@@ -254,7 +254,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                 else
                 {
                     // The text is always computed from the element's current Time value.
-                    GetSelectedTime(element.Time.Hours, element.Time.Minutes);
+                    FormatSelectedTime(element.Time.Hours, element.Time.Minutes);
                     Control.Text = selectedTime;
                 }
             }

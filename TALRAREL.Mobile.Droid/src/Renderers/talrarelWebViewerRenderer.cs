@@ -288,7 +288,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                     // picker.
                     chooserIntent.PutExtra(Intent.ExtraInitialIntents, cameraIntentList.ToArray());
                     activity.StartActivityForResult(chooserIntent,
-                    talrarelMainActivity.WEBVIEWFILECHOOSER_RESULTCODE);
+                    talrarelMainActivity.WEBVIEWFILECHOOSER_REQUESTCODE);
                 }
                 catch (System.Exception ex)
                 {

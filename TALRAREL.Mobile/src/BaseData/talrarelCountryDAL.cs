@@ -24,7 +24,7 @@ namespace TALRAREL.Mobile.BaseData
         /// Replaces the stored countries with the server's list. A failed call keeps the stored
         /// ones.
         /// </summary>
-        public Task SyncCountryAsnc()
+        public Task SyncCountryAsync()
         {
             return SyncAllAsync<Country>("GetCountries");
         }

@@ -50,7 +50,7 @@ namespace TALRAREL.Mobile.Utils
                         break;
                     case SystemModels.Country:
                         talrarelCountryDAL dalCountry = new talrarelCountryDAL();
-                        dalCountry.SyncCountryAsnc();
+                        dalCountry.SyncCountryAsync();
                         break;
                 }
             }

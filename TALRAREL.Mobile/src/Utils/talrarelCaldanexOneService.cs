@@ -110,8 +110,8 @@ namespace TALRAREL.Mobile.Utils
                 {
                     // A stored tenant is kept only when both email and tenant name match an entry
                     // from the service.
-                    bool bFound = caldanexOneTenants.Where(YOT => YOT.UserEmail == oldCaldanexOneTenant.UserEmail
-                    && YOT.TenantName == oldCaldanexOneTenant.TenantName).FirstOrDefault() != null;
+                    bool bFound = caldanexOneTenants.Where(tenant => tenant.UserEmail == oldCaldanexOneTenant.UserEmail
+                    && tenant.TenantName == oldCaldanexOneTenant.TenantName).FirstOrDefault() != null;
                     if (!bFound)
                     {
                         dalConnectionProfile.Delete(oldCaldanexOneTenant);

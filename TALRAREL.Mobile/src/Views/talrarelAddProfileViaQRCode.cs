@@ -277,7 +277,7 @@ namespace TALRAREL.Mobile.Views
                 Spacing = 0,
             };
 
-            TALRAREL.Mobile.Controls.talrarelStackLayout layoutEbankActions = new TALRAREL.Mobile.Controls.talrarelStackLayout
+            TALRAREL.Mobile.Controls.talrarelStackLayout layoutActions = new TALRAREL.Mobile.Controls.talrarelStackLayout
             {
                 Orientation = StackOrientation.Vertical,
                 BackgroundColor = Color.Transparent,
@@ -311,7 +311,7 @@ namespace TALRAREL.Mobile.Views
                 // Both tiles act on the profile from the latest scan, and do nothing until a scan
                 // has filled it in.
                 iconTileSave.TileClicked += (object sender, EventArgs e) => { DoSave(); };
-                layoutEbankActions.Children.Add(iconTileSave);
+                layoutActions.Children.Add(iconTileSave);
             }
 
             iconTileSaveAndLogin = new TALRAREL.Mobile.Controls.talrarelIconTile
@@ -329,9 +329,9 @@ namespace TALRAREL.Mobile.Views
                 AccessibilityID = "acc_id_icontile_save_login",
             };
             iconTileSaveAndLogin.TileClicked += (object sender, EventArgs e) => { DoSaveAndLogin(); };
-            layoutEbankActions.Children.Add(iconTileSaveAndLogin);
+            layoutActions.Children.Add(iconTileSaveAndLogin);
 
-            layoutContent.Children.Add(layoutEbankActions);
+            layoutContent.Children.Add(layoutActions);
             // The action tiles sit on their own content layer anchored to the bottom, separate
             // from the scrolling content set by SetContent.
             AddLayer(layoutContent, LayerType.ContentLayer);

@@ -229,7 +229,7 @@ namespace TALRAREL.Mobile.Views
             // Tapping the radio button and tapping its label both route through
             // SelectAuthenticationMode. The checked state of all four options is handled in one
             // place.
-            checkboxCaldanexOne.Toggled += (syteax, e) => 
+            checkboxCaldanexOne.Toggled += (sender, e) => 
             {
                 SelectAuthenticationMode(checkboxCaldanexOne);
             };

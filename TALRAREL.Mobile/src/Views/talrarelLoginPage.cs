@@ -547,7 +547,7 @@ namespace TALRAREL.Mobile.Views
            {
                if (Device.RuntimePlatform == "Android")
                    DependencyService.Get<IForceKeyboardDismissalService>(DependencyFetchTarget.GlobalInstance).DismissKeyboard();
-               this.CanLogin();
+               this.TryLogin();
            });
             this.iconFingerprint.IconClicked += (EventHandler)((sender, args) =>
            {
@@ -579,7 +579,7 @@ namespace TALRAREL.Mobile.Views
            {
                int timeMs = 0;
                Util.PreventDoubleClick((View)this.buttonLogin, timeMs);
-               this.CanLogin();
+               this.TryLogin();
            });
             if (string.IsNullOrWhiteSpace(talrarelConfigurations.AppVersion))
                 talrarelConfigurations.AppVersion = Util.GetAssemblyVersion(this.GetType());
@@ -702,12 +702,12 @@ namespace TALRAREL.Mobile.Views
             }
         }
 
-        private void CanLogin()
+        private void TryLogin()
         {
             if (this.credentialsLogin == null)
                 return;
-            int num = this.credentialsLogin.CanLogin();
-            switch (num)
+            int loginError = this.credentialsLogin.CanLogin();
+            switch (loginError)
             {
                 case 0:
                     this.DoLogin(this.entryUserName.Text, this.entryPassword.Text);
@@ -716,7 +716,7 @@ namespace TALRAREL.Mobile.Views
                     this.DisplayToast("Please enter Username and Password", ToastType.Error, "Security");
                     break;
                 case 2:
-                    this.DisplayToast("Default Profile not set or is incomplete.", ToastType.Error, "Setup - Level:" + num.ToString().Trim());
+                    this.DisplayToast("Default Profile not set or is incomplete.", ToastType.Error, "Setup - Level:" + loginError.ToString().Trim());
                     break;
             }
         }

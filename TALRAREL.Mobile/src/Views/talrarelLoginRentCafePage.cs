@@ -513,7 +513,7 @@ namespace TALRAREL.Mobile.Views
                 {
                     DependencyService.Get<IForceKeyboardDismissalService>().DismissKeyboard();
                 }
-                this.CanLogin();
+                this.TryLogin();
             };
             iconFingerprint.IconClicked += (sender, args) =>
             {
@@ -541,7 +541,7 @@ namespace TALRAREL.Mobile.Views
             buttonLogin.Clicked += (sender, args) =>
             {
                 Util.PreventDoubleClick(buttonLogin);
-                this.CanLogin();
+                this.TryLogin();
             };
             if (string.IsNullOrWhiteSpace(talrarelConfigurations.AppVersion))
             {
@@ -663,12 +663,12 @@ namespace TALRAREL.Mobile.Views
             base.OnSizeAllocated(width, height);
             layoutBottomRight.WidthRequest = layoutVersion.Width;
         }
-        private void CanLogin()
+        private void TryLogin()
         {
             if (credentialsLogin != null)
             {
-                int _canLogin = credentialsLogin.CanLogin();
-                switch (_canLogin)
+                int loginError = credentialsLogin.CanLogin();
+                switch (loginError)
                 {
                     case 0:
                         DoLogin(entryUserName.Text, entryPassword.Text);
@@ -677,7 +677,7 @@ namespace TALRAREL.Mobile.Views
                         DisplayToast("Please enter Username and Password", ToastType.Error, "Security");
                         break;
                     case 2:
-                        DisplayToast("Default Profile not set or is incomplete.", ToastType.Error, "Setup - Level:" + _canLogin.ToString().Trim());
+                        DisplayToast("Default Profile not set or is incomplete.", ToastType.Error, "Setup - Level:" + loginError.ToString().Trim());
                         break;
                 }
             }
