@@ -8,7 +8,6 @@ using AndroidContent = Android.Content;
 using AndroidNet = Android.Net;
 using AndroidOS = Android.OS;
 using AndroidProvider = Android.Provider;
-using Streams = System.IO;
 using TALRAREL.Mobile.BaseApp;
 using Xamarin.Forms;
 using Android.Database;

@@ -6,7 +6,6 @@ namespace TALRAREL.Mobile.Droid.Renderers
     using Xamarin.Forms;
     using Android.OS;
     using Android.Content;
-    using ContentType = Android.Content.PM.PackageInfoFlags;
     using Android.App;
     using Android.Widget;
     using View = Android.Views.View;

@@ -6,7 +6,6 @@ namespace TALRAREL.Mobile.Droid.Renderers
     using Android.Content;
     using Android.Widget;
     using Xamarin.Forms.Platform.Android;
-    using APIDroid = Android;
     using Controls = TALRAREL.Mobile.Controls;
 
     /// <summary>
@@ -48,7 +47,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                         this.Control.Settings.BuiltInZoomControls = true;
                         this.Control.Settings.LoadWithOverviewMode = true;
                         this.Control.Settings.UseWideViewPort = true;
-                        this.Control.LoadUrl(APIDroid.Net.Uri.FromFile(new Java.IO.File(element.Uri)).ToString());
+                        this.Control.LoadUrl(Android.Net.Uri.FromFile(new Java.IO.File(element.Uri)).ToString());
                     }
                 }
 

@@ -24,7 +24,6 @@ using Java.Interop;
 using Java.Security;
 using TALRAREL.Mobile.Controls;
 using static TALRAREL.Mobile.Utils.Theme;
-using DeviceInfoItem = Xamarin.Forms.Device;
 using Xamarin.Forms.Platform.Android;
 
 

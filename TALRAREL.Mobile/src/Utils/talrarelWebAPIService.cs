@@ -503,22 +503,22 @@ namespace TALRAREL.Mobile.Utils
         // Otherwise the conversion handler below replaces the status-based message.
         try
         {
-          T gson;
+          T parsedResponse;
           // Storing response on Web Response variable.
           if (JsonSerializerSettings == null)
           {
-            gson = NewtonsoftUtil<T>.DeserializeObject(sWebResponse);
+            parsedResponse = NewtonsoftUtil<T>.DeserializeObject(sWebResponse);
           }
           else
           {
-            gson = NewtonsoftUtil<T>.DeserializeObject(sWebResponse, JsonSerializerSettings);
+            parsedResponse = NewtonsoftUtil<T>.DeserializeObject(sWebResponse, JsonSerializerSettings);
           }
           // Successful replies keep the IsSuccess value set earlier. This block assigns only
           // RawResponse and Response.
           if (responseMessage.IsSuccessStatusCode)
           {
             webResponse.RawResponse = sWebResponse;
-            webResponse.Response = gson;
+            webResponse.Response = parsedResponse;
             return webResponse;
           }
           else
@@ -529,7 +529,7 @@ namespace TALRAREL.Mobile.Utils
             if (responseMessage.StatusCode == HttpStatusCode.Conflict)
             {
               webResponse.RawResponse = sWebResponse;
-              webResponse.Response = gson;
+              webResponse.Response = parsedResponse;
               webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
               return webResponse;
             }
@@ -968,20 +968,20 @@ namespace TALRAREL.Mobile.Utils
         // returned instead.
         try
         {
-          T gson;
+          T parsedResponse;
           // Storing response on Web Response variable.
           if (JsonSerializerSettings == null)
           {
-            gson = NewtonsoftUtil<T>.DeserializeObject(sWebResponse);
+            parsedResponse = NewtonsoftUtil<T>.DeserializeObject(sWebResponse);
           }
           else
           {
-            gson = NewtonsoftUtil<T>.DeserializeObject(sWebResponse, JsonSerializerSettings);
+            parsedResponse = NewtonsoftUtil<T>.DeserializeObject(sWebResponse, JsonSerializerSettings);
           }
           if (responseMessage.IsSuccessStatusCode)
           {
             webResponse.RawResponse = sWebResponse;
-            webResponse.Response = gson;
+            webResponse.Response = parsedResponse;
             return webResponse;
           }
           else
@@ -991,7 +991,7 @@ namespace TALRAREL.Mobile.Utils
             if (responseMessage.StatusCode == HttpStatusCode.Conflict)
             {
               webResponse.RawResponse = sWebResponse;
-              webResponse.Response = gson;
+              webResponse.Response = parsedResponse;
               webResponse.ErrorMessage = responseMessage.StatusCode.ToString();
               return webResponse;
             }
