@@ -59,8 +59,7 @@ namespace FacilityManager.DAL
         /// </summary>
         public override int Delete<Equipment>(Equipment eq)
         {
-            int returnValue = this.Delete<Equipment>(eq.ID);
-            return returnValue;
+            return this.Delete<Equipment>(eq.ID);
         }
 
         /// <summary>

@@ -1983,9 +1983,7 @@ namespace FacilityManager.DAL
             IEnumerable<long> inspIds = Table<InspectionDetail>().
                 Where(d => eqIds.Contains(d.EquipmentId)).
                 Select(d => d.CommInspectionId);
-            List<Inspection> result = Table<Inspection>().Where(insp => inspIds.Contains(insp.ID)).ToList();
-
-            return result;
+            return Table<Inspection>().Where(insp => inspIds.Contains(insp.ID)).ToList();
         }
 
         public async Task<DALResponse<List<Inspection>>> GetClosedInsps(TimePeriodOptionEnum timePeriod, bool includeCompleted, bool includeCancelled, string propId = "", string unitId = "", string tenantId = "")

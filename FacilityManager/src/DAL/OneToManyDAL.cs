@@ -91,9 +91,7 @@ namespace FacilityManager.DAL
         public List<OneToManyData> GetOneToManyDataForDetail(long detailId, long tableId)
         {
 
-            var rtn = Table<OneToManyData>().Where(otm => otm.DetailId == detailId && otm.TableId == tableId).ToList() ;
-
-            return rtn;
+            return Table<OneToManyData>().Where(otm => otm.DetailId == detailId && otm.TableId == tableId).ToList();
         }
 
         public void SaveOneToManyData(OneToManyData otm, bool modified = true)

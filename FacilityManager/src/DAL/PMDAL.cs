@@ -1697,8 +1697,7 @@ namespace FacilityManager.DAL
 
         public bool HasPM(long pmID)
         {
-            var val = Table<PM>().Where(pm => pm.ID == pmID).Count() > 0;
-            return val;
+            return Table<PM>().Where(pm => pm.ID == pmID).Count() > 0;
         }
 
         /// <summary>

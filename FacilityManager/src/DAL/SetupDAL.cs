@@ -806,9 +806,7 @@ namespace FacilityManager.DAL
             if (lease == null)
                 return null;
 
-            var tenant = Load<Tenant>(lease.TenantId);
-
-            return tenant;
+            return Load<Tenant>(lease.TenantId);
         }
 
         public void StoreTenants(List<Tenant> tenants)

@@ -37,38 +37,38 @@ namespace FacilityManager.DAL
                 {
                     // Offline with no fresh row yields an error even when a stale cached copy
                     // exists.
-                    var vendorRespons = await ((FMBaseWebApiService<Vendor>)new GetVendorService(vendorId)).SendWebRequestAsync();
-                    response.Success = vendorRespons.IsSuccess;
+                    var vendorResponse = await new GetVendorService(vendorId).SendWebRequestAsync();
+                    response.Success = vendorResponse.IsSuccess;
                     // A 401 sets AuthenticationRequired and leaves ErrorMessage empty, so callers
                     // must check that flag separately from Success.
-                    if (vendorRespons.StatusCode == HttpStatusCode.Unauthorized)
+                    if (vendorResponse.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         response.AuthenticationRequired = true;
                     }
-                    else if (vendorRespons.IsSuccess)
+                    else if (vendorResponse.IsSuccess)
                     {
                         // The nested Address and Contact are copied onto flat fields, and these
                         // are the values InsertOrReplace stores; both objects must be non-null, or
                         // the catch turns the failure into ErrorMessage.
-                        vendorRespons.Response.Address1 = vendorRespons.Response.Address.Address1;
-                        vendorRespons.Response.Address2 = vendorRespons.Response.Address.Address2;
-                        vendorRespons.Response.City = vendorRespons.Response.Address.City;
-                        vendorRespons.Response.State = vendorRespons.Response.Address.State;
-                        vendorRespons.Response.ZipCode = vendorRespons.Response.Address.ZipCode;
-                        vendorRespons.Response.Country = vendorRespons.Response.Address.Country;
-                        vendorRespons.Response.Email = vendorRespons.Response.Contact.Email;
-                        vendorRespons.Response.PhoneNumber1 = vendorRespons.Response.Contact.PhoneNumber1;
-                        vendorRespons.Response.PhoneNumber2 = vendorRespons.Response.Contact.PhoneNumber2;
+                        vendorResponse.Response.Address1 = vendorResponse.Response.Address.Address1;
+                        vendorResponse.Response.Address2 = vendorResponse.Response.Address.Address2;
+                        vendorResponse.Response.City = vendorResponse.Response.Address.City;
+                        vendorResponse.Response.State = vendorResponse.Response.Address.State;
+                        vendorResponse.Response.ZipCode = vendorResponse.Response.Address.ZipCode;
+                        vendorResponse.Response.Country = vendorResponse.Response.Address.Country;
+                        vendorResponse.Response.Email = vendorResponse.Response.Contact.Email;
+                        vendorResponse.Response.PhoneNumber1 = vendorResponse.Response.Contact.PhoneNumber1;
+                        vendorResponse.Response.PhoneNumber2 = vendorResponse.Response.Contact.PhoneNumber2;
                         // Stamping the pull time here starts the 30-day freshness window for the
                         // cached row.
-                        vendorRespons.Response.LastPulledDate = DateTime.Now;
+                        vendorResponse.Response.LastPulledDate = DateTime.Now;
 
-                        InsertOrReplace(vendorRespons.Response);
-                        response.Item = vendorRespons.Response;
+                        InsertOrReplace(vendorResponse.Response);
+                        response.Item = vendorResponse.Response;
                     }
                     else
                     {
-                        response.ErrorMessage = vendorRespons.ErrorMessage;
+                        response.ErrorMessage = vendorResponse.ErrorMessage;
                     }
                 }
                 else

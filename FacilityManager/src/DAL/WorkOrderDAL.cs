@@ -2396,8 +2396,7 @@ namespace FacilityManager.DAL
 					{
 						return wo.Labors.Select(l => { l.WorkDescription = wo.BriefDescription; l.PropId = wo.PropertyId; return l; });
 					}
-					IEnumerable<Labor> weird = new List<Labor>();
-					return weird;
+					return new List<Labor>();
 				});
 
 				// Local rows come first, so where LaborComparer matches a pair, the local version
@@ -2544,7 +2543,7 @@ namespace FacilityManager.DAL
                     IEnumerable<WorkOrder> commonWOs = Table<WorkOrder>().ToList().Where(wo => Ids.Contains(wo.ID) && wo.Status != STATUS_COMPLETED && wo.Status != STATUS_CANCELED);
                     if (commonWOs.Count() > 0)
                     {
-                        wos = ((IEnumerable<long>)commonWOs.Select(wo => wo.ID)).ToList();
+                        wos = commonWOs.Select(wo => wo.ID).ToList();
                     }
                 }
             }

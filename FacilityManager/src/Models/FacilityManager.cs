@@ -58,9 +58,9 @@ namespace FacilityManager.Models
 
         //Interface ILaborVM
         [SQLite.Ignore]
-        public long LaborId { get { return (long)this.ID; } }
+        public long LaborId { get { return this.ID; } }
         [SQLite.Ignore]
-        public long WorkId { get { return (long)this.WorkOrderId; } }
+        public long WorkId { get { return this.WorkOrderId; } }
         [SQLite.Ignore]
         public long PropId { get; set; }
         [SQLite.Ignore]
@@ -68,7 +68,7 @@ namespace FacilityManager.Models
         [SQLite.Ignore]
         public FacilityManager.Utils.PointerTypeEnum WorkType { get { return FacilityManager.Utils.PointerTypeEnum.WorkOrder; } }
         [SQLite.Ignore]
-        public long LaborAssignedToId { get { return (long)this.EmployeeId; } }
+        public long LaborAssignedToId { get { return this.EmployeeId; } }
         [SQLite.Ignore]
         public FacilityManager.Models.Skill LaborSkill { set { if (value != null) { this.SkillId = value.ID; this.SkillName = value.Name; } } }
         [SQLite.Ignore]
@@ -330,7 +330,7 @@ namespace FacilityManager.Models
                 data.TableId = form.asusrddfId;
                 data.TableType = form.tableType;
                 data.TableName = x.TableName;
-                data.ColumnId = (long)x.ID;
+                data.ColumnId = x.ID;
                 data.ColumnSize = x.Size;
                 data.ColumnType = x.Type;
                 data.ColumnName = x.Field;
@@ -609,10 +609,10 @@ namespace FacilityManager.Models
 
         //Interface ILaborVM
         [SQLite.Ignore]
-        public long LaborId { get { return (long)this.ID; } }
+        public long LaborId { get { return this.ID; } }
 
         [SQLite.Ignore]
-        public long WorkId { get { return (long)this.PMId; } }
+        public long WorkId { get { return this.PMId; } }
 
         [SQLite.Ignore]
         public long PropId { get; set; }
@@ -623,7 +623,7 @@ namespace FacilityManager.Models
         [SQLite.Ignore]
         public FacilityManager.Utils.PointerTypeEnum WorkType { get { return FacilityManager.Utils.PointerTypeEnum.PM; } }
         [SQLite.Ignore]
-        public long LaborAssignedToId { get { return (long)this.PersonId; } }
+        public long LaborAssignedToId { get { return this.PersonId; } }
 
         [SQLite.Ignore]
         public Skill LaborSkill { set { if (value != null) this.RateDescription = value.Name; } }

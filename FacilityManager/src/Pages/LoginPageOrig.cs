@@ -217,8 +217,7 @@ namespace FacilityManager.Pages
 
             talrarelConnectionProfileDAL cpDal = new talrarelConnectionProfileDAL();
             var profiles = cpDal.GetAllProfiles();
-            var profile = profiles.FirstOrDefault(p => company.ToLower().Equals(p.CompanyCode.ToLower()) && dbName.ToLower().Equals(p.DatabaseName.ToLower()));
-            return profile;
+            return profiles.FirstOrDefault(p => company.ToLower().Equals(p.CompanyCode.ToLower()) && dbName.ToLower().Equals(p.DatabaseName.ToLower()));
         }
 
         private async void OnInfoClicked() {

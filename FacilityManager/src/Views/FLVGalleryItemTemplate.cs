@@ -46,11 +46,7 @@ namespace FacilityManager.Views
                     {
                         // The factory decodes the base64 data each time the image loads the
                         // source, so malformed data fails at load time, not here.
-                        thumbnailImage.Source = ImageSource.FromStream(() =>
-                        {
-                            var stream = new MemoryStream(Convert.FromBase64String(mVM.Data));
-                            return stream;
-                        });
+                        thumbnailImage.Source = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(mVM.Data)));
                     }
                     else
                     {

@@ -219,9 +219,7 @@ namespace FacilityManager.Views {
             if (!Labor.LaborFinishDateTime.HasValue) {
               Labor.LaborFinishDateTime = DatePicker.Date;
             } else {
-              DateTime tmpDt = DatePicker.Date.GetValueOrDefault();
-              DateTime newDt = tmpDt.Add(Labor.LaborFinishDateTime.GetValueOrDefault().TimeOfDay);
-              Labor.LaborFinishDateTime = newDt;
+              Labor.LaborFinishDateTime = DatePicker.Date.GetValueOrDefault().Add(Labor.LaborFinishDateTime.GetValueOrDefault().TimeOfDay);
             }
             Labor.Updated = true;
           }

@@ -92,7 +92,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             var ver = context.ApplicationInfo.TargetSdkVersion;
             // Apps targeting below API 23 (M) use the install-time model, so PermissionChecker is
             // used for them. ContextCompat is used for the runtime model.
-            var isLegacy = (int)ver < (int)Android.OS.BuildVersionCodes.M;
+            var isLegacy = ver < Android.OS.BuildVersionCodes.M;
 
 
             foreach (var p in manifestNames)

@@ -38,8 +38,7 @@ namespace TALRAREL.Mobile.Droid.Utils
 
         public static bool IsPowerSaveModeOn(Context context)
         {
-            PowerManager manager = PowerManager.FromContext(context);
-            return manager.IsPowerSaveMode;
+            return PowerManager.FromContext(context).IsPowerSaveMode;
         }
 
         public static void TogglePushNotificationRequest(Context context)

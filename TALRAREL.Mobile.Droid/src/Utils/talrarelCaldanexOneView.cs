@@ -536,8 +536,7 @@ namespace TALRAREL.Mobile.Droid.Utils
             {
                 if (result != null)
                 {
-                    var strResult = result.ToString();
-                    view.RememberMe = strResult.ToLower() == "true" ? true : false;
+                    view.RememberMe = result.ToString().ToLower() == "true";
                     view.OnCompleted(fragment);
                 }
             }

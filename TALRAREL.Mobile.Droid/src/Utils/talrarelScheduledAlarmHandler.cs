@@ -32,8 +32,7 @@ namespace TALRAREL.Mobile.Droid.Utils
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(talrarelLocalNotification));
             using (StringReader textReader = new StringReader(notificationString))
             {
-                var notification = (talrarelLocalNotification)xmlSerializer.Deserialize(textReader);
-                return notification;
+                return (talrarelLocalNotification)xmlSerializer.Deserialize(textReader);
             }
         }
     }

@@ -540,8 +540,7 @@ namespace TALRAREL.Mobile.Controls
             }
 
             // Delete the audio file
-            String fileDelete = Audios[audioIndex].AudioFile;
-            DependencyService.Get<IFileSystem>().DeleteFile(fileDelete);
+            DependencyService.Get<IFileSystem>().DeleteFile(Audios[audioIndex].AudioFile);
 
             // Hide the thumbnail
             Xamarin.Forms.ViewExtensions.ScaleTo(Audios[audioIndex].IconTileAudio, 0.1, 250, Easing.Linear);

@@ -156,8 +156,7 @@ namespace TALRAREL.Mobile.Controls
             var entryInternal = control.entry;
             if (newValue != null && entryInternal != null)
             {
-                string fontfamily = (string)newValue;
-                entryInternal.FontFamily = fontfamily;
+                entryInternal.FontFamily = (string)newValue;
             }
         }
         public string FontFamily

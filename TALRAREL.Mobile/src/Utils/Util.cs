@@ -84,8 +84,7 @@ namespace TALRAREL.Mobile.Utils
                 return default(T);
 
             string serializedObject = NewtonsoftUtil<T>.SerializeObject(source);
-            T returnObj = NewtonsoftUtil<T>.DeserializeObject(serializedObject);
-            return returnObj;
+            return NewtonsoftUtil<T>.DeserializeObject(serializedObject);
         }
 
         /// <summary>

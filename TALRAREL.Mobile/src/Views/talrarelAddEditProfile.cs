@@ -748,7 +748,7 @@ namespace TALRAREL.Mobile.Views
 
             // Perform login flow
             var parentPageClone = Activator.CreateInstance(System.Type.GetType(this.parentPage.GetType().AssemblyQualifiedName, true));
-            Application.Current.MainPage = new talrarelNavigationPage((talrarelBaseContentPage)(talrarelBaseContentPage3)parentPageClone);
+            Application.Current.MainPage = new talrarelNavigationPage((talrarelBaseContentPage3)parentPageClone);
         }
 
         /// <summary>

@@ -123,7 +123,7 @@ namespace TALRAREL.Mobile.Views
             get => (string)this.GetValue(talrarelLoginPage.BackgroundImageSourceProperty);
             set
             {
-                this.SetValue(talrarelLoginPage.BackgroundImageSourceProperty, (object)value);
+                this.SetValue(talrarelLoginPage.BackgroundImageSourceProperty, value);
                 if (string.IsNullOrEmpty(value))
                     return;
                 this.OverlayBackgroundImage.Source = value.Contains("http://") || value.Contains("https://") ? ImageSource.FromUri(new Uri(value)) : (ImageSource)value;
@@ -214,7 +214,7 @@ namespace TALRAREL.Mobile.Views
             this.Title = "Login";
             this.credentialsLogin = new talrarelLoginCredentials();
             this.pageInfo = new talrarelInfoPage();
-            this.BindingContext = (object)this.credentialsLogin;
+            this.BindingContext = this.credentialsLogin;
             this.relativeLayoutMain = new RelativeLayout();
             this.SetContent(this.relativeLayoutMain, true);
             this.OverlayBackgroundImage = new talrarelImage()
@@ -763,15 +763,15 @@ namespace TALRAREL.Mobile.Views
                         }
                         else if (response.ToLower() == "false")
                         {
-                            talrarelSession.UserName = (string)null;
-                            talrarelSession.UserPassword = (string)null;
+                            talrarelSession.UserName = null;
+                            talrarelSession.UserPassword = null;
                             talrarelSession.IsLoginValid = false;
-                            talrarelSession.CurrentProfile = (ConnectionProfile)null;
+                            talrarelSession.CurrentProfile = null;
                             this.ShowLoading = false;
                             Util.PreventDoubleClick((View)this.buttonLogin, 0);
                             this.iconConfig.IsEnabled = true;
                             this.HideMenu();
-                            this.OnAuthenticationFailure?.Invoke((object)this, new AuthEventArgs()
+                            this.OnAuthenticationFailure?.Invoke(this, new AuthEventArgs()
                             {
                                 ErrorMessage = talrarelWebResponse.ErrorMessage
                             });
@@ -827,7 +827,7 @@ namespace TALRAREL.Mobile.Views
                                 }
                                 else
                                 {
-                                    this.OnAuthenticationSuccess((object)this, new EventArgs());
+                                    this.OnAuthenticationSuccess(this, new EventArgs());
                                 }
                             }
                             else if (this.bForcePasswordChange)
@@ -836,21 +836,21 @@ namespace TALRAREL.Mobile.Views
                             }
                             else
                             {
-                                this.OnAuthenticationSuccess((object)this, new EventArgs());
+                                this.OnAuthenticationSuccess(this, new EventArgs());
                             }
                         }
                     }
                     else
                     {
-                        talrarelSession.UserName = (string)null;
-                        talrarelSession.UserPassword = (string)null;
+                        talrarelSession.UserName = null;
+                        talrarelSession.UserPassword = null;
                         talrarelSession.IsLoginValid = false;
-                        talrarelSession.CurrentProfile = (ConnectionProfile)null;
+                        talrarelSession.CurrentProfile = null;
                         this.ShowLoading = false;
                         Util.PreventDoubleClick((View)this.buttonLogin, 0);
                         this.iconConfig.IsEnabled = true;
                         this.HideMenu();
-                        this.OnAuthenticationFailure?.Invoke((object)this, new AuthEventArgs()
+                        this.OnAuthenticationFailure?.Invoke(this, new AuthEventArgs()
                         {
                             ErrorMessage = talrarelWebResponse.ErrorMessage
                         });
@@ -864,7 +864,7 @@ namespace TALRAREL.Mobile.Views
                 this.ShowLoading = false;
                 Util.PreventDoubleClick((View)this.buttonLogin, 0);
                 this.iconConfig.IsEnabled = true;
-                this.OnAuthenticationFailure?.Invoke((object)this, new AuthEventArgs()
+                this.OnAuthenticationFailure?.Invoke(this, new AuthEventArgs()
                 {
                     ErrorMessage = ex.Message
                 });
@@ -958,7 +958,7 @@ namespace TALRAREL.Mobile.Views
                 else if (response.ToLower() == "false")
                 {
                     this.HideMenu();
-                    this.OnAuthenticationFailure?.Invoke((object)this, new AuthEventArgs()
+                    this.OnAuthenticationFailure?.Invoke(this, new AuthEventArgs()
                     {
                         ErrorMessage = "Login Failure. " + talrarelWebResponse.ErrorMessage
                     });
@@ -1008,8 +1008,8 @@ namespace TALRAREL.Mobile.Views
                     this.dalLoginInfo.DeleteAll();
                     this.infoLogin = new LoginInfo()
                     {
-                        UserName = (string)null,
-                        Password = (string)null,
+                        UserName = null,
+                        Password = null,
                         RememberMe = true,
                         IsCaldanexOneLogin = true,
                         UserEmail = talrarelSession.UserEmail,
@@ -1029,13 +1029,13 @@ namespace TALRAREL.Mobile.Views
                     if (this.bForcePasswordChange)
                         this.ShowChangePasswordPopup();
                     else
-                        this.OnAuthenticationSuccess((object)this, (EventArgs)null);
+                        this.OnAuthenticationSuccess(this, null);
                 }
             }
             else
             {
                 this.HideMenu();
-                this.OnAuthenticationFailure?.Invoke((object)this, new AuthEventArgs()
+                this.OnAuthenticationFailure?.Invoke(this, new AuthEventArgs()
                 {
                     ErrorMessage = "Login Failure. " + talrarelWebResponse.ErrorMessage
                 });
@@ -1087,17 +1087,17 @@ namespace TALRAREL.Mobile.Views
             if (talrarelConfigurations.UseAssistant)
                 talrarelConfigurations.StopAITask();
             talrarelBaseDAL.ResetConnection();
-            talrarelSession.UserName = (string)null;
-            talrarelSession.UserPassword = (string)null;
+            talrarelSession.UserName = null;
+            talrarelSession.UserPassword = null;
             talrarelSession.IsLoginValid = false;
-            talrarelSession.CurrentProfile = (ConnectionProfile)null;
+            talrarelSession.CurrentProfile = null;
             talrarelSession.IsCaldanexOneLogin = false;
-            talrarelSession.UserEmail = (string)null;
-            talrarelSession.CompanyCode = (string)null;
+            talrarelSession.UserEmail = null;
+            talrarelSession.CompanyCode = null;
             talrarelSession.Properties = null;
-            talrarelSession.TenantName = (string)null;
-            talrarelSession.ID_Token = (string)null;
-            talrarelSession.Access_Token = (string)null;
+            talrarelSession.TenantName = null;
+            talrarelSession.ID_Token = null;
+            talrarelSession.Access_Token = null;
             new talrarelLoginInfoDAL().DeleteAll();
         }
 
@@ -1142,7 +1142,7 @@ namespace TALRAREL.Mobile.Views
         {
             if (e.IsCancelled)
             {
-                this.OnAuthenticationFailure?.Invoke((object)this, new AuthEventArgs()
+                this.OnAuthenticationFailure?.Invoke(this, new AuthEventArgs()
                 {
                     ErrorMessage = "CaldanexOne Authentication Cancelled."
                 });
@@ -1162,7 +1162,7 @@ namespace TALRAREL.Mobile.Views
 
         private void OneViewer_Error(object sender, AuthenticatorErrorEventArgs e)
         {
-            this.OnAuthenticationFailure?.Invoke((object)this, new AuthEventArgs()
+            this.OnAuthenticationFailure?.Invoke(this, new AuthEventArgs()
             {
                 ErrorMessage = e.Message
             });
@@ -1218,7 +1218,7 @@ namespace TALRAREL.Mobile.Views
             if (this.bForcePasswordChange)
                 this.ShowChangePasswordPopup();
             else
-                this.OnAuthenticationSuccess((object)this, new EventArgs());
+                this.OnAuthenticationSuccess(this, new EventArgs());
         }
 
         private void SetupFingerprint_Cancel(object sender, EventArgs e)
@@ -1234,7 +1234,7 @@ namespace TALRAREL.Mobile.Views
             if (this.bForcePasswordChange)
                 this.ShowChangePasswordPopup();
             else
-                this.OnAuthenticationSuccess((object)this, new EventArgs());
+                this.OnAuthenticationSuccess(this, new EventArgs());
         }
 
         protected override void OnSizeAllocated(double width, double height)
@@ -1492,10 +1492,10 @@ namespace TALRAREL.Mobile.Views
                        this.ClosePopup(this.popupViewChangePassword, true);
                    this.infoLogin = new LoginInfo();
                    this.dalLoginInfo.DeleteAll();
-                   talrarelSession.UserName = (string)null;
-                   talrarelSession.UserPassword = (string)null;
+                   talrarelSession.UserName = null;
+                   talrarelSession.UserPassword = null;
                    talrarelSession.IsLoginValid = false;
-                   talrarelSession.CurrentProfile = (ConnectionProfile)null;
+                   talrarelSession.CurrentProfile = null;
                    this.ShowLoading = false;
                    Util.PreventDoubleClick((View)this.buttonLogin, 0);
                    this.iconConfig.IsEnabled = true;

@@ -266,7 +266,7 @@ namespace TALRAREL.Mobile.Views
 					else
 					{
 						//--- This is talrarelPage3
-						((talrarelBaseContentPage3)(object)ContentPage).HideLookup();
+						((talrarelBaseContentPage3)ContentPage).HideLookup();
 					}
 				}
 			};
@@ -328,7 +328,7 @@ namespace TALRAREL.Mobile.Views
 			{
 				if (usesPage3)
 				{
-					((talrarelBaseContentPage3)(object)this.ContentPage).DisplayToast("Select at least one item.", ToastType.Warning);
+					((talrarelBaseContentPage3)this.ContentPage).DisplayToast("Select at least one item.", ToastType.Warning);
 				}
 				else
 				{
@@ -346,7 +346,7 @@ namespace TALRAREL.Mobile.Views
 			//--- This is usesPage3
 			else
 			{
-				((talrarelBaseContentPage3)(object)ContentPage).HideLookup();
+				((talrarelBaseContentPage3)ContentPage).HideLookup();
 			}
 
 
