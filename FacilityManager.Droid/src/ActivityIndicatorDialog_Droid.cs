@@ -65,7 +65,7 @@ namespace FacilityManager.Droid
       var window = mDialog.Window;
       // -1 is MATCH_PARENT; together with the transparent, undimmed window, only the Forms page
       // shows through.
-      window.SetLayout(-1, -1);
+      window.SetLayout(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.MatchParent);
       window.ClearFlags(WindowManagerFlags.DimBehind);
       window.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Transparent));
     }

@@ -42,7 +42,7 @@ namespace FacilityManager.Droid
       Java.IO.File filePath = null;
       // API 19+ uses the app-specific pictures folder; older versions use the public pictures
       // folder.
-      if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+      if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
       {
         filePath = new Java.IO.File(CrossCurrentActivity.Current.Activity.GetExternalFilesDir(Android.OS.Environment.DirectoryPictures), talrarelConfigurations.AppName);
   
@@ -67,7 +67,7 @@ namespace FacilityManager.Droid
         intent.PutExtra(Android.Provider.MediaStore.ExtraOutput, outputUri);
 
         // SetFlags replaces the flags, so only the write grant is kept after the second call.
-        if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+        if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
         {
           intent.SetFlags(ActivityFlags.GrantReadUriPermission);
           intent.SetFlags(ActivityFlags.GrantWriteUriPermission);
@@ -114,7 +114,7 @@ namespace FacilityManager.Droid
       string filePath;
 
       // Must match the path built in TakePicture, or the photo isn't found.
-      if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+      if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
       {
         filePath = string.Format("{0}{3}{1}{3}{2}", CrossCurrentActivity.Current.Activity.GetExternalFilesDir(Android.OS.Environment.DirectoryPictures).Path, talrarelConfigurations.AppName, TEMP_NEW_FILE_NAME, Java.IO.File.Separator);
       }
@@ -146,11 +146,11 @@ namespace FacilityManager.Droid
                 // degrees to display upright.
                 var rotation = exif.GetAttributeInt(ExifInterface.TagOrientation, (int)Orientation.Undefined);
 
-                if (rotation == 6)
+                if (rotation == (int)Orientation.Rotate90)
                     rotateValue = 90;
-                else if (rotation == 3)
+                else if (rotation == (int)Orientation.Rotate180)
                     rotateValue = 180;
-                else if (rotation == 8)
+                else if (rotation == (int)Orientation.Rotate270)
                     rotateValue = 270;
 
                 if (rotateValue > 0)
@@ -316,7 +316,7 @@ namespace FacilityManager.Droid
     /// </summary>
     private static string GetActualPathFromFile(Android.Net.Uri uri)
     {
-      bool isKitKat = (int)Android.OS.Build.VERSION.SdkInt >= 19;
+      bool isKitKat = Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat;
       var activity = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
       if (isKitKat && Android.Provider.DocumentsContract.IsDocumentUri(activity, uri))
       {

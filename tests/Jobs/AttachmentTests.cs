@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using FacilityManager.Tests.Droid;
 using FacilityManager.Tests.Support;
+using FacilityManager.Utils;
 using SkiaSharp;
 using Xunit;
 
@@ -45,7 +46,7 @@ namespace FacilityManager.Tests.Jobs
             Assert.Contains("The photo gallery is open", PMTests.Tap(device, "Add from Gallery"));
             Assert.Contains("Tap area: 3", device.Do("photo " + Photo(320, 240) + " " + Photo(240, 320)));
 
-            var photos = server.Data()["attachments"].Where(a => (long)a["ObjectId"] == 1003 && (int)a["ObjectType"] == 25 && (string)a["FileName"] != "quote.pdf").ToList();
+            var photos = server.Data()["attachments"].Where(a => (long)a["ObjectId"] == 1003 && (int)a["ObjectType"] == (int)PointerTypeEnum.WorkOrder && (string)a["FileName"] != "quote.pdf").ToList();
             Assert.Equal(3, photos.Count);
             Assert.All(photos, p => Assert.StartsWith("photo_", (string)p["FileName"]));
             using var camera = SKBitmap.Decode(System.Convert.FromBase64String((string)photos[0]["Data"]));

@@ -1,5 +1,6 @@
 using System.Linq;
 using FacilityManager.Tests.Support;
+using FacilityManager.Utils;
 using SkiaSharp;
 using Xunit;
 
@@ -22,7 +23,7 @@ namespace FacilityManager.Tests.Jobs
             Assert.Contains("== Work Order ==", PMTests.Tap(device, "OK"));
 
             var signature = server.Data()["signatures"].Single(s => (long)s["RecordId"] == 1003);
-            Assert.Equal(25, (int)signature["Type"]);
+            Assert.Equal((int)PointerTypeEnum.WorkOrder, (int)signature["Type"]);
             Assert.Equal("Dana Tenant", (string)signature["SignerName"]);
             using var image = SKBitmap.Decode(System.Convert.FromBase64String((string)signature["SignatureData"]));
             Assert.Contains(image.Pixels, p => p.Alpha > 0);

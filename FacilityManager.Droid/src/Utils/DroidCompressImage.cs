@@ -23,11 +23,11 @@ namespace FacilityManager.Droid.Utils
             var exif = new ExifInterface(FilePath);
             var rotation = exif.GetAttributeInt(ExifInterface.TagOrientation, (int)Orientation.Normal);
 
-            if (rotation == 6)
+            if (rotation == (int)Orientation.Rotate90)
                 rotateValue = 90;
-            else if (rotation == 3)
+            else if (rotation == (int)Orientation.Rotate180)
                 rotateValue = 180;
-            else if (rotation == 8)
+            else if (rotation == (int)Orientation.Rotate270)
                 rotateValue = 270;
 
             if (rotateValue > 0)

@@ -21,8 +21,8 @@ namespace TALRAREL.Mobile.Droid.Implementations
             {
                 Intent emailIntent = new Intent(Intent.ActionSend);
 
-                if (ContextCompat.CheckSelfPermission(talrarelCurrentActivity.Current.Activity, Manifest.Permission.ReadExternalStorage) != 0 ||
-                    ContextCompat.CheckSelfPermission(talrarelCurrentActivity.Current.Activity, Manifest.Permission.WriteExternalStorage) != 0)
+                if (ContextCompat.CheckSelfPermission(talrarelCurrentActivity.Current.Activity, Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted ||
+                    ContextCompat.CheckSelfPermission(talrarelCurrentActivity.Current.Activity, Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted)
                 {
                     return false;
                 }

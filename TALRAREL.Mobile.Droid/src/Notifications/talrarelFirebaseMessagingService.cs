@@ -90,7 +90,7 @@ namespace TALRAREL.Mobile.Droid.Notifications
                 string sChannelName = "default";
 
                 var notificationManager = (NotificationManager)Android.App.Application.Context.GetSystemService(Context.NotificationService);
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     var notificationChannel = new NotificationChannel(sChannelID, sChannelName, NotificationImportance.High);
                     notificationChannel.Description = body;

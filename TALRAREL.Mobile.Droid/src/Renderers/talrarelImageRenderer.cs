@@ -43,7 +43,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
             {
                 // Below API 21 the view draws in a software layer so that the path clipping in
                 // DrawChild is rendered. This is applied only on first attachment.
-                if ((int)Build.VERSION.SdkInt < 21)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
                 {
                     SetLayerType(LayerType.Software, null);
                 }

@@ -278,7 +278,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                     Intent captureIntent = new Intent(Android.Provider.MediaStore.ActionImageCapture);
                     // The camera writes its photo to the path the activity keeps in
                     // WEBVIEWIMAGEPATH.
-                    captureIntent.PutExtra("output", talrarelMainActivity.WEBVIEWIMAGEPATH);
+                    captureIntent.PutExtra(Android.Provider.MediaStore.ExtraOutput, talrarelMainActivity.WEBVIEWIMAGEPATH);
                     cameraIntentList.Add(captureIntent);
                     //Create Chooser.
                     Intent chooserIntent = Intent.CreateChooser

@@ -709,13 +709,13 @@ namespace TALRAREL.Mobile.Views
             int loginError = this.credentialsLogin.CanLogin();
             switch (loginError)
             {
-                case 0:
+                case (int)LoginErrorMessage.NoError:
                     this.DoLogin(this.entryUserName.Text, this.entryPassword.Text);
                     break;
-                case 1:
+                case (int)LoginErrorMessage.UsernameOrPasswordEmpty:
                     this.DisplayToast("Please enter Username and Password", ToastType.Error, "Security");
                     break;
-                case 2:
+                case (int)LoginErrorMessage.ConnectionProfileNotSet:
                     this.DisplayToast("Default Profile not set or is incomplete.", ToastType.Error, "Setup - Level:" + loginError.ToString().Trim());
                     break;
             }

@@ -670,13 +670,13 @@ namespace TALRAREL.Mobile.Views
                 int loginError = credentialsLogin.CanLogin();
                 switch (loginError)
                 {
-                    case 0:
+                    case (int)LoginErrorMessage.NoError:
                         DoLogin(entryUserName.Text, entryPassword.Text);
                         break;
-                    case 1:
+                    case (int)LoginErrorMessage.UsernameOrPasswordEmpty:
                         DisplayToast("Please enter Username and Password", ToastType.Error, "Security");
                         break;
-                    case 2:
+                    case (int)LoginErrorMessage.ConnectionProfileNotSet:
                         DisplayToast("Default Profile not set or is incomplete.", ToastType.Error, "Setup - Level:" + loginError.ToString().Trim());
                         break;
                 }
