@@ -150,8 +150,8 @@ namespace TALRAREL.Mobile.Views
             //add title bar to main stacklayout
             titleBar.Children.Add(elevationFrame, 0, 1, 0, 1);
             
-            // mainContent goes in first so the title bar (147) and then PageIcon (183) are drawn
-            // above it in the same cell.
+            // mainContent goes in first, so the title bar and then PageIcon (added further down) are
+            // drawn above it in the same cell.
             pageContent.Children.Add(mainContent, 0, 1, 0, 1);
             pageContent.Children.Add(titleBar, 0, 1, 0, 1);
 
