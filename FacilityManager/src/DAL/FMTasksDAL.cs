@@ -266,22 +266,7 @@ namespace FacilityManager.DAL
                     errorMessages.Append("\n");
                 }
 
-                if (failedToPostWOs.Count > 0)
-                {
-                    woDAL.InsertOrReplaceAll(failedToPostWOs);
-                }
-                if (failedToPostPMs.Count > 0)
-                {
-                    pmDAL.InsertOrReplaceAll(failedToPostPMs);
-                }
-                if (failedToPostCIs.Count > 0)
-                {
-                    inspDAL.InsertOrReplaceAll(failedToPostCIs);
-                }
-                if(unpostedAttachmentsForFailedPosts.Count > 0)
-                {
-                    attachmentDAL.InsertOrReplaceAll(unpostedAttachmentsForFailedPosts);
-                }
+                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
                 // Any error, from an upload or the download, makes the whole result unsuccessful
                 // and leaves Item null.
                 if (errorMessages.Length > 0)
@@ -800,6 +785,15 @@ namespace FacilityManager.DAL
                 List<Attachment> unpostedAttachmentsForFailedPosts = new List<Attachment>();
                 StringBuilder errorMessages = new StringBuilder();
 
+                // A session refused during the downloads ends the run: the upload failures gathered
+                // earlier are stored back, and the caller is told to log in again.
+                DALResponse<FMTasks> StopForLogin()
+                {
+                    response.AuthenticationRequired = true;
+                    RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
+                    return response;
+                }
+
                 //Get dirty WOS, dirty PMs, dirty CI
                 List<Inspection> dirtyCIs = inspDAL.GetDirtyInspections();
                 List<PM> dirtyPMs = pmDAL.GetDirtyPMs();
@@ -1034,11 +1028,7 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetWorkordersForList(assignedWOsToUpdate, Locale.load_download_assigned_wo);
                             if (updatedResponse.AuthenticationRequired)
                             {
-                                // The upload failures gathered earlier are stored back before this
-                                // return.
-                                response.AuthenticationRequired = true;
-                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
-                                return response;
+                                return StopForLogin();
                             }
                             else if (!updatedResponse.Success)
                             {
@@ -1057,9 +1047,7 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetInspectionsForList(assignedInspsToUpdate, Locale.load_download_assigned_insp);
                             if (updatedResponse.AuthenticationRequired)
                             {
-                                response.AuthenticationRequired = true;
-                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
-                                return response;
+                                return StopForLogin();
                             }
                             else if (!updatedResponse.Success)
                             {
@@ -1078,9 +1066,7 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetPMsForList(assignedPmsToUpdate, Locale.load_download_assigned_pm);
                             if (updatedResponse.AuthenticationRequired)
                             {
-                                response.AuthenticationRequired = true;
-                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
-                                return response;
+                                return StopForLogin();
                             }
                             else if (!updatedResponse.Success)
                             {
@@ -1099,9 +1085,7 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetWorkordersForList(teamWOsToUpdate, Locale.load_download_team_wo);
                             if (updatedResponse.AuthenticationRequired)
                             {
-                                response.AuthenticationRequired = true;
-                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
-                                return response;
+                                return StopForLogin();
                             }
                             else if (!updatedResponse.Success)
                             {
@@ -1120,9 +1104,7 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetInspectionsForList(teamInspsToUpdate, Locale.load_download_team_insp);
                             if (updatedResponse.AuthenticationRequired)
                             {
-                                response.AuthenticationRequired = true;
-                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
-                                return response;
+                                return StopForLogin();
                             }
                             else if (!updatedResponse.Success)
                             {
@@ -1141,9 +1123,7 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetPMsForList(teamPmsToUpdate, Locale.load_download_team_pm);
                             if (updatedResponse.AuthenticationRequired)
                             {
-                                response.AuthenticationRequired = true;
-                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
-                                return response;
+                                return StopForLogin();
                             }
                             else if (!updatedResponse.Success)
                             {
@@ -1162,9 +1142,7 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetWorkordersForList(unassignedWOsToUpdate, Locale.load_download_unassigned_wo);
                             if (updatedResponse.AuthenticationRequired)
                             {
-                                response.AuthenticationRequired = true;
-                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
-                                return response;
+                                return StopForLogin();
                             }
                             else if (!updatedResponse.Success)
                             {
@@ -1183,9 +1161,7 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetInspectionsForList(unassignedInspsToUpdate, Locale.load_download_unassigned_insp);
                             if (updatedResponse.AuthenticationRequired)
                             {
-                                response.AuthenticationRequired = true;
-                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
-                                return response;
+                                return StopForLogin();
                             }
                             else if (!updatedResponse.Success)
                             {
@@ -1204,9 +1180,7 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetPMsForList(unassignedPmsToUpdate, Locale.load_download_unassigned_pm);
                             if (updatedResponse.AuthenticationRequired)
                             {
-                                response.AuthenticationRequired = true;
-                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
-                                return response;
+                                return StopForLogin();
                             }
                             else if (!updatedResponse.Success)
                             {
@@ -1225,9 +1199,7 @@ namespace FacilityManager.DAL
                             var updatedResponse = await GetWorkordersForList(linkedWOsToUpdate, Locale.load_download_linked_wo);
                             if (updatedResponse.AuthenticationRequired)
                             {
-                                response.AuthenticationRequired = true;
-                                RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
-                                return response;
+                                return StopForLogin();
                             }
                             else if (!updatedResponse.Success)
                             {
@@ -1244,22 +1216,7 @@ namespace FacilityManager.DAL
 
                     //Put failed-to-post wos, pms, inspections back at the end
                     // so the posts will be attempted again
-                    if (failedToPostWOs.Count > 0)
-                    {
-                        woDAL.InsertOrReplaceAll(failedToPostWOs);
-                    }
-                    if (failedToPostPMs.Count > 0)
-                    {
-                        pmDAL.InsertOrReplaceAll(failedToPostPMs);
-                    }
-                    if (failedToPostCIs.Count > 0)
-                    {
-                        inspDAL.InsertOrReplaceAll(failedToPostCIs);
-                    }
-                    if (unpostedAttachmentsForFailedPosts.Count > 0)
-                    {
-                        attachmentDAL.InsertOrReplaceAll(unpostedAttachmentsForFailedPosts);
-                    }
+                    RestoreFailedPosts(failedToPostWOs, failedToPostPMs, failedToPostCIs, unpostedAttachmentsForFailedPosts);
 
                     // Download errors are only appended, so tasks fetched before an error stay
                     // saved locally and stay in Item.

@@ -1765,18 +1765,7 @@ namespace FacilityManager.DAL
                     if (!string.IsNullOrWhiteSpace(FMSession.AccessToken) && 
                         !Common.IsJWTValid(FMSession.AccessToken))
                     {
-                        SaveWorkOrderLocal(wo, isModified);
-                        // A new order made from an inspection or PM detail is linked to that
-                        // detail under its temporary ID. After the push, PostWholeWorkOrder and
-                        // UpdateReferencesToWorkOrder move the link to the server ID.
-                        if (wo.ID <= 0 && wo.CommInspectionDetailSourceId != 0)
-                        {
-                            new InspectionDAL().InspDetailAddWorkOrderReference(wo.CommInspectionDetailSourceId, wo.ID);
-                        }
-                        if (wo.ID <= 0 && wo.PMDetailSourceId != 0)
-                        {
-                            new PMDAL().PMDetailAddWorkOrderReference(wo.PMDetailSourceId, wo.ID);
-                        }
+                        SaveWorkOrderLocalWithSourceLink(wo, isModified);
                         response.AuthenticationRequired = true;
                         return response;  
                     }
@@ -1793,15 +1782,7 @@ namespace FacilityManager.DAL
                         {
                             wo.Attachments = originalAttachments;
                             wo.Labors = originalLabors;
-                            SaveWorkOrderLocal(wo, isModified);
-                            if (wo.ID <= 0 && wo.CommInspectionDetailSourceId != 0)
-                            {
-                                new InspectionDAL().InspDetailAddWorkOrderReference(wo.CommInspectionDetailSourceId, wo.ID);
-                            }
-                            if (wo.ID <= 0 && wo.PMDetailSourceId != 0)
-                            {
-                                new PMDAL().PMDetailAddWorkOrderReference(wo.PMDetailSourceId, wo.ID);
-                            }
+                            SaveWorkOrderLocalWithSourceLink(wo, isModified);
                         }
                         return response;
                     }
@@ -1823,15 +1804,7 @@ namespace FacilityManager.DAL
                 }
                 else  // if this is a new work order, save it, so that do diff will notice ID discrepancy and not revert
                 {
-                    SaveWorkOrderLocal(wo, isModified);
-                    if (wo.ID <= 0 && wo.CommInspectionDetailSourceId != 0)
-                    {
-                        new InspectionDAL().InspDetailAddWorkOrderReference(wo.CommInspectionDetailSourceId, wo.ID);
-                    }
-                    if (wo.ID <= 0 && wo.PMDetailSourceId != 0)
-                    {
-                        new PMDAL().PMDetailAddWorkOrderReference(wo.PMDetailSourceId, wo.ID);
-                    }
+                    SaveWorkOrderLocalWithSourceLink(wo, isModified);
                     response = new DALResponse<WorkOrder> { Success = false, Item = wo};
                 }
             }
@@ -2143,6 +2116,24 @@ namespace FacilityManager.DAL
             }
 
             return response;
+        }
+
+        /// <summary>
+        /// Saves the work order locally. A new order made from an inspection or PM detail is linked
+        /// to that detail under its temporary ID. After the push, PostWholeWorkOrder and
+        /// UpdateReferencesToWorkOrder move the link to the server ID.
+        /// </summary>
+        private void SaveWorkOrderLocalWithSourceLink(WorkOrder wo, bool isModified)
+        {
+            SaveWorkOrderLocal(wo, isModified);
+            if (wo.ID <= 0 && wo.CommInspectionDetailSourceId != 0)
+            {
+                new InspectionDAL().InspDetailAddWorkOrderReference(wo.CommInspectionDetailSourceId, wo.ID);
+            }
+            if (wo.ID <= 0 && wo.PMDetailSourceId != 0)
+            {
+                new PMDAL().PMDetailAddWorkOrderReference(wo.PMDetailSourceId, wo.ID);
+            }
         }
 
         /// <summary>
