@@ -748,12 +748,8 @@ namespace FacilityManager.Pages
             if (oldVal.Length >= newVal.Length)
             {
                 RestoreSearchTrash();
-                ApplyFilter();
             }
-            else
-            {
-                ApplyFilter();
-            }
+            ApplyFilter();
         }
 
         private void OnListViewPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

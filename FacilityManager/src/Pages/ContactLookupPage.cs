@@ -722,9 +722,7 @@ namespace FacilityManager.Pages
                         DisplaySet.Add(c);
                     }
                 }
-            }
-            if (oldValue != newValue)
-            {
+
                 // The removals are collected into a separate list first, because removing from
                 // DisplaySet while enumerating it would throw.
                 List<Contact> remove = new List<Contact>(DisplaySet.Where(c => !c.Filter(searchTerms)));

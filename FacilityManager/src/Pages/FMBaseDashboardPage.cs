@@ -633,10 +633,8 @@ namespace FacilityManager.Pages {
             // only VMs is rechecked.
             if (oldText.Length >= newText.Length) {
                 RestoreSearchTrash();
-                ApplyFilter();
-            } else {
-                ApplyFilter();
             }
+            ApplyFilter();
         }
 
         private void OnListViewPropertyChanged(object sender, PropertyChangedEventArgs e) {

@@ -128,14 +128,6 @@ namespace TALRAREL.Mobile.Utils
             isPauseRequested = false;
         }
 
-        /// <summary>
-        /// async void, so failures in the assistant refresh are not seen by the caller.
-        /// </summary>
-        private async void RunAI()
-        {
-            await RunAIAsync();
-        }
-
         private async Task RunAIAsync()
         {
             try
