@@ -181,6 +181,16 @@ namespace Android.Webkit
 
         public bool IsCancelled { get; private set; }
 
+        /// <summary>
+        /// Set when the server has refused the saved login for this request.
+        /// </summary>
+        public bool SavedLoginRefused { get; set; }
+
+        public bool UseHttpAuthUsernamePassword()
+        {
+            return !SavedLoginRefused;
+        }
+
         public void Proceed(string username, string password)
         {
             IsAnswered = true;

@@ -33,15 +33,26 @@ namespace FacilityManager.Tests.Jobs
             device.Do("tap " + device.Item("View Equipment List"));
             device.Do("tap " + device.Item("Select Property"));
             device.Do("tap " + device.Item("Maple Court"));
+            device.Do("tap " + device.Item("Select Equipment Type"));
+            device.Do("tap " + device.Item("Row: Boiler"));
+            device.Do("tap " + device.Item("Button: OK"));
             string screen = device.Do("tap " + device.Item("<U+F002>"));
-            // Top-level equipment of Maple Court only.
+            // Top-level equipment of Maple Court of the chosen type only.
             Assert.Contains("Row: Boiler B-1 | Boiler | Gas boiler", screen);
+            Assert.DoesNotContain("RTU-1", screen);
             Assert.DoesNotContain("Elevator", screen);
-            Assert.DoesNotContain("compressor", screen);
             screen = device.Do("tap " + device.Item("Tap area: Boiler B-1"));
             Assert.Contains("== Equipment ==", screen);
             Assert.Contains("Label: Weil-McLain", screen);
             device.Do("back");
+            // Another type chosen after the search shows that type's equipment.
+            device.Do("tap " + device.Item("Tap area: Boiler |"));
+            device.Do("tap " + device.Item("Row: Boiler"));
+            device.Do("tap " + device.Item("Row: HVAC"));
+            screen = device.Do("tap " + device.Item("Button: OK"));
+            Assert.Contains("Row: RTU-1 | HVAC | Rooftop unit 1", screen);
+            Assert.DoesNotContain("Boiler B-1", screen);
+            Assert.DoesNotContain("compressor", screen);
             device.Do("back");
 
             Assert.Contains("(camera scanning: scan <image>)", device.Do("tap " + device.Item("Scan Equipment")));

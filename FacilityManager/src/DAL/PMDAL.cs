@@ -143,10 +143,12 @@ namespace FacilityManager.DAL
 
                 if (!actuallyAll)
                 {
-                    // Details with a negative ID were created offline. Their parent PMs are kept
-                    // as well, so the re-saved details still have a PM to belong to.
+                    // Details and labors with a negative ID were created offline. Their parent PMs
+                    // are kept as well, so the re-saved details and labors still have a PM to
+                    // belong to.
                     dirtyPMDetails = Table<PMDetail>().Where(det => det.ID < 0).ToList();
                     var affectedPMIds = dirtyPMDetails.Select(det => det.PMId).ToList();
+                    affectedPMIds.AddRange(Table<PMLabor>().Where(l => l.ID < 0).ToList().Select(l => l.PMId));
                     dirtyPMs = Table<PM>().Where(pm => affectedPMIds.Contains(pm.ID)).ToList();
                     // Signatures are picked up by the WorkOrder pointer type here, while the wipe
                     // below clears PM signatures.

@@ -90,11 +90,10 @@ namespace FacilityManager.Pages
         {
             On<iOS>().SetUseSafeArea(true);
             Padding = 0;
-            // Loading runs in the constructor, so the attachment is read as soon as the page is
-            // created.
-            loadAttachment(attachmentID);
-
             Content = new StackLayout();
+            // Loading runs in the constructor, so the attachment is read as soon as the page is
+            // created. The no-data notice it may set replaces the empty layout.
+            loadAttachment(attachmentID);
         }
     }
 }

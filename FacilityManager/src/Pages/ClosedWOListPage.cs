@@ -250,7 +250,7 @@ namespace FacilityManager.Pages
                 ColumnDefinitions =
                 {
                     new ColumnDefinition { Width = GridLength.Auto },
-                    new ColumnDefinition { Width = new GridLength(5, GridUnitType.Absolute) },
+                    new ColumnDefinition { Width = new GridLength(5, GridUnitType.Star) },
                     new ColumnDefinition { Width = GridLength.Star },
                 },
                 RowDefinitions =

@@ -429,7 +429,9 @@ namespace FacilityManager.Pages
       IsLoading = true;
       EquipmentList.IsRefreshing = true;
 
-      System.Collections.Generic.List<Equipment> results = await DAL.GetEquipmentListLocal(SelectedProp.Id, SelectedEqTypes, true);
+      // Every type is loaded; UpdateList filters by the selected types, so a changed type selection
+      // needs no reload.
+      System.Collections.Generic.List<Equipment> results = await DAL.GetEquipmentListLocal(SelectedProp.Id, new System.Collections.Generic.List<long>(), true);
       AllEquipments = results.OrderBy(eq => eq.Name).ToList();
       UpdateList();
 
@@ -453,9 +455,8 @@ namespace FacilityManager.Pages
       IsLoading = true;
       EquipmentList.IsRefreshing = true;
 
-      // The selected type ids go to the server too, and UpdateList filters by the same types again
-      // on the client.
-      var result = await DAL.GetEquipmentListServer(SelectedProp.Id, SelectedEqTypes, true);
+      // Every type is loaded, as in GetEquipmentLocal, and UpdateList filters by the selected types.
+      var result = await DAL.GetEquipmentListServer(SelectedProp.Id, new System.Collections.Generic.List<long>(), true);
 
       // This return skips the reset below, so IsLoading and IsRefreshing stay true after the page
       // is popped.

@@ -16,9 +16,8 @@ namespace FacilityManager.WebAPI
             DoGet = true;
             Route = string.Format("connect/equipment/{0}", eqId);
             QueryParameters = queryParams;
-            // The Url is formed from BaseUrl and Route alone.
             Url = new Uri(
-                string.Format("{0}{1}", BaseUrl, Route));
+                string.Format("{0}{1}{2}", BaseUrl, Route, GetQueryParameterString()));
         }
     }
 }

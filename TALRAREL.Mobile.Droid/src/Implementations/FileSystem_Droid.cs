@@ -56,6 +56,7 @@ namespace TALRAREL.Mobile.Droid.Implementations
             {
                 talrarelDatabaseLogging.LogMessage(ex.Message + ". Source: SaveText.",
                     talrarelDatabaseLogging.talrarelLogType.ERROR);
+                return false;
             }
 
             return true;

@@ -98,8 +98,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                     Control.GoBack();
                 };
             }
-            // This dereferences e.NewElement even when the check above found it null.
-            if (Control != null && !string.IsNullOrEmpty(e.NewElement.AccessibilityID))
+            if (Control != null && e.NewElement != null && !string.IsNullOrEmpty(e.NewElement.AccessibilityID))
             {
                 Control.ContentDescription = e.NewElement.AccessibilityID;
             }
@@ -134,15 +133,15 @@ namespace TALRAREL.Mobile.Droid.Renderers
                 _realm = realm;
 
                 // Stored credentials are used without prompting only when both the username and
-                // the password are non-blank.
+                // the password are non-blank and the server has not refused them for this request.
                 var credentials = WebViewDatabase.GetInstance(_context).GetHttpAuthUsernamePassword(host, realm);
                 var userName = credentials != null && credentials.Length > 1 ? credentials[0] : string.Empty;
                 var password = credentials != null && credentials.Length > 1 ? credentials[1] : string.Empty;
 
-                if (string.IsNullOrWhiteSpace(userName) || string.IsNullOrWhiteSpace(password))
+                if (string.IsNullOrWhiteSpace(userName) || string.IsNullOrWhiteSpace(password) || !handler.UseHttpAuthUsernamePassword())
                 {
-                    // A non-blank stored username with a blank password shows the dialog with the
-                    // failure message and the username filled in.
+                    // A non-blank stored username with a blank or refused password shows the dialog
+                    // with the failure message and the username filled in.
                     ShowHttpAuthenticationDialog(userName);
                 }
                 else
@@ -266,6 +265,7 @@ namespace TALRAREL.Mobile.Droid.Renderers
                     var cameraIntentList = new List<Intent>();
                     Java.IO.File imageStorageDir = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
                                 Android.OS.Environment.DirectoryDcim), "appName");
+                    imageStorageDir.Mkdirs();
                     // DateTime.Now.Millisecond only ranges from 0 to 999, so two captures can
                     // produce the same file name.
                     var mImageFilePath = imageStorageDir + Java.IO.File.Separator + "IMG_" + DateTime.Now.Millisecond + ".jpg";

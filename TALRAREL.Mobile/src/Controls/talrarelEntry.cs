@@ -307,8 +307,8 @@ namespace TALRAREL.Mobile.Controls
             }
         }
         /// <summary>
-        /// Range checking runs only when MinValue + MaxValue is greater than zero; with both at 0
-        /// every parsed number passes.
+        /// Range checking runs only when MinValue or MaxValue is not zero; with both at 0 every
+        /// parsed number passes.
         /// </summary>
         public double MinValue { get; set; }
         public double MaxValue { get; set; }
@@ -477,7 +477,7 @@ namespace TALRAREL.Mobile.Controls
                         if (IsValid)
                         {
                             //Validate MinMax
-                            if (MinValue + MaxValue > 0)
+                            if (MinValue != 0 || MaxValue != 0)
                             {
                                 // Out of range ends the switch at once, so the decimal check and
                                 // formatting are skipped for this value.

@@ -364,8 +364,8 @@ namespace TALRAREL.Mobile.Views
                         break;
                     case GestureStatus.Completed:
                         PanCompleted?.Invoke(this, e);
-                        //only when the difference between the movement is more than SwipeSensitivity will it be considered as a swipe
-                        if (Math.Abs(translatedX - translatedY) > SwipeSensitivity)
+                        //only when the movement is more than SwipeSensitivity will it be considered as a swipe
+                        if (Math.Max(Math.Abs(translatedX), Math.Abs(translatedY)) > SwipeSensitivity)
                         {
                             //only is there is enough momentum on the horizontal swipe as perceived by the system
                             if (translatedX < 0 && Math.Abs(translatedX) > Math.Abs(translatedY))
