@@ -137,13 +137,12 @@ namespace FacilityManager.DAL
                     // Negative IDs mark rows created only on the device. They are read before the
                     // wipe so that they can be restored after it.
                     changedInspectionDetails = Table<InspectionDetail>().Where(det => det.ID < 0).ToList();
-                    List<long> affectedInspectionIds = changedInspectionDetails.Select(det => det.CommInspectionId).ToList();
-                    affectedInspectionIds.AddRange(Table<InspectionLabor>().Where(l => l.ID < 0).ToList().Select(l => l.CommInspectionId));
+                    changedInspectionLabors = Table<InspectionLabor>().Where(l => l.ID < 0).ToList();
+                    List<long> affectedInspectionIds = changedInspectionDetails.Select(det => det.CommInspectionId).Concat(changedInspectionLabors.Select(l => l.CommInspectionId)).ToList();
                     // Only inspections that own an unposted detail or labor are kept. An inspection
                     // with only local signatures is not restored here.
                     changedInspections = Table<Inspection>().Where(insp => affectedInspectionIds.Contains(insp.ID)).ToList();
                     changedInspectionSignatures = Table<Signature>().Where(sig => sig.RecordId < 0 && sig.Type == PointerTypeEnum.CommInspection).ToList();
-                    changedInspectionLabors = Table<InspectionLabor>().Where(l => l.ID < 0).ToList();
                 }
 
                 otmDal.DeleteOneToManyData(PointerTypeEnum.CommInspectionDetail);

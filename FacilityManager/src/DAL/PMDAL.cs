@@ -147,13 +147,12 @@ namespace FacilityManager.DAL
                     // are kept as well, so the re-saved details and labors still have a PM to
                     // belong to.
                     dirtyPMDetails = Table<PMDetail>().Where(det => det.ID < 0).ToList();
-                    var affectedPMIds = dirtyPMDetails.Select(det => det.PMId).ToList();
-                    affectedPMIds.AddRange(Table<PMLabor>().Where(l => l.ID < 0).ToList().Select(l => l.PMId));
+                    dirtyPMLabors = Table<PMLabor>().Where(l => l.ID < 0).ToList();
+                    var affectedPMIds = dirtyPMDetails.Select(det => det.PMId).Concat(dirtyPMLabors.Select(l => l.PMId)).ToList();
                     dirtyPMs = Table<PM>().Where(pm => affectedPMIds.Contains(pm.ID)).ToList();
                     // Signatures are picked up by the WorkOrder pointer type here, while the wipe
                     // below clears PM signatures.
                     dirtyPMSigs = Table<Signature>().Where(sig => sig.RecordId < 0 && sig.Type == PointerTypeEnum.WorkOrder).ToList();
-                    dirtyPMLabors = Table<PMLabor>().Where(l => l.ID < 0).ToList();
                 }
 
                 otmDAL.DeleteOneToManyData(PointerTypeEnum.PMDetail);
